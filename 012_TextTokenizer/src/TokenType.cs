@@ -1,0 +1,11 @@
+using System;
+
+namespace TextTokenizer {
+    public enum TokenType {
+        None,
+        Identifier,
+        String,
+        Symbol,
+        Number
+    }
+}

@@ -6,6 +6,9 @@ namespace TextTokenizer {
         Identifier,
         String,
         Symbol,
-        Number
+        Number,
+        Text = Identifier,
+        Unknown = Identifier,
+        Word = Identifier
     }
 }

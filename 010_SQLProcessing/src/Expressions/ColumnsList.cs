@@ -153,7 +153,7 @@ namespace SQLProcessing.Expressions
 		#region Overrided
 		public override string ToString()
 		{
-			return string.Join(",", _columns);
+			return string.Join<Column>(",", _columns);
 		}
 		public override IEnumerator<Parsing.Parseable> GetEnumerator()
 		{

@@ -1,7 +1,6 @@
 #region Using
 
 using SQLProcessing.Expressions.Operations;
-using SQLProcessing.Expressions.Terminals;
 using SQLProcessing.Operators;
 using SQLProcessing.Operators.ConditionalOperators;
 using SQLProcessing.Operators.RelationalOperators;

@@ -8,9 +8,8 @@ namespace SQLProcessing.Expressions
    /// <summary>
    /// Base of all expressions; Interpret leaves its result in Value.
    /// </summary>
-   public abstract class Expression : Parseable, IInterpretable, IEnumerable<Parseable>
+   public abstract partial class Expression : Parseable, IInterpretable, IEnumerable<Parseable>
    {
-      public object Value { get; set; }
 
       public abstract Type GetResultType();
       public abstract void Interpret(Interpreter Interpreter);

@@ -10,7 +10,7 @@ namespace SQLProcessing.Expressions
 	/// A generic type of code block which provides a method for identifying whether a statement if of the described type, whether it's type is a conditional for
 	/// checking if a row in a query should be selected, whether the value is constant, and whether it's a sub expression.
 	/// </summary>
-	public abstract class Expression : Parseable
+	public abstract partial class Expression : Parseable
 	{
 		/// <summary>
 		/// Indicates whether the statement represents a constant value, such as a string literal, boolean result or numeral.

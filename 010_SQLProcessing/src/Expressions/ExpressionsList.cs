@@ -116,7 +116,7 @@ namespace SQLProcessing.Expressions
 		}
 		public override string ToString()
 		{
-			return string.Join(",", _expressions);
+			return string.Join<Expression>(",", _expressions);
 		}
 		#endregion
 	}

@@ -1,6 +1,5 @@
 #region Using
 
-using SQLProcessing.Expressions.Terminals;
 using SQLProcessing.Operators;
 using SQLProcessing.Operators.ArithmeticOperators;
 using SQLProcessing.Parsing;

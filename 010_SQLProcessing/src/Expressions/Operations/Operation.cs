@@ -76,7 +76,7 @@ namespace SQLProcessing.Expressions.Operations
         {
             if (Left == null)
                 Left = Parser.ParseExpression();
-            OperatorModifier = Parser.ParseOperatorModifier();
+            OperatorModifier = Parser.ParseOperatorModifier(true);
             Operator = Parser.ParseOperator();
             if (Right == null)
                 Right = Parser.ParseExpression();

@@ -1,0 +1,51 @@
+using System.Linq;
+using SQLProcessing;
+using SQLProcessing.Interpreting;
+using SQLProcessing.Parsing;
+using SQLProcessing.Statements;
+using TextTokenizer;
+using Xunit;
+
+namespace SQLProcessing.Tests
+{
+    public class SelectTests
+    {
+        static SQLDataTable Table()
+        {
+            return new SQLDataTable("T",
+                new SQLDataColumn("a", new object[] { 0.0, 2.0, 3.0, 4.0 }) { Type = typeof(double) },
+                new SQLDataColumn("b", new object[] { 10.0, 20.0, 50.0, 30.0 }) { Type = typeof(double) });
+        }
+
+        static (Statement, Parser, SQLDataTable) Run(string Text)
+        {
+            var Table = SelectTests.Table();
+            var Parser = new Parser(new[] { Table }, new Scanner().Scan(Text));
+            var Statement = Parser.ParseStatement();
+            Statement?.Validate(Parser);
+            if (Parser.Errors.Count == 0)
+                Statement.Interpret(new Interpreter(Table));
+            return (Statement, Parser, Table);
+        }
+
+        [Fact]
+        public void SelectWithWhereGivesTheMatchingRows()
+        {
+            var (Statement, Parser, _) = Run("SELECT a, b FROM T WHERE a > 1 AND b < 40");
+
+            Assert.Empty(Parser.Errors);
+            var Result = (SQLDataTable)((Select)Statement).Query.Value;
+            Assert.Equal(new[] { "a", "b" }, Result.DataColumns.Select(c => c.Name));
+            Assert.Equal(new object[] { 2.0, 4.0 }, Result.DataColumns[0].Values);
+            Assert.Equal(new object[] { 20.0, 30.0 }, Result.DataColumns[1].Values);
+        }
+
+        [Fact]
+        public void UnknownColumnIsAParserError()
+        {
+            var (_, Parser, _) = Run("SELECT a, c FROM T");
+
+            Assert.NotEmpty(Parser.Errors);
+        }
+    }
+}

@@ -66,7 +66,7 @@ namespace TextTokenizer {
 
         int Read() {
             int Ch = this._input.Read();
-            if(Ch == '\r') {//New Line
+            if(Ch == '\n' || (Ch == '\r' && this._input.Peek() != '\n')) {//New Line: CRLF, CR or LF, counted once
                 this._line++;
                 this._pos =  0;
             } else {
@@ -77,11 +77,8 @@ namespace TextTokenizer {
             return Ch;
         }
         string ReadLine() {
-            this._line++;
-            this._pos = 0;
-            
-            var line = this._input.ReadLine();
-			this._absPos += line.Length + Environment.NewLine.Length;
+            var line = this.ReadWhile(this._input, x => x != '\r' && x != '\n');
+            if(this.Read() == '\r' && this._input.Peek() == '\n') this.Read();
             return line;
         }
 
@@ -104,7 +101,7 @@ namespace TextTokenizer {
                 this.ReadWhile(this._input, x => x == '\t');
                 return this.ReadToken();
             }
-            if(curChar == '\r') {
+            if(curChar == '\r' || curChar == '\n') {
                 this.ReadLine();
                 return this.ReadToken();
             }
@@ -124,7 +121,7 @@ namespace TextTokenizer {
                 NewTok.Type = TokenType.String;
                 var Val = string.Empty;
                 while(true) {
-                    Val += this.ReadWhile(this._input, t => t != curChar && (t != '\r' || this.AllowMultiLineString));
+                    Val += this.ReadWhile(this._input, t => t != curChar && ((t != '\r' && t != '\n') || this.AllowMultiLineString));
                     if(Val.Length > 0 && Val[Val.Length - 1] == EscapeChar) {
                         Val = Val.Remove(Val.Length - 1) + (char)this.Read();
                     } else {
@@ -135,13 +132,13 @@ namespace TextTokenizer {
                 NewTok.Text = curChar + NewTok.Value;
 
                 var peekChar = this._input.Peek();
-                if(peekChar == -1 || (peekChar == '\r' && !this.AllowMultiLineString)) {
+                if(peekChar == -1 || ((peekChar == '\r' || peekChar == '\n') && !this.AllowMultiLineString)) {
                     var Ex = new ScannerException(NewTok, "Unterminated string literal.  " + curChar + " expected.");
                     if(this.Errors == null) {
                         throw Ex;
                     } else {
                         this.Errors.Add(Ex);
-                        if(peekChar == '\r') this.ReadLine();
+                        if(peekChar == '\r' || peekChar == '\n') this.ReadLine();
                     }
                 } else {
                     NewTok.Text += (char)this.Read();

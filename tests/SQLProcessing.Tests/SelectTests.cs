@@ -41,6 +41,27 @@ namespace SQLProcessing.Tests
         }
 
         [Fact]
+        public void LinesEndingInLfOrCrLfParse()
+        {
+            var (Statement, Parser, _) = Run("SELECT a, b\r\nFROM T\nWHERE a > 1 AND b < 40");
+
+            Assert.Empty(Parser.Errors);
+            Assert.Equal(13, Parser.Tokens.First(t => t.Value == "FROM").AbsolutePosition);
+            Assert.Equal(20, Parser.Tokens.First(t => t.Value == "WHERE").AbsolutePosition);
+            Assert.Equal(new object[] { 2.0, 4.0 }, ((SQLDataTable)((Select)Statement).Query.Value).DataColumns[0].Values);
+        }
+
+        [Fact]
+        public void AggregatesOverDoublesGiveOneRow()
+        {
+            var (Statement, Parser, _) = Run("SELECT Max(b), Min(b), Mean(b) FROM T");
+
+            Assert.Empty(Parser.Errors);
+            var Result = (SQLDataTable)((Select)Statement).Query.Value;
+            Assert.Equal(new object[] { 50.0, 10.0, 27.5 }, Result.DataColumns.Select(c => Assert.Single(c.Values)));
+        }
+
+        [Fact]
         public void UnknownColumnIsAParserError()
         {
             var (_, Parser, _) = Run("SELECT a, c FROM T");

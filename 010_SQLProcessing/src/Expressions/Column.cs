@@ -17,6 +17,7 @@ namespace SQLProcessing.Expressions
       public string Identifier { get; set; }
       public SQLDataColumn DataColumn { get; set; }
       public SQLDataColumn ValidatedDataColumn { get; set; }
+      private SQLDataTable _dataTable;
 
       
 
@@ -53,9 +54,9 @@ namespace SQLProcessing.Expressions
       public override void Interpret(Interpreter Interpreter)
       {
          if (Identifier.Equals("*")) return;
-         // The first Interpret resolves the column and leaves Value as the column object; later
-         // calls reuse DataColumn.
-         if (DataColumn == null) InterpretNonQuery(Interpreter);
+         // The column is resolved again whenever another table is on top of the stack; calls on
+         // the same table reuse DataColumn.
+         if (DataColumn == null || _dataTable != Interpreter.DatasetStack.Peek()) InterpretNonQuery(Interpreter);
          // Outside a running query the value remains the whole SQLDataColumn.
          if(Interpreter.RunningQueries.Count == 0) return;
 
@@ -77,7 +78,7 @@ namespace SQLProcessing.Expressions
       {
          if (Identifier.Equals("*")) return;
 
-         SQLDataTable dataset = Interpreter.DatasetStack.Peek();
+         SQLDataTable dataset = _dataTable = Interpreter.DatasetStack.Peek();
          // First throws when no column matches, unlike Validate, which only records an error.
          DataColumn = dataset.DataColumns.First(v => v.Name.ToUpper().Equals(this.Identifier.ToUpper()));
 

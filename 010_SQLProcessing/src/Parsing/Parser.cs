@@ -206,46 +206,31 @@ namespace SQLProcessing.Parsing
         public Expressions.Operations.Operation ApplyOperationsOrder(Expressions.Operations.Operation Operation)
         {
             var Items = Operation.GetElements().ToArray();
+            var Operands = new Stack<Expression>();
+            var Operations = new Stack<Expressions.Operations.Operation>();
+            // Joins the newest pending operation with the two newest operands.
+            void Reduce() { var Top = Operations.Pop(); Top.Right = Operands.Pop(); Top.Left = Operands.Pop(); Operands.Push(Top); }
 
-            var Base = 1;
-            var OperatorModifier = Items[Base] as Operators.OperatorModifiers.OperatorModifier;
-            if (OperatorModifier != null) { Base++; }
-
-            //  build the root operation
-            var Operator = (Operators.Operator)Items[Base++];
-            var RootOperation = GetOperation(Operator);
-            RootOperation.OperatorModifier = OperatorModifier;
-            RootOperation.Left = (Expression)Items[0];
-            RootOperation.Right = (Expression)Items[Base++];
-
-            // Step 2 skips one operator and one operand; a modifier pushes i one further.
-            for (int i = Base; i < Items.Length; i += 2)
+            Operands.Push((Expression)Items[0]);
+            // Step 2 skips one operator and one operand; a modifier pushes i one further and
+            // belongs to the operator after it.
+            for (int i = 1; i < Items.Length; i += 2)
             {
-                OperatorModifier = Items[i] as Operators.OperatorModifiers.OperatorModifier;
+                var OperatorModifier = Items[i] as Operators.OperatorModifiers.OperatorModifier;
                 if (OperatorModifier != null) { i += 1; }
-                Operator = (Operators.Operator)Items[i];
 
-                var NewOperation = GetOperation(Operator);
+                var NewOperation = GetOperation((Operators.Operator)Items[i]);
                 NewOperation.OperatorModifier = OperatorModifier;
-                NewOperation.Right = (Expression)Items[i + 1];
 
-                // Only the root's right child is checked, so a higher-priority operator binds just
-                // to the nearest operand. Equal priority goes to the else branch and groups left
-                // to right.
-                if (GetOperatorPriority(NewOperation.Operator) > GetOperatorPriority(RootOperation.Operator))
-                {
-                    NewOperation.Left = RootOperation.Right;
-                    RootOperation.Right = NewOperation;
-                }
-                else
-                {
-                    // Equal or lower priority wraps the whole tree so far as its Left.
-                    NewOperation.Left = RootOperation;
-                    RootOperation = NewOperation;
-                }
+                // Pending operations of equal or higher priority are closed first, so equal
+                // priority groups left to right.
+                while (Operations.Count > 0 && GetOperatorPriority(Operations.Peek().Operator) >= GetOperatorPriority(NewOperation.Operator)) { Reduce(); }
+                Operations.Push(NewOperation);
+                Operands.Push((Expression)Items[i + 1]);
             }
+            while (Operations.Count > 0) { Reduce(); }
 
-            return RootOperation;
+            return (Expressions.Operations.Operation)Operands.Pop();
         }
 
         /// <summary>

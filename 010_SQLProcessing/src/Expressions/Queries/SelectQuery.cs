@@ -101,7 +101,7 @@ namespace SQLProcessing.Expressions.Queries
 
                // When every expression is an aggregate the result has one row, e.g. SELECT
                // COUNT(x) over 10 rows gives 1 row.
-               if (Expressions.All(e => e is AggregateFunction)) amount_rows = 1;
+               if (Enumerable.Range(0, Expressions.Count).All(i => Expressions[i] is AggregateFunction)) amount_rows = 1;
 
                for (int expression_index = 0; expression_index < Expressions.Count; expression_index++)
                {

@@ -7,7 +7,7 @@ using System.Linq;
 namespace SQLProcessing.Expressions.Functions.Aggregates
 {
     /// <summary>
-    /// Largest value in a column, returned as a decimal.
+    /// Largest value in a column, returned as a double.
     /// </summary>
     public class Max : AggregateFunction
     {
@@ -50,26 +50,11 @@ namespace SQLProcessing.Expressions.Functions.Aggregates
             {
                 dc = ((SQLDataTable)Parameters[0]).DataColumns[0];
             }
-            decimal[] dbls = new decimal[dc.Values.Length];
-            for (int i = 0; i < dbls.Length; i++)
-            {
-                // Ints and decimals are widened to decimal; any other value, including null,
-                // counts as 0.
-                if (dc.Values[i] is int)
-                {
-                    dbls[i] = (int)dc.Values[i];
-                }
-                else if (dc.Values[i] is decimal)
-                {
-                    dbls[i] = (decimal)dc.Values[i];
-                }
-                else
-                {
-                    dbls[i] = 0;
-                }
-            }
-            // Max throws InvalidOperationException on an empty column.
-            return dbls.Max();
+            // Every numeric value is read as a double; null, non-numbers and the missing marker
+            // double.NegativeInfinity are left out, and an empty set gives null.
+            double[] dbls = dc.Values.Where(v => v is int || v is long || v is float || v is double || v is decimal)
+                .Select(v => Convert.ToDouble(v)).Where(v => !double.IsNegativeInfinity(v)).ToArray();
+            return dbls.Length == 0 ? (object)null : dbls.Max();
         }
 
         protected override ParserError Validate()

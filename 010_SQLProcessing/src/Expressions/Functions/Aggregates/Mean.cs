@@ -50,27 +50,11 @@ namespace SQLProcessing.Expressions.Functions.Aggregates
             {
                 dc = ((SQLDataTable)Parameters[0]).DataColumns[0];
             }
-            decimal[] dbls = new decimal[dc.Values.Length];
-            for (int i = 0; i < dbls.Length; i++)
-            {
-                // Non-numeric values count as 0 and still add to the divisor: values 4, "x" and 2
-                // average to 2.
-                if (dc.Values[i] is int)
-                {
-                    dbls[i] = (int)dc.Values[i];
-                }
-                else if (dc.Values[i] is decimal)
-                {
-                    dbls[i] = Convert.ToDecimal(dc.Values[i]);
-                }
-                else
-                {
-                    dbls[i] = 0;
-                }
-            }
-            // Average throws on an empty column; the result 2.345 rounds to 2.34 because
-            // Math.Round rounds halves to even.
-            return Math.Round(dbls.Average(), 2);
+            // Every numeric value is read as a double; null, non-numbers and the missing marker
+            // double.NegativeInfinity are left out, and an empty set gives null.
+            double[] dbls = dc.Values.Where(v => v is int || v is long || v is float || v is double || v is decimal)
+                .Select(v => Convert.ToDouble(v)).Where(v => !double.IsNegativeInfinity(v)).ToArray();
+            return dbls.Length == 0 ? (object)null : Math.Round(dbls.Average(), 2);
         }
 
         protected override ParserError Validate()

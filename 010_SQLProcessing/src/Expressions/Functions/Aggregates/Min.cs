@@ -7,7 +7,7 @@ using System.Linq;
 namespace SQLProcessing.Expressions.Functions.Aggregates
 {
     /// <summary>
-    /// Smallest value in a column, returned as a decimal.
+    /// Smallest value in a column, returned as a double.
     /// </summary>
     public class Min : AggregateFunction
     {
@@ -50,25 +50,11 @@ namespace SQLProcessing.Expressions.Functions.Aggregates
             {
                 dc = ((SQLDataTable)Parameters[0]).DataColumns[0];
             }
-            decimal[] dbls = new decimal[dc.Values.Length];
-            for (int i = 0; i < dbls.Length; i++)
-            {
-                // Non-numeric values become 0, so a text entry can become the minimum.
-                if (dc.Values[i] is int)
-                {
-                    dbls[i] = (int)dc.Values[i];
-                }
-                else if (dc.Values[i] is decimal)
-                {
-                    dbls[i] = (decimal)dc.Values[i];
-                }
-                else
-                {
-                    dbls[i] = 0;
-                }
-            }
-            // Min throws InvalidOperationException on an empty column.
-            return dbls.Min();
+            // Every numeric value is read as a double; null, non-numbers and the missing marker
+            // double.NegativeInfinity are left out, and an empty set gives null.
+            double[] dbls = dc.Values.Where(v => v is int || v is long || v is float || v is double || v is decimal)
+                .Select(v => Convert.ToDouble(v)).Where(v => !double.IsNegativeInfinity(v)).ToArray();
+            return dbls.Length == 0 ? (object)null : dbls.Min();
         }
 
         protected override ParserError Validate()

@@ -1,0 +1,23 @@
+// Stands in for AvalonEdit's ICSharpCode.AvalonEdit.Highlighting: IHighlightingDefinition and
+// HighlightingManager.
+namespace ICSharpCode.AvalonEdit.Highlighting
+{
+    /// <summary>
+    /// A syntax highlighting definition.
+    /// </summary>
+    public interface IHighlightingDefinition
+    {
+        /// <summary>
+        /// The name the definition gives itself.
+        /// </summary>
+        string Name { get; }
+    }
+
+    /// <summary>
+    /// The highlighting definitions known to the program.
+    /// </summary>
+    public class HighlightingManager
+    {
+        public static HighlightingManager Instance { get; } = new HighlightingManager();
+    }
+}

@@ -3,7 +3,7 @@ using System.Windows.Media;
 
 namespace DockableWindows
 {
-    public static class Extensions
+    internal static class Extensions
     {
         /// <summary>
         /// A helper extension method used for quick searching of a parent element (sender).

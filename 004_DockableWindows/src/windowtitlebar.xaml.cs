@@ -25,7 +25,7 @@ namespace DockableWindows
 		/// IsPanelFocused and LastFocusedTime share OnPanelFocusedChange.
 		/// </summary>
 		public static readonly DependencyProperty IsPanelFocusedProperty = DependencyProperty.Register("IsPanelFocused", typeof(bool), typeof(WindowTitleBar), new PropertyMetadata(OnPanelFocusedChange));
-		public static readonly DependencyProperty IsPanelFocused2Property = DependencyProperty.Register("IsPanelFocused2", typeof(bool), typeof(WindowTitleBar), new PropertyMetadata(null));
+		public static readonly DependencyProperty IsPanelFocused2Property = DependencyProperty.Register("IsPanelFocused2", typeof(bool), typeof(WindowTitleBar), new PropertyMetadata(false));
 		public static readonly DependencyProperty LastFocusedTimeProperty = DependencyProperty.Register("LastFocusedTime", typeof(DateTime), typeof(WindowTitleBar), new PropertyMetadata(OnPanelFocusedChange));
 
 		/// <summary>

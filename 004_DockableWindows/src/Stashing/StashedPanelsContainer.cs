@@ -179,7 +179,11 @@ namespace DockableWindows.Stashing
                 case NotifyCollectionChangedAction.Remove:
                     for (int I = 0; I < e.OldItems.Count; I++)
                     {
-                        Unbind(e.OldItems[I] as WindowDockPanel);
+                        // The removed control has left the dock panel already, so it is found among
+                        // the bound panels by its data context.
+                        WindowDockPanel DP = BoundDockPanels.FirstOrDefault(p => p.DataContext == e.OldItems[I]);
+                        if (DP != null)
+                            Unbind(DP);
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:

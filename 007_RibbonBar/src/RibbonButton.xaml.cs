@@ -26,7 +26,7 @@ namespace RibbonBar
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", propertyType: typeof(Orientation), ownerType: typeof(RibbonButton), typeMetadata: new PropertyMetadata(Orientation.Vertical, new PropertyChangedCallback(OrientationChanged)));
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", propertyType: typeof(ICommand), ownerType: typeof(RibbonButton), typeMetadata: new PropertyMetadata((PropertyChangedCallback)null));
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", propertyType: typeof(object), ownerType: typeof(RibbonButton), typeMetadata: new PropertyMetadata((PropertyChangedCallback)null));
-        protected object ImageSource { get => this.GetValue(ImageSourceProperty); set => this.SetValue(ImageSourceProperty, value); }
+        public object ImageSource { get => this.GetValue(ImageSourceProperty); protected set => this.SetValue(ImageSourceProperty, value); }
         public object LargeImageSource { get => this.GetValue(LargeImageSourceProperty); set => this.SetValue(LargeImageSourceProperty, value); }
         public object SmallImageSource { get => this.GetValue(SmallImageSourceProperty); set => this.SetValue(SmallImageSourceProperty, value); }
         public string Header { get => (string)this.GetValue(HeaderProperty); set => this.SetValue(HeaderProperty, (string)value); }

@@ -37,25 +37,7 @@ namespace RibbonBar
         }
         static void OrientationChanged(DependencyObject o, DependencyPropertyChangedEventArgs args)
         {
-            var b = ((RibbonButton)o);
-            b.Host.RowDefinitions.Clear();
-            b.Host.ColumnDefinitions.Clear();
-            switch (b.Orientation)
-            {
-                case Orientation.Horizontal:
-
-                    b.Host.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
-                    b.Host.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Auto) });
-                    break;
-                case Orientation.Vertical:
-                    b.Host.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
-                    b.Host.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
-                    break;
-            }
-            Grid.SetColumn(b.Img, 0);
-            Grid.SetRow(b.Img, 0);
-            Grid.SetColumn(b.tB, 1);
-            Grid.SetRow(b.tB, 1);
+            // The swatch is a single element, so either orientation has the same layout.
             return;
         }
 

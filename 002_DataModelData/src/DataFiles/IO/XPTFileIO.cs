@@ -126,7 +126,7 @@ namespace DataModel.Data.DataFiles.IO
         public override DataFile ReadDataFile(Stream Stream, bool LoadPartial)
         {
             long pos = 0;
-            return ReadDataFile(Stream, out pos, false);
+            return ReadDataFile(Stream, out pos, LoadPartial);
         }
 
         private static bool ReadSasDataset(byte[] Buffer, Stream Reader, bool LoadPartial,
@@ -234,7 +234,11 @@ namespace DataModel.Data.DataFiles.IO
                 sasVariable.Fill = Encoding.UTF8.GetString(variableBuffer, 70, 2).Trim();
                 sasVariable.InputFormatName = Encoding.UTF8.GetString(variableBuffer, 72, 8).Trim();
                 sasVariable.InformatFieldLength = ReadShort(variableBuffer, 80);
-                sasVariable.InformatFieldLength = 19;
+                // A named informat whose field length is 0 gets a length of 19.
+                if (!string.IsNullOrEmpty(sasVariable.InputFormatName) && sasVariable.InformatFieldLength == 0)
+                {
+                    sasVariable.InformatFieldLength = 19;
+                }
                 sasVariable.InformatNumberDecimals = ReadShort(variableBuffer, 82);
                 sasVariable.Position = ReadInt(variableBuffer, 84);
                 // Whatever lies after byte 88 of the descriptor is kept as text: 52 bytes for size
@@ -349,8 +353,8 @@ namespace DataModel.Data.DataFiles.IO
                     }
                     else
                     {
-                        // Character fields are decoded as UTF-7 and lose trailing blanks.
-                        value = Portable.Text.Encoding.UTF7.GetString(valueBuffer, 0, valueBuffer.Length).TrimEnd();
+                        // Character fields are decoded as Latin-1 and lose trailing blanks.
+                        value = Encoding.GetEncoding(28591).GetString(valueBuffer, 0, valueBuffer.Length).TrimEnd();
                     }
                     values[variable][row] = value;
                 }
@@ -470,7 +474,7 @@ namespace DataModel.Data.DataFiles.IO
                     }
                     else
                     {
-                        value = Portable.Text.Encoding.UTF7.GetString(valueBuffer, 0, valueBuffer.Length).TrimEnd();
+                        value = Encoding.GetEncoding(28591).GetString(valueBuffer, 0, valueBuffer.Length).TrimEnd();
                     }
                     values[variable][row] = value;
                 }

@@ -91,7 +91,6 @@ namespace DataModel.Data.DataManagement.Actions
 
         public void Write(DataBinaryWriter Writer)
         {
-            System.Windows.MessageBox.Show("Clear");
             Writer.Write(Dataset.Name);
         }
 

@@ -170,11 +170,16 @@ namespace DataModel.Data
         /// <param name="Dataset">Dataset to resolve all variables against.</param>
         public void Resolve(Dataset Dataset)
         {
+            _infoPerVariable.Clear();
             foreach (var si in this)
             {
-                // Each entry resolves itself against the dataset; this collection's lookup is not
-                // rebuilt here.
+                // Each entry resolves itself against the dataset, and the lookup is rebuilt from
+                // the entries that have a variable.
                 si.Resolve(Dataset);
+                if (si.Variable != null)
+                {
+                    _infoPerVariable[si.Variable] = si;
+                }
             }
         }
     }

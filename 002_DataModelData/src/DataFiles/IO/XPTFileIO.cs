@@ -291,6 +291,14 @@ namespace DataModel.Data.DataFiles.IO
             // with 16-byte rows gives 30 observations. With no variables the count is 0.
             long observationCount = rowLength > 0 ? (dataEnd - dataStart)/rowLength : 0;
 
+            // The rows end with blank fill up to an 80-byte boundary, so a row of blanks that
+            // starts within the last 80 bytes is fill, not an observation.
+            while (observationCount > 0 && dataEnd - (dataStart + (observationCount - 1)*rowLength) < 80 &&
+                   IsBlank(Reader, dataStart + (observationCount - 1)*rowLength, rowLength))
+            {
+                observationCount--;
+            }
+
             // Always the full count from the file, even when only part is loaded.
             Dataset.ObservationCount = (int) observationCount;
             int rows = 0;
@@ -516,6 +524,19 @@ namespace DataModel.Data.DataFiles.IO
         private static int ReadBuffer(byte[] Buffer, Stream Reader, int Count)
         {
             return Reader.Read(Buffer, 0, Count);
+        }
+
+        /// <summary>
+        /// Whether the Count bytes at Position are all spaces; the stream position is kept.
+        /// </summary>
+        private static bool IsBlank(Stream Reader, long Position, int Count)
+        {
+            long current = Reader.Position;
+            byte[] buffer = new byte[Count];
+            Reader.Position = Position;
+            ReadBuffer(buffer, Reader, Count);
+            Reader.Position = current;
+            return buffer.All(b => b == ' ');
         }
 
         /// <summary>

@@ -29,10 +29,9 @@ namespace DataModel.Data.DataFiles.Variables
         /// </summary>
         public DerivedVariable()
         {
+            // The setter subscribes, so references added later, including those added by the
+            // other constructor, get bound.
             References = new VariableReferencesCollection();
-            // Subscribing here means references added later, including those added by the other
-            // constructor, get bound.
-            References.CollectionChanged += Dependencies_CollectionChanged;
         }
 
         /// <summary>
@@ -59,7 +58,18 @@ namespace DataModel.Data.DataFiles.Variables
             get { return _references; }
             protected set
             {
+                // The subscription moves to the new collection, and its resolved references are
+                // bound in place of the old ones.
+                if (_references != null)
+                {
+                    _references.CollectionChanged -= Dependencies_CollectionChanged;
+                }
                 _references = value;
+                if (_references != null)
+                {
+                    _references.CollectionChanged += Dependencies_CollectionChanged;
+                }
+                Rebind();
                 OnPropertyChanged("References");
             }
         }
@@ -158,44 +168,55 @@ namespace DataModel.Data.DataFiles.Variables
         
         private void Dependencies_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Move is not handled, so a reorder leaves the bindings as they are.
+            // Move is not handled, so a reorder leaves the bindings as they are. References not
+            // resolved yet have no variable to bind.
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    foreach (Variable newVariable in e.NewItems)
+                    foreach (VariableReference newReference in e.NewItems)
                     {
-                        Bind(newVariable);
+                        if (newReference.Variable != null) Bind(newReference.Variable);
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (Variable oldVariable in e.OldItems)
+                    foreach (VariableReference oldReference in e.OldItems)
                     {
-                        Unbind(oldVariable);
+                        if (oldReference.Variable != null) Unbind(oldReference.Variable);
                     }
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    foreach (Variable oldVariable in e.OldItems)
+                    foreach (VariableReference oldReference in e.OldItems)
                     {
-                        Unbind(oldVariable);
+                        if (oldReference.Variable != null) Unbind(oldReference.Variable);
                     }
-                    foreach (Variable newVariable in e.NewItems)
+                    foreach (VariableReference newReference in e.NewItems)
                     {
-                        Bind(newVariable);
+                        if (newReference.Variable != null) Bind(newReference.Variable);
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    // A snapshot is needed because Unbind removes entries from _boundVariables
-                    // during the loop.
-                    foreach (Variable oldVariable in _boundVariables.ToArray())
-                    {
-                        Unbind(oldVariable);
-                    }
-                    // After a Reset, every item now in the collection is bound again.
-                    foreach (Variable variable in (ObservableCollection<Variable>) sender)
-                    {
-                        Bind(variable);
-                    }
+                    Rebind();
                     break;
+            }
+        }
+
+        /// <summary>
+        /// Unbinds every bound variable, then binds every resolved reference.
+        /// </summary>
+        private void Rebind()
+        {
+            // A snapshot is needed because Unbind removes entries from _boundVariables during the
+            // loop.
+            foreach (Variable oldVariable in _boundVariables.ToArray())
+            {
+                Unbind(oldVariable);
+            }
+            if (_references != null)
+            {
+                foreach (VariableReference reference in _references.Where(r => r.Variable != null))
+                {
+                    Bind(reference.Variable);
+                }
             }
         }
 

@@ -76,9 +76,10 @@ namespace DataModel.Data.DataManagement.Actions
                 _previousData.Add(Variables[i], Container.IndexOf(Variables[i]));
             }
 
-            // The group takes the slot of the first listed variable; this index is read before
-            // removal.
+            // The group takes the slot of the first listed variable, less one for each grouped
+            // variable that stood before it and is removed.
             var index = Container.IndexOf(Variables[0]);
+            index -= _previousData.Values.Count(i => i >= 0 && i < index);
 
             for (int i = 0; i < Variables.Length; i++)
             {

@@ -27,8 +27,9 @@ namespace DataModel.Data.Formats.SASFormats.Custom
 
         /// <summary>
         /// Non-double numbers are converted to double first, so an int 5 matches a range of
-        /// doubles. Both Start and End must have exactly the type being compared, otherwise the
-        /// value passes through unchanged.
+        /// doubles. Text is compared with numeric bounds as a number when it reads as one, and a
+        /// number with text bounds as its text. Both Start and End must then have exactly the type
+        /// being compared, otherwise the value passes through unchanged.
         /// </summary>
         public object Apply(object Value,out bool Applied)
         {
@@ -40,6 +41,15 @@ namespace DataModel.Data.Formats.SASFormats.Custom
             if (Utilities.Extensions.IsNumber(Value) && !(Value is double) && Double.TryParse(Value.ToString(), out ValueAsDouble))
             {
                 ValueToCompare = ValueAsDouble;
+            }
+
+            if (ValueToCompare is string && Start is double && End is double)
+            {
+                Convert(ref ValueToCompare);
+            }
+            else if (ValueToCompare is double && Start is string && End is string)
+            {
+                ValueToCompare = ValueToCompare.ToString();
             }
 
             if (Start.GetType()!=ValueToCompare.GetType() || End.GetType()!=ValueToCompare.GetType())

@@ -34,6 +34,7 @@ namespace DataModel.Tests
             visit.FormatFieldLength = 9;
             visit.DataFormat = new SASDateTimeFormat("DATE", 9, 0);
             var name = Column("NAME", VariableType.Text, "Ann", "Bo");
+            name.DataFormat = new SASCustomFormat("N", new SASCustomFormatPass("Anna", "Ann", "Ann"));
             name.Values[1].Comments = new HashedObservableCollection<VariableComment> { new VariableComment("me", "check", new DateTime(2020, 1, 2)) };
             var dm = new SASDataset { Name = "DM", Label = "Demographics", Filter = new RandomFilter(7) };
             dm.Variables.Add(new GroupVariable("Group", name, Column("ID", VariableType.Numeric, 1.0, 2.0)));
@@ -54,6 +55,7 @@ namespace DataModel.Tests
             Assert.Equal(new[] { "NAME", "ID" }, group.InnerVariables.Select(v => v.Name));
             Assert.Equal(new object[] { "Ann", "Bo" }, group.Values.Select(v => v.Content));
             Assert.Equal("check", group.InnerVariables[0].Values[1].Comments.Single().Comment);
+            Assert.Equal("Anna", group.DataFormat.GetValue("Ann"));
             var readVisit = (SASVariable)read.Variables[1];
             Assert.Equal(new object[] { 21915.0, double.NegativeInfinity }, readVisit.Values.Select(v => v.Content));
             Assert.Equal(("DATE", 9), (readVisit.FormatName, readVisit.FormatFieldLength));

@@ -46,13 +46,13 @@ namespace Utilities.Collections
         }
 
         /// <summary>
-        /// Tells the listeners that the whole collection changed.
+        /// Tells the listeners of the given change; by default that the whole collection changed.
         /// </summary>
-        public void FireChangeNotification()
+        public void FireChangeNotification(NotifyCollectionChangedEventArgs Notification = null)
         {
             OnPropertyChanged(new PropertyChangedEventArgs("Count"));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            OnCollectionChanged(Notification ?? new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)

@@ -150,5 +150,34 @@ namespace DataModel.Tests
             collection.Clear();
             Assert.False(collection.Contains("b"));
         }
+    
+
+        /// <summary>
+        /// Counts its updates; its references are replaced wholesale, as the SQL variable's are.
+        /// </summary>
+        class Counting : DerivedVariable
+        {
+            public int Updates;
+            public Counting(params Variable[] Sources) : base(null, Sources) { }
+            public void Replace(params Variable[] Sources) => References = new VariableReferencesCollection(Sources.Select(v => new VariableReference(v)).ToArray());
+            public override void Update() => Updates++;
+            public override void Resolve(Dataset Dataset) { }
+            public override bool Validate() => true;
+        }
+
+        [Fact]
+        public void DerivedVariableFollowsItsCurrentReferences()
+        {
+            var a = Column("A", VariableType.Numeric);
+            var b = Column("B", VariableType.Numeric);
+            var derived = new Counting(a);
+            a.Values.Add(new VariableContent(1.0));
+            Assert.Equal(1, derived.Updates);
+
+            derived.Replace(b);
+            a.Values.Add(new VariableContent(2.0));
+            b.Values.Add(new VariableContent(3.0));
+            Assert.Equal(2, derived.Updates);
+        }
     }
 }

@@ -94,6 +94,12 @@ namespace CommonWPF.Views.Windows
             
             WindowChrome.SetWindowChrome(this, this.Chrome);
 
+            // The caption buttons of the default style send these commands.
+            this.CommandBindings.Add(new CommandBinding(SystemCommands.MinimizeWindowCommand, (s, e) => SystemCommands.MinimizeWindow(this)));
+            this.CommandBindings.Add(new CommandBinding(SystemCommands.MaximizeWindowCommand, (s, e) => SystemCommands.MaximizeWindow(this)));
+            this.CommandBindings.Add(new CommandBinding(SystemCommands.RestoreWindowCommand, (s, e) => SystemCommands.RestoreWindow(this)));
+            this.CommandBindings.Add(new CommandBinding(SystemCommands.CloseWindowCommand, (s, e) => SystemCommands.CloseWindow(this)));
+
             // This binding is attached only after the window has loaded.
             this.ExecuteOnLoad(() => 
             {

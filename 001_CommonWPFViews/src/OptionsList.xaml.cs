@@ -193,7 +193,8 @@ namespace CommonWPF.Views
 
         /// <summary>
         /// Enter clicks the first visible entry by raising ButtonBase.ClickEvent on its ListOption.
-        /// Nothing happens while no entries are visible.
+        /// Nothing happens while no entries are visible, or when the first one holds no ListOption
+        /// (a list of check boxes).
         /// </summary>
         private void SearchBox_KeyDown(object sender, KeyEventArgs e)
         {
@@ -206,7 +207,7 @@ namespace CommonWPF.Views
             {
                 ListOption LO = IC.ItemContainerGenerator.ContainerFromItem(VisibleItems[0]).FindChild<ListOption>();
                 
-                LO.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+                LO?.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using CommonWPF.Behaviours;
 using CommonWPF.Views.Buttons;
 using CommonWPF.Views.Windows;
 
@@ -27,6 +28,7 @@ namespace CommonWPF.Views.Messages
         public MessageDialogWindow(string title, ImageSource icon, string content, ICommand learnCommand, string learnText, int defaultResult, string[] buttons, string promptText)
         {
             InitializeComponent();
+            ChromeSizeToContent.SetChromeSizeToContent(this, true);
 
             Title = title;
             Result = defaultResult;

@@ -17,7 +17,7 @@ namespace CommonWPF.Views.Windows
     /// </summary>
     public class ChromeWindow : Window
     {
-        public static readonly DependencyProperty ChromeBorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(SolidColorBrush), typeof(ChromeWindow), new PropertyMetadata(new SolidColorBrush(SystemColors.HighlightColor)));
+        public static readonly DependencyProperty ChromeBorderBrushProperty = DependencyProperty.Register("ChromeBorderBrush", typeof(SolidColorBrush), typeof(ChromeWindow), new PropertyMetadata(new SolidColorBrush(SystemColors.HighlightColor)));
         public static readonly DependencyProperty ChromeBorderThicknessProperty = DependencyProperty.Register("ChromeBorderThickness", typeof(int), typeof(ChromeWindow), new PropertyMetadata(1));
         /// <summary>
         /// The default of 0 means no glow unless a radius is set.

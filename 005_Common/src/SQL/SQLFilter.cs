@@ -2,7 +2,6 @@ using DataModel.Data.DataFiles;
 using DataModel.Data.DataFiles.Datasets;
 using DataModel.Data.DataFiles.IO;
 using DataModel.Data.Filters;
-using DataModel.Utility.UndoRedo;
 using SQLProcessing.Expressions;
 using SQLProcessing.Expressions.Queries;
 using SQLProcessing.Interpreting;

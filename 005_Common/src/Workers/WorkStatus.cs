@@ -5,6 +5,7 @@ namespace Common.Workers {
     public enum WorkStatus {
         IDLE,
         EXTERNAL_IO,
-        INTERNAL_OPERATION
+        INTERNAL_OPERATION,
+        Idle = IDLE, Standby = IDLE, Ready = IDLE, Waiting = IDLE, Foreground = EXTERNAL_IO, Busy = INTERNAL_OPERATION
     }
 }

@@ -51,7 +51,7 @@ namespace Common.Workers {
             }
         }
 
-        public void DoWorkAsync(Work Work, Action<object> OnFinish) {
+        public void DoWorkAsync(Work Work, Action<object> OnFinish = null) {
             // Fire-and-forget: OnFinish and the status events run on a thread-pool thread.
             Task.Factory.StartNew(() => {
                 object o;
@@ -60,7 +60,7 @@ namespace Common.Workers {
             });
         }
 
-        public async Task DoWorkAsyncAwait(Work Work, Action<object> OnFinish) {
+        public async Task DoWorkAsyncAwait(Work Work, Action<object> OnFinish = null) {
             // Unlike DoWorkAsync, exceptions reach the awaiting caller.
             await Task.Run(() => {
                 object o;

@@ -1,4 +1,3 @@
-using Common.SQL.Trees.Nodes.TableNodes;
 using DataModel.Data.DataFiles;
 using System;
 using System.CodeDom;

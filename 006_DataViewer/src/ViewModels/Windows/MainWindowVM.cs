@@ -1,4 +1,3 @@
-using Common.Messages;
 using CommonWPF;
 using CommonWPF.Commands;
 using DataModel.Data.DataFiles;

@@ -178,6 +178,9 @@ namespace Common.SQL
         /// <inheritdoc />
         public override void Update()
         {
+            // A fresh table is taken, so the values read are the dataset's current ones.
+            if (_dataset != null) Dataset = _dataset;
+
             // An invalid or incomplete variable is emptied rather than keeping its stale values.
             if (!Validate())
             {

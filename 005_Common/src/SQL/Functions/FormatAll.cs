@@ -52,7 +52,7 @@ namespace Common.SQL.Functions {
 
             // Output keeps the order and count of Variable.Values, duplicates included; the array
             // is built eagerly so the format is applied once per call.
-            return Variable.Values.Select(v => (object)Variable.ApplicableFormat.GetValue(v)).ToArray();
+            return Variable.Values.Select(v => (object)Variable.ApplicableFormat.GetValue(v.Content)).ToArray();
         }
     }
 }

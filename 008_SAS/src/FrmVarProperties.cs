@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using CsSAS;
+using static SAS.CsSAS;
 
 namespace SAS
 {

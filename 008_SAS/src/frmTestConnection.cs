@@ -35,7 +35,7 @@ namespace SAS
             rtxttest.AppendText("MDAC Version: " + Connection.MDACVersion());
             rtxttest.AppendText("\nLocal Data Provider Location: " + Connection.LDPInstLocation() + ".");
             rtxttest.AppendText("\n\nCreates ADODB connection...");
-            Connection con = new ConnectionClass();
+            ADODB.Connection con = new ConnectionClass();
 
             try
             {

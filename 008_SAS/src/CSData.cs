@@ -22,13 +22,13 @@ namespace SAS {
             // The unspaced forms run after the spaced ones. Otherwise " = ." would also match "=
             // ." and keep its leading space, giving a double space.
             code = code.Replace("=.", " Is Null").Replace("= .", " Is Null");
-            // This must run before " ne " and " eq ". Otherwise " ne ." would first become " != ."
+            // This must run before " ne " and " eq ". Otherwise " ne ." would first become " <> ."
             // and never reach null.
-            code = CsTools.ReplaceStringIgnoreCase(code, " ne .", "!= null");
-            code = CsTools.ReplaceStringIgnoreCase(code, " eq .", "= null");
+            code = CsTools.ReplaceStringIgnoreCase(code, " ne .", " Is Not Null");
+            code = CsTools.ReplaceStringIgnoreCase(code, " eq .", " Is Null");
             // The spaces around eq, gt, lt, ge and le are dropped, so "a eq 1" becomes "a=1".
             code = CsTools.ReplaceStringIgnoreCase(code, " eq ", "=");
-            code = CsTools.ReplaceStringIgnoreCase(code, " ne ", " != ");
+            code = CsTools.ReplaceStringIgnoreCase(code, " ne ", " <> ");
             code = CsTools.ReplaceStringIgnoreCase(code, " gt ", ">");
             code = CsTools.ReplaceStringIgnoreCase(code, " lt ", "<");
             code = CsTools.ReplaceStringIgnoreCase(code, " ge ", ">=");

@@ -75,6 +75,10 @@ namespace SAS
                 List<DataTable> dtables = DataTableFromXPT(dsetpath);
                 if (dtables.Count > 0)
                 {
+                    foreach (DataColumn col in dtables[0].Columns)
+                    {
+                        varproperties[col.ColumnName] = col.ExtendedProperties[typeof(DataTableVarProperties)];
+                    }
                     return dtables[0];
                 }
             }
@@ -450,8 +454,7 @@ namespace SAS
                     varinfo.SAS_INFORMAT_DECIMAL = (short)row["INFORMAT_DECIMAL"];
                     varinfo.SAS_ORDINAL_POSITION = (long)row["ORDINAL_POSITION"];
 
-                    // Order has to be inverted because we want a column added later being at the top.
-                    res.Add(dt.Rows.Count - i, varinfo);
+                    res[varinfo.Name] = varinfo;
                 }
             }
             catch (Exception)
@@ -864,7 +867,7 @@ namespace SAS
                 Message.InfoMessage(string.Format("Cannot read dataset '{0}' because it doesn't exist.", datapath));
                 return null;
             }
-            return GetDataPropertiesFromSAS(fi.DirectoryName, fi.Name, defaultsaspath);
+            return GetDataPropertiesFromSAS(fi.DirectoryName, Path.GetFileNameWithoutExtension(fi.Name), defaultsaspath);
         }
 
         /// <summary>
@@ -1196,6 +1199,7 @@ namespace SAS
             // Descriptors are packed back to back at Var_descriptor_size bytes each, not one per
             // 80-byte record. Only the block as a whole is padded.
             byte[] Variable = new byte[Var_descriptor_size];
+            int[] lengths = new int[NumberOfVariables];
 
             for (int ivar = 0; ivar < NumberOfVariables; ivar++)
             {
@@ -1211,7 +1215,7 @@ namespace SAS
                 // default, which is string.
                 if (sasVarType == VariableType.Numeric)
                 {
-                    DC.DataType = typeof(int);
+                    DC.DataType = typeof(double);
                 }
                 else if (sasVarType == VariableType.String)
                 {
@@ -1224,10 +1228,29 @@ namespace SAS
                     throw new Exception("Invalid NAMESTR: Variable length must be positive");
                 }
 
-                // The caption temporarily holds the byte length of the variable. The observation
-                // length and the per-value reads below parse it back, so the caption must stay a
-                // plain integer until the rows are loaded.
-                DC.Caption = variablelength.ToString();
+                lengths[ivar] = variablelength;
+
+                // The label is in bytes 16–55. The caption shows it above the name, as for
+                // .sas7bdat, or is the name alone.
+                string label = Encoding.GetEncoding("ISO-8859-1").GetString(Variable, 16, 40).Trim();
+                DC.Caption = label.Length > 0 ? label + "\n(" + DC.ColumnName + ")" : DC.ColumnName;
+
+                // The other NAMESTR fields are kept with the column; SASDataset returns them as the
+                // variable properties.
+                DataTableVarProperties varinfo = new DataTableVarProperties();
+                varinfo.Name = DC.ColumnName;
+                varinfo.Label = label;
+                varinfo.Type = sasVarType == VariableType.Numeric ? SASVariableType.Numeric : sasVarType == VariableType.String ? SASVariableType.Character : SASVariableType.Missing;
+                varinfo.SAS_CHARACTER_OCTET_LENGTH = variablelength;
+                varinfo.SAS_ORDINAL_POSITION = ReadShort(Variable, 6);
+                varinfo.SAS_FORMAT_NAME = Encoding.UTF8.GetString(Variable, 56, 8).Trim();
+                varinfo.SAS_FORMAT_LENGTH = ReadShort(Variable, 64);
+                varinfo.SAS_FORMAT_DECIMAL = ReadShort(Variable, 66);
+                varinfo.SAS_INFORMAT_NAME = Encoding.UTF8.GetString(Variable, 72, 8).Trim();
+                varinfo.SAS_INFORMAT_LENGTH = ReadShort(Variable, 80);
+                varinfo.SAS_INFORMAT_DECIMAL = ReadShort(Variable, 82);
+                varinfo.Format = DataPropertyValueToString(varinfo.SAS_FORMAT_NAME) + DataPropertyValueToString(varinfo.SAS_FORMAT_LENGTH) + "." + DataPropertyValueToString(varinfo.SAS_FORMAT_DECIMAL);
+                DC.ExtendedProperties[typeof(DataTableVarProperties)] = varinfo;
             }
 
             int bytesInVAriableDescription = NumberOfVariables * Var_descriptor_size;
@@ -1263,7 +1286,7 @@ namespace SAS
             // are read.
             Reader.Position = DataStart;
 
-            int ObservationLength = DT.Columns.Cast<DataColumn>().Sum(v => int.Parse(v.Caption));
+            int ObservationLength = lengths.Sum();
             // Observations are fixed-length with no separators. Lengths 8 and 20 give 28 bytes
             // each, so a 280-byte span gives 10 rows. Integer division drops any trailing
             // remainder.
@@ -1271,28 +1294,42 @@ namespace SAS
 
             for (int i = 0; i < ObservationCount; i++)
             {
+                // Blanks that pad the last 80-byte record are no observation: an all-blank
+                // observation within the last 80 bytes of the span ends the data.
+                long ObservationStart = Reader.Position;
+                byte[] Observation = new byte[ObservationLength];
+                ReadBuffer(Observation, Reader, ObservationLength);
+                Reader.Position = ObservationStart;
+                if (ObservationStart >= DataEnd - 80 && Observation.All(b => b == 0x20))
+                {
+                    ObservationCount = i;
+                    break;
+                }
+
                 DataRow DR = DT.NewRow();
 
                 for (int j = 0; j < NumberOfVariables; j++)
                 {
                     DataColumn DC = DT.Columns[j];
-                    byte[] Value = new byte[int.Parse(DC.Caption)];
+                    byte[] Value = new byte[lengths[j]];
                     ReadBuffer(Value, Reader, Value.Length);
                     object V;
 
-                    if (DC.DataType == typeof(int))
+                    if (DC.DataType == typeof(double))
                     {
                         try
                         {
-                            V = ReadDouble_IBMMainframe(Value);
-                            try
+                            // A SAS missing value (., ._ or .A to .Z) is its code byte followed by
+                            // zeros.
+                            if ((Value[0] == '.' || Value[0] == '_' || (Value[0] >= 'A' && Value[0] <= 'Z')) && Value.Skip(1).All(b => b == 0))
                             {
-                                DR[j] = V;
+                                V = DBNull.Value;
                             }
-                            catch
+                            else
                             {
-                                DR[j] = 1;
+                                V = ReadDouble_IBMMainframe(Value);
                             }
+                            DR[j] = V;
                         }
                         catch
                         {
@@ -1301,9 +1338,9 @@ namespace SAS
                     }
                     else
                     {
-                        // Character values are decoded with UTF-7 and trailing blanks are removed.
-                        // Leading blanks are kept.
-                        V = Encoding.UTF7.GetString(Value, 0, Value.Length).TrimEnd();
+                        // Character values are decoded byte for byte (ISO-8859-1) and trailing blanks
+                        // are removed. Leading blanks are kept.
+                        V = Encoding.GetEncoding("ISO-8859-1").GetString(Value, 0, Value.Length).TrimEnd();
                         DR[j] = V.ToString();
                     }
                 }

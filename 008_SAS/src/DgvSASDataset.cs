@@ -1031,7 +1031,6 @@ namespace SAS
           if (Columns[iCol].Tag != null)
           {
             string colname = Columns[iCol].Tag.ToString();
-            DataTable.DefaultView.Sort = colname + " DESC";
 
             var varprop = GetVariableProperties(colname);
 

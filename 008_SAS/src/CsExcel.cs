@@ -51,12 +51,9 @@ namespace SAS
                 Message.InfoMessage("There is no files with extension *.sas7bdat in the folder '" + folderBrowserDialogPathEntry.SelectedPath + "'.");
                 return;
             }
-            // The created instance is cast to Excel.Application, so this class id must resolve to
-            // Excel's application class.
-            Type type = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
             try
             {
-                Excel.Application excelApp = (Excel.Application)Activator.CreateInstance(type);
+                Excel.Application excelApp = new Excel.Application();
                 Excel.Workbook excelBook = excelApp.Workbooks.Add(Type.Missing);
                 excelApp.Visible = true;
                 excelApp.ScreenUpdating = false;
@@ -151,10 +148,9 @@ namespace SAS
                 Message.InfoMessage("There is no files with extension *.sas7bdat or *.xpt in the folder '" + initialfolder + "'.");
                 return excelBook;
             }
-            Type type = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
             try
             {
-                excelApp = (Excel.Application)Activator.CreateInstance(type);
+                excelApp = new Excel.Application();
                 excelBook = excelApp.Workbooks.Add(Type.Missing);
                 excelApp.Visible = false;
                 excelApp.ScreenUpdating = false;
@@ -216,8 +212,7 @@ namespace SAS
                     Message.InfoMessage("The data view is empty.");
                     return;
                 }
-                Type type = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-                Excel.Application excelApp = (Excel.Application)Activator.CreateInstance(type);
+                Excel.Application excelApp = new Excel.Application();
                 Excel.Workbook excelBook = excelApp.Workbooks.Add(Type.Missing);
                 excelApp.Visible = true;
                 Excel.Worksheet xlWk;
@@ -278,8 +273,7 @@ namespace SAS
                     }
                     return null;
                 }
-                Type type = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-                excelApp = (Excel.Application)Activator.CreateInstance(type);
+                excelApp = new Excel.Application();
                 excelBook = excelApp.Workbooks.Add(Type.Missing);
                 excelApp.Visible = visible;
                 // Alerts are turned off so deleting the extra default sheets does not prompt.
@@ -349,8 +343,7 @@ namespace SAS
                 {
                     return null;
                 }
-                Type type = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-                excelApp = (Excel.Application)Activator.CreateInstance(type);
+                excelApp = new Excel.Application();
                 excelBook = excelApp.Workbooks.Add(Type.Missing);
                 excelApp.Visible = false;
                 excelApp.DisplayAlerts = false;
@@ -460,8 +453,8 @@ namespace SAS
             RenderDataTableOnXlSheet(dt, sheet, columnNames, fieldNames, dataformats);
         }
         /// <summary>
-        /// Uses captions as labels and field names as row-2 headers. dataformats must have at least
-        /// as many entries as dt has columns.
+        /// Uses captions as labels and field names as row-2 headers. A column without an entry in
+        /// dataformats gets an empty format cell.
         /// </summary>
         public static void RenderDataTableOnXlSheet(DataTable dt, Worksheet xlWk, string[] dataformats)
         {
@@ -504,7 +497,7 @@ namespace SAS
                     ((Excel.Range)xlWk.Cells[3, i + 1]).NumberFormat = "@";
                     // Row 3 was set to the "@" text format just above, so format strings are kept
                     // as typed rather than parsed into numbers or dates.
-                    xlWk.Cells[3, i + 1] = dataformats[i];
+                    xlWk.Cells[3, i + 1] = i < dataformats.Length ? dataformats[i] : "";
                 }
                 //data
                 if (dt.Rows.Count > 0)

@@ -126,7 +126,7 @@ namespace DataModel.Data.DataFiles.IO
         public override DataFile ReadDataFile(Stream Stream, bool LoadPartial)
         {
             long pos = 0;
-            return ReadDataFile(Stream, out pos, false);
+            return ReadDataFile(Stream, out pos, LoadPartial);
         }
 
         private static bool ReadSasDataset(byte[] Buffer, Stream Reader, bool LoadPartial,
@@ -234,7 +234,11 @@ namespace DataModel.Data.DataFiles.IO
                 sasVariable.Fill = Encoding.UTF8.GetString(variableBuffer, 70, 2).Trim();
                 sasVariable.InputFormatName = Encoding.UTF8.GetString(variableBuffer, 72, 8).Trim();
                 sasVariable.InformatFieldLength = ReadShort(variableBuffer, 80);
-                sasVariable.InformatFieldLength = 19;
+                // A named informat whose field length is 0 gets a length of 19.
+                if (!string.IsNullOrEmpty(sasVariable.InputFormatName) && sasVariable.InformatFieldLength == 0)
+                {
+                    sasVariable.InformatFieldLength = 19;
+                }
                 sasVariable.InformatNumberDecimals = ReadShort(variableBuffer, 82);
                 sasVariable.Position = ReadInt(variableBuffer, 84);
                 // Whatever lies after byte 88 of the descriptor is kept as text: 52 bytes for size
@@ -286,6 +290,14 @@ namespace DataModel.Data.DataFiles.IO
             // Integer division drops a trailing fill shorter than one row. Example: 480 data bytes
             // with 16-byte rows gives 30 observations. With no variables the count is 0.
             long observationCount = rowLength > 0 ? (dataEnd - dataStart)/rowLength : 0;
+
+            // The rows end with blank fill up to an 80-byte boundary, so a row of blanks that
+            // starts within the last 80 bytes is fill, not an observation.
+            while (observationCount > 0 && dataEnd - (dataStart + (observationCount - 1)*rowLength) < 80 &&
+                   IsBlank(Reader, dataStart + (observationCount - 1)*rowLength, rowLength))
+            {
+                observationCount--;
+            }
 
             // Always the full count from the file, even when only part is loaded.
             Dataset.ObservationCount = (int) observationCount;
@@ -349,8 +361,8 @@ namespace DataModel.Data.DataFiles.IO
                     }
                     else
                     {
-                        // Character fields are decoded as UTF-7 and lose trailing blanks.
-                        value = Portable.Text.Encoding.UTF7.GetString(valueBuffer, 0, valueBuffer.Length).TrimEnd();
+                        // Character fields are decoded as Latin-1 and lose trailing blanks.
+                        value = Encoding.GetEncoding(28591).GetString(valueBuffer, 0, valueBuffer.Length).TrimEnd();
                     }
                     values[variable][row] = value;
                 }
@@ -470,7 +482,7 @@ namespace DataModel.Data.DataFiles.IO
                     }
                     else
                     {
-                        value = Portable.Text.Encoding.UTF7.GetString(valueBuffer, 0, valueBuffer.Length).TrimEnd();
+                        value = Encoding.GetEncoding(28591).GetString(valueBuffer, 0, valueBuffer.Length).TrimEnd();
                     }
                     values[variable][row] = value;
                 }
@@ -512,6 +524,19 @@ namespace DataModel.Data.DataFiles.IO
         private static int ReadBuffer(byte[] Buffer, Stream Reader, int Count)
         {
             return Reader.Read(Buffer, 0, Count);
+        }
+
+        /// <summary>
+        /// Whether the Count bytes at Position are all spaces; the stream position is kept.
+        /// </summary>
+        private static bool IsBlank(Stream Reader, long Position, int Count)
+        {
+            long current = Reader.Position;
+            byte[] buffer = new byte[Count];
+            Reader.Position = Position;
+            ReadBuffer(buffer, Reader, Count);
+            Reader.Position = current;
+            return buffer.All(b => b == ' ');
         }
 
         /// <summary>

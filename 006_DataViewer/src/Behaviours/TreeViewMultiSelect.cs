@@ -10,7 +10,6 @@ using System.Windows.Interactivity;
 using System.Windows.Input;
 using Data_Viewer.Extensions;
 using System.Collections.ObjectModel;
-using DataModel.AST;
 using CommonWPF;
 using CommonWPF.Extensions;
 using Data_Viewer.ViewModels.Trees.Nodes.VariableNodes;

@@ -1,6 +1,5 @@
 using CommonWPF;
 using Data_Viewer.ViewModels.Core;
-using Notifications.Wpf.Core;
 using SAS;
 using System;
 using System.IO;

@@ -86,7 +86,7 @@ namespace Data_Viewer.IO
                 var varlist = new Variable[maxRow.PhysicalNumberOfCells];
                 for (var j = 0; j < varlist.Length; j++)
                 {
-                    varlist[j] = new Variable(Extensions.GetColumnLetter(j));
+                    varlist[j] = new Variable(Common.Extensions.GetColumnLetter(j));
                     switch (maxRow.Cells[j].CellType)
                     {
                         case CellType.Numeric:

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using WordCompare;
-using WordCompare.CompareDocs;
+using static WordCompare.CompareDocs;
 using System.IO;
 using Microsoft.Win32;
 using System;

@@ -21,6 +21,7 @@ using DataModel.Data.Formats.Readers;
 using DataModel.Extensions;
 using SQLProcessing;
 using SQLProcessing.Expressions;
+using Expression = SQLProcessing.Expressions.Expression;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -20,6 +20,7 @@ using Data_Viewer.ViewModels.Panels;
 using Data_Viewer.ViewModels.Tabs;
 using Data_Viewer.ViewModels.Core;
 using SQLProcessing.Expressions;
+using Expression = SQLProcessing.Expressions.Expression;
 using DataModel.Data.DataManagement.Actions;
 using Common;
 using Common.Workers;
@@ -216,9 +217,9 @@ namespace Data_Viewer.ViewModels.Grids
 
             this.HeaderDoubleClickCommand = new DelegateCommand<ColumnHeader>((ch) => this.OpenDistinct(ch.Column.Variable));
 
-            this.CellContextMenu = new Commands.CellsContextMenu(this);
-            this.HeaderContextMenu = new Commands.HeaderContextMenu(this, MainWindowDataGrid);
-            this.RowHeaderContextMenu = new Commands.RowHeaderContextMenu(this);
+            this.CellContextMenu = new CellsContextMenu(this);
+            this.HeaderContextMenu = new HeaderContextMenu(this, MainWindowDataGrid);
+            this.RowHeaderContextMenu = new RowHeaderContextMenu(this);
 
             FilterEditCommand = StaticCommands.FilterCommand;
             FindCommand = new DelegateCommand<object>((p) => {

@@ -10,7 +10,6 @@ using DataModel.Data.DataManagement;
 using DataModel.Data.DataManagement.Actions;
 using DataModel.Extensions;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell;
 using RDotNet;
 using System.Windows;
 using System.Windows.Controls;
@@ -18,7 +17,6 @@ using System.Windows.Media;
 using Data_Viewer.ViewModels.Tabs;
 using CommonWPF.Commands;
 using Data_Viewer.ViewModels.Core;
-using Data_Viewer.ViewModels.Dialogs;
 
 namespace Data_Viewer.ViewModels.Panels
 {

@@ -5,7 +5,6 @@ using DataModel.Data.DataManagement;
 using DataModel.Data.DataManagement.Actions;
 using DataModel.Extensions;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Windows;
 
 namespace Data_Viewer.ViewModels.Panels

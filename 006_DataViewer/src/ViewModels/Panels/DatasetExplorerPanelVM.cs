@@ -1,13 +1,11 @@
 using Data_Viewer.Commands;
 using Data_Viewer.ViewModels.Core;
-using Data_Viewer.ViewModels.Project;
 using Data_Viewer.ViewModels.Trees;
 using DataModel.Data.DataFiles.Actions;
 using DataModel.Data.DataFiles.Datasets;
 using DataModel.Data.DataFiles.Renderers;
 using DataModel.Data.DataFiles.Variables;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Windows;
 using DockableWindows;
 using DataModel.Data.DataManagement.Actions;

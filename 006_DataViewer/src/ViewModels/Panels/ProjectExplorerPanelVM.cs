@@ -1,7 +1,5 @@
 using Data_Viewer.Commands;
-using Data_Viewer.ViewModels.Dialogs;
 using Data_Viewer.ViewModels.Grids;
-using Data_Viewer.ViewModels.Project;
 using Data_Viewer.ViewModels.SQL;
 using Data_Viewer.ViewModels.Tabs;
 using Data_Viewer.ViewModels.Trees;
@@ -15,7 +13,6 @@ using DataModel.Data.DataManagement.Actions;
 using DataModel.Extensions;
 using DockableWindows;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Security;
 using System.Windows;
 using System.Windows.Forms;

@@ -1,5 +1,4 @@
 using Data_Viewer.Commands;
-using Data_Viewer.Utilities;
 using Data_Viewer.ViewModels.Grids;
 using Data_Viewer.ViewModels.Trees.Nodes;
 using DataModel.Data.DataFiles.Datasets;

@@ -7,7 +7,6 @@ using DataModel.Data.DataFiles.Variables;
 using DataModel.Data.DataManagement.Actions;
 using DataModel.Extensions;
 using Data_Viewer.Extensions;
-using Data_Viewer.Services;
 using Data_Viewer.ViewModels.Core;
 using Data_Viewer.ViewModels.Tabs;
 using Data_Viewer.ViewModels.Trees.Nodes;

@@ -5,7 +5,6 @@ using DataModel.Data.DataFiles;
 using DataModel.Data.DataFiles.Datasets;
 using DataModel.Data.DataFiles.IO;
 using DataModel.Data.DataManagement;
-using DataModel.Data.Project;
 using Data_Viewer.Views.Windows;
 using DockableWindows;
 using Microsoft.Win32;
@@ -24,7 +23,6 @@ using System.Windows.Media;
 using Data_Viewer.ViewModels.Core;
 using Data_Viewer.ViewModels.Grids;
 using Data_Viewer.Commands;
-using Data_Viewer.Dialogs;
 using Data_Viewer.Models;
 using Data_Viewer.ViewModels.Tabs;
 using Data_Viewer.ViewModels.Panels;
@@ -32,7 +30,6 @@ using Data_Viewer.ViewModels.RibbonBars;
 using Data_Viewer.ViewModels.Messages;
 
 using Common.Workers;
-using Data_Viewer.ViewModels.Statuses;
 using CommonWPF.Extensions;
 using System.Windows.Threading;
 using CommonWPF.WPF_Classes;
@@ -136,6 +133,8 @@ namespace Data_Viewer.ViewModels.Windows
             get { return this._lanririoAccount; }
             set { this._lanririoAccount = value; this.OnPropertyChanged(nameof(LanririoAccount)); }
         }
+
+        public LanririoAccount DataslyAccount => LanririoAccount;
 
         public SQLExecuterVM SQLExecuterVM { get; protected set; }
 

@@ -4,7 +4,6 @@ using CommonWPF.ViewModels.ContextMenus;
 using CommonWPF.Views.Windows;
 using DataModel.Data.Analysis;
 using DataModel.Data.DataFiles.Variables;
-using DataModel.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;

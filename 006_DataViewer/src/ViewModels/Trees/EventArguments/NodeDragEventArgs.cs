@@ -1,7 +1,6 @@
 using CommonWPF.Extensions;
 using Data_Viewer.ViewModels.Trees.Nodes;
 using Data_Viewer.ViewModels.Trees.Nodes.VariableNodes;
-using Data_Viewer.ViewModels.Variables;
 using SQLProcessing.Parsing;
 using System;
 using System.Linq;

@@ -6,7 +6,6 @@ using DataModel.Data.DataFiles.Variables;
 using DataModel.Data.DataManagement.Actions;
 using DataModel.Extensions;
 using Data_Viewer.ViewModels.Trees.Nodes;
-using Data_Viewer.ViewModels.Trees.Nodes.DerivedVariableNodes;
 using Data_Viewer.ViewModels.Trees.Nodes.VariableNodes;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using Common.SQL;
 using Common.SQL.Functions;
 using DataModel.Data.DataFiles.Datasets;
 using DataModel.Data.DataFiles.Variables;
-using DataModel.Functionality;
 using SQLEditor;
 using SQLEditor.Blocks;
 using SQLProcessing;

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using CommonWPF.Views.Windows;
 using Data_Viewer.Models.Event;
+using EventInstance = Data_Viewer.Models.Event.EventInstance;
 using Data_Viewer.ViewModels;
 using Data_Viewer.ViewModels.SQL;
 using Data_Viewer.ViewModels.Windows;

@@ -61,12 +61,17 @@ namespace SQLEditor.Blocks
         }
 
         /// <summary>
-        /// Starts with no elements; the given array is not read.
+        /// One element per value of the given array, each holding the value's text; the first one
+        /// cannot be removed.
         /// </summary>
         public ArrayBlock(SQLProcessing.Expressions.Array Array)
             : this()
         {
             Elements.Clear();
+            foreach (var Inner in Array.InnerExpressions)
+            {
+                Elements.Add(new ArrayElement { Value = ValueBlock.GetText(Inner), IsRemovable = Elements.Count > 0 });
+            }
         }
 
         protected override void OnAdd()

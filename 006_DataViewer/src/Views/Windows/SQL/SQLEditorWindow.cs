@@ -3,7 +3,6 @@ using Common.SQL;
 using Common.SQL.Functions;
 using DataModel.Data.DataFiles.Datasets;
 using DataModel.Data.DataFiles.Variables;
-using DataModel.Functionality;
 using SQLEditor;
 using SQLEditor.Blocks;
 using SQLProcessing;
@@ -221,6 +220,7 @@ namespace Data_Viewer.Views.Windows.SQL
             // Each panel change rewrites Text from the panel, so the visual editor overwrites
             // hand-typed SQL on its next update.
             Panel.Update += (e) => Text = Panel.ToSQL();
+            Panel.BlockOptionImageGetter = BlockOptionImageGetter;
             // This appends to the existing list, so calling it twice on one panel adds the
             // functions twice.
             Panel.Functions = Panel.Functions.Concat(FunctionInfo.CreateAll(new Format(), new GetFormat()));

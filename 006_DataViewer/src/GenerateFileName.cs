@@ -1,43 +1,32 @@
-using Data_Viewer.ViewModels;
 using System;
-using System.Collections.ObjectModel;
 using System.IO;
-using System.Linq;
 
 namespace Data_Viewer
 {
     /// <summary>
-    /// Finds a free name for a new query file or folder: the path itself when nothing of that name
-    /// exists, else "name (2).ext", "name (3).ext", ... in the same folder.
+    /// Finds a free name for a new query file or folder: the path itself when no file or folder has
+    /// its name, else "name (2).ext", "name (3).ext", ... in the same folder. The overload that also
+    /// skips the names of open query tabs is in GenerateFileName.Tabs.cs.
     /// </summary>
-    public static class GenerateFileName
+    public static partial class GenerateFileName
     {
         public static string NextAvailableFilename(string path)
         {
-            return NextAvailable(path, Path.GetDirectoryName(path), p => File.Exists(p));
+            return NextAvailable(path, Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path), Path.GetExtension(path), p => false);
         }
 
         /// <summary>
-        /// Also skips the names that the open tabs show (their Header without the trailing " *"
-        /// of an unsaved tab), so a new tab never repeats one.
+        /// A folder name has no extension: "My.Folder" goes on as "My.Folder (2)".
         /// </summary>
-        public static string NextAvailableFilename(string path, ObservableCollection<SQLExecuterVM.QueryTab> tabs, string localPath)
-        {
-            return NextAvailable(path, localPath, p => File.Exists(p) || tabs.Any(t => t.Header != null
-                && (t.Header.EndsWith(" *") ? t.Header.Substring(0, t.Header.Length - 2) : t.Header) == Path.GetFileNameWithoutExtension(p)));
-        }
-
         public static string NextAvailableFoldername(string path)
         {
-            return NextAvailable(path, Path.GetDirectoryName(path), p => Directory.Exists(p));
+            return NextAvailable(path, Path.GetDirectoryName(path), Path.GetFileName(path), "", p => false);
         }
 
-        private static string NextAvailable(string path, string folder, Func<string, bool> taken)
+        private static string NextAvailable(string path, string folder, string name, string extension, Func<string, bool> alsoTaken)
         {
-            string name = Path.GetFileNameWithoutExtension(path);
-            string extension = Path.GetExtension(path);
             string candidate = path;
-            for (int i = 2; taken(candidate); i++)
+            for (int i = 2; File.Exists(candidate) || Directory.Exists(candidate) || alsoTaken(candidate); i++)
             {
                 candidate = Path.Combine(folder, string.Format("{0} ({1}){2}", name, i, extension));
             }

@@ -101,7 +101,7 @@ namespace DataModel.Data.Analysis
         /// <summary>
         /// The quantile by linear interpolation between the closest ranks of the sorted values.
         /// </summary>
-        private static double Quantile(double[] Sorted, double P)
+        internal static double Quantile(double[] Sorted, double P)
         {
             if (Sorted.Length == 0)
             {

@@ -27,7 +27,7 @@ namespace Data_Viewer.ViewModels {
                 return _uploadStatus;
             }
             set {
-                value = _uploadStatus;
+                _uploadStatus = value;
                 OnPropertyChanged("UploadStatus");
             }
         }
@@ -40,7 +40,7 @@ namespace Data_Viewer.ViewModels {
                 return _fileCount;
             }
             set {
-                value = _fileCount;
+                _fileCount = value;
                 OnPropertyChanged("FileCount");
             }
         }
@@ -50,7 +50,7 @@ namespace Data_Viewer.ViewModels {
                 return _sending;
             }
             set {
-                value = _sending;
+                _sending = value;
                 OnPropertyChanged("Sending");
             }
         }
@@ -60,7 +60,7 @@ namespace Data_Viewer.ViewModels {
                 return _sent;
             }
             set {
-                value = _sent;
+                _sent = value;
                 OnPropertyChanged("Sent");
             }
         }
@@ -76,7 +76,7 @@ namespace Data_Viewer.ViewModels {
                 return _placeholder;
             }
             set {
-                value = _placeholder;
+                _placeholder = value;
                 OnPropertyChanged("Placeholder");
             }
         }

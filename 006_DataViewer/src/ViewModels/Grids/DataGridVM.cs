@@ -281,7 +281,7 @@ namespace Data_Viewer.ViewModels.Grids
 
         public void Grid_FinishedSearching(object sender, RoutedEventArgs e)
         {
-            MessageDialog.Show("Search Results", null, "No more search results found", default, "OK");
+            MessageDialog.Show("Search Results", null, "No more search results found", -1, "OK");
         }
 
         public void Grid_FinishedSearchingCurrent(object sender, RoutedEventArgs e)

@@ -3,7 +3,6 @@ using CommonWPF.ViewModels.ContextMenus;
 using Data_Viewer.Commands;
 using Data_Viewer.ViewModels.Tabs;
 using DataModel.Data.DataFiles.Datasets;
-using DataModel.Data.DataFiles.Renderers;
 using DatasetGrid;
 using DataModel.Data.DataManagement.Actions;
 using DataModel.Data.DataFiles.Variables;

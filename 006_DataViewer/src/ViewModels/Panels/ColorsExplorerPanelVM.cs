@@ -3,7 +3,6 @@ using Data_Viewer.ViewModels.Trees;
 using DockableWindows;
 using CommonWPF;
 using CommonWPF.Views;
-using DataModel.Data.DataFiles.Console;
 using DataModel.Data.DataFiles.Datasets;
 using DataModel.Data.DataFiles.Variables;
 using DataModel.Data.DataManagement;

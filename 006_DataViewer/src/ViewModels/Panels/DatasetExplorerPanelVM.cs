@@ -1,9 +1,7 @@
 using Data_Viewer.Commands;
 using Data_Viewer.ViewModels.Core;
 using Data_Viewer.ViewModels.Trees;
-using DataModel.Data.DataFiles.Actions;
 using DataModel.Data.DataFiles.Datasets;
-using DataModel.Data.DataFiles.Renderers;
 using DataModel.Data.DataFiles.Variables;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Windows;

@@ -6,8 +6,6 @@ using Data_Viewer.ViewModels.Trees;
 using Data_Viewer.ViewModels.Windows;
 using Data_Viewer.Views.Windows;
 using DataModel.Data.DataFiles.Datasets;
-using DataModel.Data.DataFiles.Renderers;
-using DataModel.Data.DataFiles.Variables.Numeric;
 using DataModel.Data.DataManagement;
 using DataModel.Data.DataManagement.Actions;
 using DataModel.Extensions;

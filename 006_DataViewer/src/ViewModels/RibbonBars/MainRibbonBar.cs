@@ -8,7 +8,6 @@ using Data_Viewer.ViewModels.Tabs;
 using Data_Viewer.ViewModels.Trees;
 using Data_Viewer.ViewModels.Windows;
 using Data_Viewer.Views.Windows;
-using DataModel.Data.DataAttributes;
 using DataModel.Data.DataFiles;
 using DataModel.Data.DataFiles.Datasets;
 using DataModel.Data.DataFiles.Variables;
@@ -216,10 +215,7 @@ namespace Data_Viewer.ViewModels.RibbonBars
                     // Replacing entries in the recent list is not handled, and doing so throws.
                     throw new NotSupportedException();
                 case NotifyCollectionChangedAction.Reset:
-                    for (int index = 1; index < OpenFoldersSource.Count; ++index)
-                    {
-                        OpenFoldersSource.RemoveAt(0);
-                    }
+                    OpenFoldersSource.Clear();
                     foreach (DirectoryInfo dirInfo in RecentlyOpenedFolders)
                     {
                         OpenFoldersSource.Add(new RibbonMenuItemVM
@@ -280,10 +276,7 @@ namespace Data_Viewer.ViewModels.RibbonBars
                     // Replacing entries in the recent list is not handled, and doing so throws.
                     throw new NotSupportedException();
                 case NotifyCollectionChangedAction.Reset:
-                    for (int index = 1; index < OpenFilesSource.Count; ++index)
-                    {
-                        OpenFilesSource.RemoveAt(0);
-                    }
+                    OpenFilesSource.Clear();
                     foreach (DataFile dataFile in RecentlyOpenedDataFiles)
                     {
                         OpenFilesSource.Add(new RibbonMenuItemVM

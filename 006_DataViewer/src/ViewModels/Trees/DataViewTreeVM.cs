@@ -279,11 +279,12 @@ namespace Data_Viewer.ViewModels.Trees
                 var dataset = CoreVM.Instance.DataManager.Project.AllDatasets().Where(d => d.Name == ((SortAction)dataAction).Dataset.Name).FirstOrDefault();
                 if (dataset != null)
                 {
-                    var variable = dataset.Variables.Where(v => ((SortAction)dataAction).Variable.Name == v.Name).FirstOrDefault();
-                    if (variable != null)
+                    var variable = dataset.Variables.Where(v => ((SortAction)dataAction).Variable?.Name == v.Name).FirstOrDefault();
+                    // A stored "Clear all sorting" has no variable and replays as one.
+                    if (variable != null || ((SortAction)dataAction).Variable == null)
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            var Action = new SortAction(dataset, variable, ((SortAction)dataAction).Clear, ((SortAction)dataAction).Ascending);
+                            var Action = variable == null ? new SortAction(dataset) : new SortAction(dataset, variable, ((SortAction)dataAction).Clear, ((SortAction)dataAction).Ascending);
                             CoreVM.Instance.DataManager.Execute(Action);
                             dataset.Actions.Add(Action);
                         }));

@@ -2,7 +2,6 @@ using CommonWPF.Commands;
 using CommonWPF.Extensions;
 using DataModel.Data.DataFiles;
 using DataModel.Data.DataFiles.Datasets;
-using DataModel.Data.DataFiles.ProjectItems;
 using DataModel.Data.DataFiles.Variables;
 using DataModel.Data.DataManagement.Actions;
 using DataModel.Extensions;

@@ -31,10 +31,7 @@ using Data_Viewer.ViewModels.Messages;
 using Common.Workers;
 using CommonWPF.Extensions;
 using System.Windows.Threading;
-using CommonWPF.WPF_Classes;
 using Data_Viewer.Models.Event;
-using DataModel.Data.PublishedChanges;
-using DataModel.Data.DataProcessing.Notifiers;
 using Data_Viewer.NotificationsService;
 
 namespace Data_Viewer.ViewModels.Windows

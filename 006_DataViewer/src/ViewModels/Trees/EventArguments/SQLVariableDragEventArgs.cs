@@ -1,7 +1,6 @@
 using Common.SQL;
 using CommonWPF.Extensions;
 using DataModel.Data.DataFiles.Datasets;
-using DataModel.Data.DataFiles.ProjectItems;
 using DataModel.Data.DataFiles.Variables;
 using DataModel.Data.DataManagement.Actions;
 using DataModel.Extensions;

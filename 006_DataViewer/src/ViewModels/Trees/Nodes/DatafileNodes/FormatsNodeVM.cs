@@ -8,7 +8,6 @@ using Data_Viewer.ViewModels.Core;
 using Data_Viewer.ViewModels.Windows;
 using Data_Viewer.ViewModels.Tabs;
 using DataModel.Data.DataManagement.Actions;
-using DataModel.Data.SQL;
 using CommonWPF;
 using System;
 

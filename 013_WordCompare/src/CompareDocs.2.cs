@@ -237,15 +237,15 @@ namespace WordCompare
                             // gives the same row order for identical data in both sheets.
                             for (int j = activeSheet1.UsedRange.Columns.Count; j >= 1; j--)
                             {
-                                // The sort range starts at row 3 so the two header rows stay in
+                                // The sort range starts at row 4 so the three header rows stay in
                                 // place. It is rebuilt on each pass from the used range.
-                                MSExcel.Range range1 = activeSheet1.Range[activeSheet1.UsedRange.Cells[3, 1], activeSheet1.UsedRange.SpecialCells(MSExcel.XlCellType.xlCellTypeLastCell)];
+                                MSExcel.Range range1 = activeSheet1.Range[activeSheet1.UsedRange.Cells[4, 1], activeSheet1.UsedRange.SpecialCells(MSExcel.XlCellType.xlCellTypeLastCell)];
                                 range1.Sort(range1.Columns[j], MSExcel.XlSortOrder.xlAscending);
                             }
 
                             for (int j = activeSheet2.UsedRange.Columns.Count; j >= 1; j--)
                             {
-                                MSExcel.Range range2 = activeSheet2.Range[activeSheet2.UsedRange.Cells[3, 1], activeSheet2.UsedRange.SpecialCells(MSExcel.XlCellType.xlCellTypeLastCell)];
+                                MSExcel.Range range2 = activeSheet2.Range[activeSheet2.UsedRange.Cells[4, 1], activeSheet2.UsedRange.SpecialCells(MSExcel.XlCellType.xlCellTypeLastCell)];
                                 range2.Sort(range2.Columns[j], MSExcel.XlSortOrder.xlAscending);
                             }
                         }

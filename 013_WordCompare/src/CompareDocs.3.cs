@@ -1,4 +1,3 @@
-using Microsoft.Office.Interop.MSForms;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -112,13 +111,13 @@ namespace WordCompare
                                             // text. A line counts as a program line when its
                                             // lowercased text contains ".sas". Such a line is then
                                             // skipped if it also holds a stamp shaped like
-                                            // "15JAN2020": a first digit of 0 or 1, one more
+                                            // "15JAN2020": a first digit of 0 to 3, one more
                                             // digit, an upper-case three-letter month, then four
                                             // digits. Skipped revisions are not counted in the
                                             // total or in the per-page table.
                                             if (selectedText.ToLower().Contains(".sas"))
                                             {
-                                                if (Regex.Matches(selectedText, @"[01][0-9](JAN|FEB|MAR|APR|MAY|JUN|JUL|AUG|SEP|OCT|NOV|DEC)\d{4}").Count > 0)
+                                                if (Regex.Matches(selectedText, @"[0-3][0-9](JAN|FEB|MAR|APR|MAY|JUN|JUL|AUG|SEP|OCT|NOV|DEC)\d{4}").Count > 0)
                                                 {
                                                     continue;
                                                 }

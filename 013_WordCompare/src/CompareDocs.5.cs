@@ -8,20 +8,16 @@ namespace WordCompare
     /// <summary>
     /// Provides methods to support comparison between two Microsoft Word documents.
     /// </summary>
-    public static class CompareDocs
+    public static partial class CompareDocs
     {
         
         /// <summary>
         /// Difference report for two documents; sizes and page counts stay null until set, and the
         /// derived values return null while either side is missing.
         /// </summary>
-        public class DiffReport
+        public partial class DiffReport
         {
             public bool IgnoreDiffInProgramLine { get; set; } = true;
-            public long? FilePath1Size { get; set; } = null;
-            public long? FilePath2Size { get; set; } = null;
-            public int? File1NumPages { get; set; } = null;
-            public int? File2NumPages { get; set; } = null;
             public double MeanNumberOfDiffPerPageWithDiff
             {
                 get

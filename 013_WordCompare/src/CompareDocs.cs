@@ -1,12 +1,10 @@
 using ProgressForm;
-using Desktop;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using Word = Microsoft.Office.Interop.Word;
 using Excel = Microsoft.Office.Interop.Excel;
-using Tools;
 using Microsoft.Office.Interop.Word;
 using System.Reflection;
 using System.Windows.Forms;
@@ -467,7 +465,7 @@ namespace WordCompare
 
         public static void ShowCompareForm(string helpfilepath="")
         {
-            FrmCompareFolders frmCompFolders = new FrmCompareFolders(helpfilepath);
+            FrmCompareFolders frmCompFolders = new FrmCompareFolders("", helpfilepath);
             frmCompFolders.Show();
         }
 

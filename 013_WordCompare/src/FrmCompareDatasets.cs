@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using CompareDocs;
+using static WordCompare.CompareDocs;
 using Components;
 
 namespace WordCompare

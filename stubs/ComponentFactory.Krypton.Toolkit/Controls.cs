@@ -47,6 +47,13 @@ namespace ComponentFactory.Krypton.Toolkit
             get { return owner.Text; }
             set { owner.Text = value; }
         }
+
+        /// <summary>The image of a button.</summary>
+        public Image Image
+        {
+            get { return ((ButtonBase)owner).Image; }
+            set { ((ButtonBase)owner).Image = value; }
+        }
     }
 
     public class KryptonForm : Form

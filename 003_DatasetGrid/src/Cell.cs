@@ -1,7 +1,7 @@
+using CommonWPF.Extensions;
 using CommonWPF.Views.TextBoxes;
 using DataModel.Data.DataFiles.Variables;
 using DatasetGrid.Commands;
-using DatasetGrid.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Controls.Primitives;
 using Utilities.Collections;
-using DatasetGrid.Wrappers;
 
 namespace DatasetGrid
 {
@@ -33,7 +32,7 @@ namespace DatasetGrid
 		typeof(Cell), new PropertyMetadata(null));
 
 		public static readonly DependencyProperty IsCommentsVisibleProperty = DependencyProperty.Register("IsCommentsVisible", typeof(bool), typeof(Cell), new PropertyMetadata(false));
-		public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(Cell), new PropertyMetadata(null));
+		public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(Color), typeof(Cell), new PropertyMetadata(Colors.Transparent));
 
 		public const double HEIGHT = 24;
 		public const double UNIFORM_PADDING = 0;

@@ -1,5 +1,4 @@
 using DataModel.Data.DataFiles.Variables;
-using DataModel.References;
 using System;
 using System.Windows;
 using System.Windows.Controls;

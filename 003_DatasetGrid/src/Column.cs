@@ -1,3 +1,4 @@
+using CommonWPF.Extensions;
 using DataModel.Data.DataFiles.Variables;
 using System;
 using System.Collections.Generic;
@@ -80,7 +81,7 @@ namespace DatasetGrid
         }
         public static readonly DependencyProperty DataIsFocusedProperty =
             DependencyProperty.Register("DataIsFocused", typeof(bool), typeof(Column),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
 
         private ScrollViewer _sv;
         public ScrollViewer ScrollViewer

@@ -103,6 +103,9 @@ namespace DatasetGrid
                         Grid.LogIfEnabled("Possible deadlock occurred: " + tasks.Length + " tasks cannot be canceled, procceeding anyway");
                 }
                 catch (AggregateException) { } //All ok
+                // A task canceled before it started never removes its entry, and the indexer
+                // would wait on it (and throw) for a variable refreshed again below.
+                _asyncRefreshing.Clear();
 
                 lock (VariableViews)
                 {

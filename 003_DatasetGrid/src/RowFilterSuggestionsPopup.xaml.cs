@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
+using CommonWPF.Extensions;
 using CommonWPF.Views;
 
 using DataModel.Data.DataFiles.Variables;

@@ -1,3 +1,4 @@
+using CommonWPF.Extensions;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -99,6 +100,7 @@ namespace DatasetGrid
             FilterRowSpace.Height = 24;
             FilterRowSpace.Padding = new Thickness(0);
             SelectAllButton.Height = 46.0;
+            SelectAllButton.Pressed += SelectAllButtonPressed;
 
             // The list must exist before any StatusChanged event can refill it.
             VisibleRowHeaders = new List<RowHeaderButton>();
@@ -132,6 +134,8 @@ namespace DatasetGrid
             for (int i = 0; i < ItemsPanel.Children.Count; i++)
             {
                 var child = ItemsPanel.Children[i].FindChild<RowHeaderButton>();
+                child.Pressed -= RowHeaderButtonPressed;
+                child.Pressed += RowHeaderButtonPressed;
                 child._default.Text = (child.GetIndex(Owner.RowHeadersColumn) + 1).ToString();
 
                 // With row IDs turned off, the label keeps its number, so RowNumber still reads

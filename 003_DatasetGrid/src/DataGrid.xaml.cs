@@ -383,6 +383,7 @@ namespace DatasetGrid
 
         private void DataGrid_Loaded(object sender, RoutedEventArgs e)
         {
+            SettingsReloaded -= RowHeadersColumn.UpdateVisibleRowHeaders;
             SettingsReloaded += RowHeadersColumn.UpdateVisibleRowHeaders;
             Attach();
             // Changes made while the grid was not loaded were not followed.
@@ -513,6 +514,7 @@ namespace DatasetGrid
 
             column.FilterBox.Visibility = IsFilterRowVisible ? Visibility.Visible : Visibility.Collapsed;
             column.IsSelected = SelectedColumns.Contains(column.Variable);
+            column.Header.SortInfo = Dataset.SortDescriptions[column.Variable];
             column.FitContents();
             column.CellsContainer.FindChild<ScrollViewer>()?.ScrollToVerticalOffset(Math.Floor(VerticalScrollBar.Value / Cell.HEIGHT));
         }

@@ -17,7 +17,7 @@ namespace CommonWPF.Views.Windows
     /// </summary>
     public class ChromeWindow : Window
     {
-        public static readonly DependencyProperty ChromeBorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(SolidColorBrush), typeof(ChromeWindow), new PropertyMetadata(new SolidColorBrush(SystemColors.HighlightColor)));
+        public static readonly DependencyProperty ChromeBorderBrushProperty = DependencyProperty.Register("ChromeBorderBrush", typeof(SolidColorBrush), typeof(ChromeWindow), new PropertyMetadata(new SolidColorBrush(SystemColors.HighlightColor)));
         public static readonly DependencyProperty ChromeBorderThicknessProperty = DependencyProperty.Register("ChromeBorderThickness", typeof(int), typeof(ChromeWindow), new PropertyMetadata(1));
         /// <summary>
         /// The default of 0 means no glow unless a radius is set.
@@ -93,6 +93,12 @@ namespace CommonWPF.Views.Windows
             this.Chrome.CornerRadius = new CornerRadius(0);
             
             WindowChrome.SetWindowChrome(this, this.Chrome);
+
+            // The caption buttons of the default style send these commands.
+            this.CommandBindings.Add(new CommandBinding(SystemCommands.MinimizeWindowCommand, (s, e) => SystemCommands.MinimizeWindow(this)));
+            this.CommandBindings.Add(new CommandBinding(SystemCommands.MaximizeWindowCommand, (s, e) => SystemCommands.MaximizeWindow(this)));
+            this.CommandBindings.Add(new CommandBinding(SystemCommands.RestoreWindowCommand, (s, e) => SystemCommands.RestoreWindow(this)));
+            this.CommandBindings.Add(new CommandBinding(SystemCommands.CloseWindowCommand, (s, e) => SystemCommands.CloseWindow(this)));
 
             // This binding is attached only after the window has loaded.
             this.ExecuteOnLoad(() => 

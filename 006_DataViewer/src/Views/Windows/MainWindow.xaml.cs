@@ -258,6 +258,23 @@ namespace Data_Viewer.Views.Windows
             }
         }
 
+        /// <summary>
+        /// Files dragged over the dataset tabs are offered to the tab control's DropCommand.
+        /// </summary>
+        private void Tabs_DragOver(object sender, DragEventArgs e)
+        {
+            ICommand drop = (((FrameworkElement)sender).DataContext as ViewModels.Tabs.TabControlVM<ViewModels.Tabs.TabItemVM>)?.DropCommand;
+            if (drop == null || !drop.CanExecute(e))
+                e.Effects = DragDropEffects.None;
+        }
+
+        private void Tabs_Drop(object sender, DragEventArgs e)
+        {
+            ICommand drop = (((FrameworkElement)sender).DataContext as ViewModels.Tabs.TabControlVM<ViewModels.Tabs.TabItemVM>)?.DropCommand;
+            if (drop != null && drop.CanExecute(e))
+                drop.Execute(e);
+        }
+
         private void MainWindow_Closed(object sender, EventArgs e)
         {
             // The overlay registered for this window is torn down with it.

@@ -40,14 +40,14 @@ namespace Data_Viewer.Views.Windows.Options
         }
 
         /// <summary>
-        /// Selects the clicked item alone and shows its page (the item's Tag).
+        /// Selects the clicked item alone and shows its page (named by the item's Tag).
         /// </summary>
         private void OptionsItem_Selected(object sender, EventArgs e)
         {
-            foreach (OptionsItem item in new[] { GeneralItem, DisplayItem, WindowsItem })
+            foreach (OptionsItem item in Groups.Children.OfType<OptionsGroup>().SelectMany(g => ((Panel)g.Content).Children.OfType<OptionsItem>()))
             {
                 item.IsSelected = item == sender;
-                ((UIElement)item.Tag).Visibility = item == sender ? Visibility.Visible : Visibility.Collapsed;
+                ((UIElement)FindName((string)item.Tag)).Visibility = item == sender ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 

@@ -64,9 +64,10 @@ namespace Data_Viewer.Extensions
                     }
                 }
 
-                // Looks in nested containers of Variables, then HiddenVariables.
+                // Looks in nested containers of Variables, then HiddenVariables. Inner variables of
+                // a group removed before them have no container and leave with their group.
                 var container = Dataset.Variables.FindContainer(variable) ?? Dataset.HiddenVariables.FindContainer(variable);
-                container.Remove(variable);
+                container?.Remove(variable);
             }
             // Set even when every deletion was declined.
             Dataset.Changes |= DataModel.Data.DataChanges.Replace | DataModel.Data.DataChanges.VariableMove | DataModel.Data.DataChanges.VariableDelete;

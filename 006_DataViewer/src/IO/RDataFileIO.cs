@@ -3,7 +3,6 @@ using DataModel.Data.DataFiles.Datasets;
 using DataModel.Data.DataFiles.IO;
 using DataModel.Data.DataFiles.Variables;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using MimeTroProjects.Classes;
 using RDotNet;
 using SAS;
 using System;
@@ -21,7 +20,6 @@ using Utilities;
 using Utilities.Collections;
 using Application = System.Windows.Application;
 using DataView = System.Data.DataView;
-using SAS.Shared.AddIns;
 
 namespace Data_Viewer.IO {
     public class RDataFileIO : DataFileIO {
@@ -96,6 +94,7 @@ namespace Data_Viewer.IO {
                 //Read all dataframes
                 int frameCount = 0;
                 List<String> selectedObjects = new List<string>();
+                Dictionary<string, bool> hasHeaderRows = new Dictionary<string, bool>();
                 foreach (string obj in fileObjects) {
                     if (engine.GetSymbol(obj).IsDataFrame() || engine.GetSymbol(obj).IsMatrix()) {
                         frameCount++;
@@ -106,6 +105,7 @@ namespace Data_Viewer.IO {
                             dts.Add(RObjectToDataTable(engine, obj, ref HasHeaderRow, LoadPartial, 0, 10000, out dframe, out matrx));
                         else
                             dts.Add(RObjectToDataTable(engine, obj, ref HasHeaderRow, LoadPartial, null, null, out dframe, out matrx));
+                        hasHeaderRows[obj] = HasHeaderRow;
 
                         retVal = new Tuple<DataFrame, CharacterMatrix>(retVal != null && retVal.Item1 != null ? retVal.Item1 : dframe, retVal != null && retVal.Item2 != null ? retVal.Item2 : matrx);
                     }
@@ -134,11 +134,12 @@ namespace Data_Viewer.IO {
 
                 foreach (string obj in selectedObjects) {
 
-                    bool HasHeaderRow = true;
                     DataTable dt = dts.Where(t => t.TableName == obj).FirstOrDefault();
 
                     if (dt == null)
                         continue;
+                    dt = IOMethods.SetColumnTypes(dt);
+                    bool HasHeaderRow = hasHeaderRows[obj];
 
                     SASVariable[] variables = new SASVariable[dt.Columns.Count];
                     for (int i = 0; i < variables.Length; i++) {
@@ -150,7 +151,7 @@ namespace Data_Viewer.IO {
                         else
                             variables[i] = new SASVariable(IOMethods.GetColumnName(i) ?? "");
 
-                        variables[i].Type = dt.Columns[i].DataType == typeof(Int32) ? VariableType.Numeric : VariableType.Character;
+                        variables[i].Type = dt.Columns[i].DataType == typeof(Int32) || dt.Columns[i].DataType == typeof(Double) ? VariableType.Numeric : VariableType.Character;
                     }
 
                     for (int row = 0; row < dt.Rows.Count; row++) {
@@ -176,7 +177,7 @@ namespace Data_Viewer.IO {
 
         public override DataFile ReadDataFile(Stream Stream, bool LoadPartial) {
             Tuple<DataFrame, CharacterMatrix> Data = null;
-            return ReadDataFile(Stream, out Data, false);
+            return ReadDataFile(Stream, out Data, LoadPartial);
         }
 
         public static DataTable RObjectToDataTable(REngine engine, string obj, ref bool HasHeaderRow, bool LoadPartial, int? FromIndex, int? LoadCount, out DataFrame DataFrame, out CharacterMatrix Matrix) {
@@ -448,7 +449,7 @@ namespace Data_Viewer.IO {
             
                 DataFrame df = DataFrame;
                 var variables = ds.Variables.ToArray();
-                for (int row = FromIndex; row < FromIndex + LoadCount; row++) {
+                for (int row = FromIndex - 1; row < FromIndex - 1 + LoadCount; row++) {
                     if (row >= df.RowCount) break;
                     for (int column = 0; column < ds.Variables.Count; column++) {
                         VariableContent variableContent = new VariableContent(df[column][row], row);
@@ -463,7 +464,7 @@ namespace Data_Viewer.IO {
                 CharacterMatrix ma = engine.GetSymbol(obj).AsCharacterMatrix();
 
                 var variables = ds.Variables.ToArray();
-                for (int row = FromIndex; row < FromIndex + LoadCount; row++) {
+                for (int row = FromIndex - 1; row < FromIndex - 1 + LoadCount; row++) {
                     if (row >= ma.RowCount) break;
                     for (int column = 0; column < ds.Variables.Count; column++) {
                         VariableContent variableContent = new VariableContent(ma[row, column], row);

@@ -371,7 +371,7 @@ namespace Data_Viewer.IO
 
             try
             {
-                da.Fill(ds, FromIndex, LoadCount, DataSetName);
+                da.Fill(ds, FromIndex - 1, LoadCount, DataSetName);
             }
             catch (Exception e)
             {

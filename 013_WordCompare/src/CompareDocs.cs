@@ -131,6 +131,7 @@ namespace WordCompare
                             if (CompareDocs.SASDatasetToWordDoc(filecomparison.FilePath1, filecomparison.FileDocPath1, out string message) == false)
                             {
                                 CsConf.ShowMsg("An error occurred while converting dataset '" + filecomparison.FilePath1 + "' to Word:\n" + message);
+                                frmprogress.CloseAndExist();
                                 return false;
                             }
 
@@ -153,6 +154,7 @@ namespace WordCompare
                             if (CompareDocs.SASDatasetToWordDoc(filecomparison.FilePath2, filecomparison.FileDocPath2, out string message) == false)
                             {
                                 CsConf.ShowMsg("An error occurred while converting dataset '" + filecomparison.FilePath2 + "' to Word:\n" + message);
+                                frmprogress.CloseAndExist();
                                 return false;
                             }
 

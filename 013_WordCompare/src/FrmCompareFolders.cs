@@ -131,9 +131,6 @@ namespace WordCompare
             }
             Functions f = new Functions();
             btnRemoveFiles.Visible = f.colorRows(txtInFolder1.Text, txtInFolder2.Text, dgvFiles1, dgvFiles2);
-            // Mono does not repaint a grid when a cell's style changes: show the red names at once.
-            dgvFiles1.Invalidate();
-            dgvFiles2.Invalidate();
         }
         private void dgvFiles_RowsRemoved(object sender, DataGridViewRowsRemovedEventArgs e)
         {

@@ -81,6 +81,9 @@ namespace WordCompare
                         }
                     }
 
+                    // Mono repaints no grid when a cell's style changes: show the colours at once.
+                    dgvFiles1.Invalidate();
+                    dgvFiles2.Invalidate();
                     if (retVal)
                     {
                         return true;

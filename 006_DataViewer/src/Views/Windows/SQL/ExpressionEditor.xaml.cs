@@ -1,8 +1,10 @@
 using CommonWPF.Extensions;
 using SQLEditor;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using TextTokenizer;
 
@@ -25,7 +27,7 @@ namespace Data_Viewer.Views.Windows.SQL
         public static readonly DependencyProperty HighlightTokenActionProperty = DependencyProperty.Register(nameof(HighlightTokenAction), typeof(Action<Token, System.Windows.Media.FormattedText>), typeof(ExpressionEditor), new PropertyMetadata(null));
         public static readonly DependencyProperty BlockOptionImageGetterProperty = DependencyProperty.Register("BlockOptionImageGetter", typeof(Func<BlockOption, object>), typeof(ExpressionEditor), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty RadioPanelProperty = DependencyProperty.Register(nameof(RadioPanel), typeof(CommonWPF.Views.RadioPanel), typeof(ExpressionEditor), new PropertyMetadata(null));
+        public static readonly DependencyProperty RadioPanelProperty = DependencyProperty.Register(nameof(RadioPanel), typeof(CommonWPF.Views.RadioPanel), typeof(ExpressionEditor), new PropertyMetadata(null, RadioPanelChanged));
         public static readonly DependencyProperty EditorPanelProperty = DependencyProperty.Register(nameof(EditorPanel), typeof(EditorPanel), typeof(ExpressionEditor), new PropertyMetadata(null));
 
         #endregion
@@ -76,6 +78,26 @@ namespace Data_Viewer.Views.Windows.SQL
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// The panel's first button shows the visual editor, the second the SQL text.
+        /// </summary>
+        private static void RadioPanelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ExpressionEditor editor = (ExpressionEditor)d;
+            if (e.NewValue is CommonWPF.Views.RadioPanel panel)
+            {
+                foreach (ToggleButton button in panel.Children.OfType<ToggleButton>())
+                    button.Checked += editor.RadioButton_Checked;
+            }
+        }
+
+        private void RadioButton_Checked(object sender, RoutedEventArgs e)
+        {
+            bool visual = RadioPanel.Children.IndexOf((UIElement)sender) == 0;
+            PanelContent.Visibility = visual ? Visibility.Visible : Visibility.Collapsed;
+            SQLSyntaxTB.Visibility = visual ? Visibility.Collapsed : Visibility.Visible;
+        }
 
         /// <summary>
         /// While the SQL box is hidden, row 2 switches to Auto with no minimum, so the empty row

@@ -175,6 +175,10 @@ namespace Data_Viewer.Views.Windows.SQL
                         Error = "Only a single select statement is allowed";
                         return;
                     }
+
+                    // The trial run below evaluates the select's condition.
+                    if (Statement is Select select)
+                        Expression = select.Query.From?.Where?.Expression;
                 }
 
                 if (helper.Parser.Errors.Count > 0) Error = helper.Parser.Errors[0].Message;
@@ -200,7 +204,7 @@ namespace Data_Viewer.Views.Windows.SQL
                                      }
                                 }
                             }
-                        }.Interpret(new Interpreter(helper.DataTables));
+                        }.Interpret(interpreter);
                     }
                     catch (Exception ex)
                     {

@@ -53,7 +53,7 @@ namespace Data_Viewer.Tests
             Dataset sheet = file.Datasets[0];
             Assert.IsType<ExcelDataset>(sheet);
             Assert.Equal(new[] { "A", "B", "C" }, sheet.Variables.Select(v => v.Name));
-            Assert.Equal(new[] { VariableType.Number, VariableType.String, VariableType.Number }, sheet.Variables.Select(v => v.Type));
+            Assert.Equal(new[] { VariableType.Number, VariableType.String, VariableType.Number }, sheet.Variables.Select(v => v.Type).ToArray());
             Assert.Equal(new object[] { 1.5, 2.0 }, sheet.Variables[0].Values.Select(c => c.Content));
             Assert.Equal(new object[] { "a", "b" }, sheet.Variables[1].Values.Select(c => c.Content));
             Assert.Equal(new object[] { 10.0, double.NegativeInfinity }, sheet.Variables[2].Values.Select(c => c.Content));

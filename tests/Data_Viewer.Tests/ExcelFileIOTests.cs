@@ -31,8 +31,8 @@ namespace Data_Viewer.Tests
             }
         }
 
-        // One dataset a sheet, columns A, B, C typed from the widest row; a short row's missing
-        // cell is the missing value.
+        // One dataset a sheet, columns A, B, C typed from the widest row; each cell stays in its
+        // column, and a cell left out, blank or past a short row's end is the missing value.
         [Fact]
         public void WorkbookGivesOneDatasetASheet()
         {
@@ -44,7 +44,10 @@ namespace Data_Viewer.Tests
             row.CreateCell(2).SetCellValue(10);
             row = first.CreateRow(1);
             row.CreateCell(0).SetCellValue(2);
-            row.CreateCell(1).SetCellValue("b");
+            row.CreateCell(2).SetCellValue(20);
+            row = first.CreateRow(2);
+            row.CreateCell(0);
+            row.CreateCell(1).SetCellValue("c");
             workbook.CreateSheet("Second").CreateRow(0).CreateCell(0).SetCellValue("only");
 
             DataFile file = Read(Save(workbook, ".xlsx"), false);
@@ -54,9 +57,9 @@ namespace Data_Viewer.Tests
             Assert.IsType<ExcelDataset>(sheet);
             Assert.Equal(new[] { "A", "B", "C" }, sheet.Variables.Select(v => v.Name));
             Assert.Equal(new[] { VariableType.Number, VariableType.String, VariableType.Number }, sheet.Variables.Select(v => v.Type).ToArray());
-            Assert.Equal(new object[] { 1.5, 2.0 }, sheet.Variables[0].Values.Select(c => c.Content));
-            Assert.Equal(new object[] { "a", "b" }, sheet.Variables[1].Values.Select(c => c.Content));
-            Assert.Equal(new object[] { 10.0, double.NegativeInfinity }, sheet.Variables[2].Values.Select(c => c.Content));
+            Assert.Equal(new object[] { 1.5, 2.0, double.NegativeInfinity }, sheet.Variables[0].Values.Select(c => c.Content));
+            Assert.Equal(new object[] { "a", double.NegativeInfinity, "c" }, sheet.Variables[1].Values.Select(c => c.Content));
+            Assert.Equal(new object[] { 10.0, 20.0, double.NegativeInfinity }, sheet.Variables[2].Values.Select(c => c.Content));
             Assert.Equal("only", file.Datasets[1].Variables[0].Values.Single().Content);
         }
 

@@ -65,6 +65,7 @@ namespace Data_Viewer.IO
 
                 var rows = new List<IRow>();
                 IRow maxRow = null;
+                int columns = 0;
                 // The loop runs PhysicalNumberOfRows times but starts at FirstRowNum, and null
                 // rows are skipped, so gaps in the sheet are closed up.
                 for (var j = 0; j < sheet.PhysicalNumberOfRows; j++)
@@ -72,10 +73,11 @@ namespace Data_Viewer.IO
                     var row = sheet.GetRow(j + sheet.FirstRowNum);
                     if (row == null)
                         continue;
-                    // The row with the most physical cells sets the column count and the type of
-                    // every column; on a tie the earlier row wins.
+                    // The row with the most physical cells sets the type of every column; on a tie
+                    // the earlier row wins. The columns reach to the last cell of any row.
                     if (maxRow == null || row.PhysicalNumberOfCells > maxRow.PhysicalNumberOfCells)
                         maxRow = row;
+                    columns = Math.Max(columns, row.LastCellNum);
 
                     rows.Add(row);
                 }
@@ -83,11 +85,11 @@ namespace Data_Viewer.IO
                 if (rows.Count == 0)
                     continue;
 
-                var varlist = new Variable[maxRow.PhysicalNumberOfCells];
+                var varlist = new Variable[columns];
                 for (var j = 0; j < varlist.Length; j++)
                 {
                     varlist[j] = new Variable(Common.Extensions.GetColumnLetter(j));
-                    switch (maxRow.Cells[j].CellType)
+                    switch (maxRow.GetCell(j)?.CellType)
                     {
                         case CellType.Numeric:
                             varlist[j].Type = VariableType.Number;
@@ -105,13 +107,18 @@ namespace Data_Viewer.IO
                 // number.
                 for (var j = 0; j < rows.Count; j++)
                 {
-                    var pcells = rows[j].PhysicalNumberOfCells;
-
-                    for (var k = 0; k < pcells; k++)
+                    // Cell k of the row is the value of column k. A cell missing from the row (a
+                    // gap, or past the end of a short row) or blank is the missing value, so every
+                    // column holds exactly one value per observation.
+                    for (var k = 0; k < varlist.Length; k++)
                     {
-                        var cell = rows[j].Cells[k];
-                        switch (cell.CellType)
+                        var cell = rows[j].GetCell(k);
+                        switch (cell?.CellType)
                         {
+                            case null:
+                            case CellType.Blank:
+                                varlist[k].Values.Add(new VariableContent(double.NegativeInfinity, j));
+                                break;
                             case CellType.Numeric:
                                 varlist[k].Values.Add(new VariableContent(cell.NumericCellValue, j));
                                 break;
@@ -139,14 +146,6 @@ namespace Data_Viewer.IO
                                 varlist[k].Values.Add(new VariableContent(cell.StringCellValue ?? (object)double.NegativeInfinity, j));
                                 break;
                         }
-                    }
-
-                    // Short rows are padded so every column holds exactly one value per
-                    // observation. For example, with a widest row of 5 cells, a row of 3 cells
-                    // gets 2 padding values.
-                    for (var k = pcells; k < varlist.Length; k++)
-                    {
-                        varlist[k].Values.Add(new VariableContent(double.NegativeInfinity, j));
                     }
                 }
 
@@ -328,7 +327,9 @@ namespace Data_Viewer.IO
                     }
                 }
             }
-            // The workbook is written once, after every sheet has been filled.
+            // The workbook is written once, after every sheet has been filled. A file opened for
+            // writing keeps its old length, so it is emptied first.
+            fs.SetLength(0);
             workbook.Write(Stream);
         }
     }

@@ -100,7 +100,7 @@ namespace Data_Viewer
             {
                 MessageBox.Show
                     (
-                        string.Format("Application error: " + e.Exception.Message + "\n\n" + e.Exception.StackTrace)
+                        string.Format("Application error: {0}\n\n{1}", e.Exception.Message, e.Exception.StackTrace)
                         , "File Error", MessageBoxButton.OK, MessageBoxImage.Hand
                     );
             }

@@ -1,3 +1,6 @@
+using System.Collections;
+using System.Linq;
+using System.Resources;
 using Xunit;
 
 namespace Data_Viewer.Tests
@@ -13,6 +16,22 @@ namespace Data_Viewer.Tests
         public void EmbeddedUnderTheNameTheCodeAsksFor(string name)
         {
             Assert.NotNull(typeof(GenerateFileName).Assembly.GetManifestResourceStream(name));
+        }
+
+        // Pack URIs (/Data_Viewer;component/Resources/...) find a WPF resource by its lower-case
+        // path: the crash dialog's icon, the tree folders' static images (a miss throws at type
+        // initialisation) and the pivot help picture.
+        [Fact]
+        public void PackImagesUnderThePathTheCodeAsksFor()
+        {
+            using (var reader = new ResourceReader(typeof(GenerateFileName).Assembly.GetManifestResourceStream("Data_Viewer.g.resources")))
+            {
+                var names = reader.Cast<DictionaryEntry>().Select(e => (string)e.Key).ToList();
+                Assert.Contains("resources/chartingdropdown/deleteseries.png", names);
+                Assert.Contains("resources/nodeicons/folderopen.png", names);
+                Assert.Contains("resources/nodeicons/hiddenfolderclosed.ico", names);
+                Assert.Contains("resources/general/pivothelp.png", names);
+            }
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Data_Viewer.Account
 
             UserNode.InnerText = Email;
             LoginNode.AppendChild(UserNode);
-            PasswordNode.InnerText = EncryptionHelper.Encrypt(Password, "ENCRYPTION_KEY_PLACEHOLDER");
+            PasswordNode.InnerText = EncryptionHelper.Encrypt(Password, "YOUR_ENCRYPTION_KEY");
             LoginNode.AppendChild(PasswordNode);
 
             string LoginDirPath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\MidaLia";

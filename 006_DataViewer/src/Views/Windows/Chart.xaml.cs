@@ -45,6 +45,8 @@ namespace Data_Viewer.Views.Windows
                 cvm.XAxisVariable = cvm.XAxisDataSource.Cast<Item>().Where(v => v.IsChecked).FirstOrDefault();
                 // Self-assignment runs the setter again with the updated items.
                 cvm.XAxisDataSource = cvm.XAxisDataSource;
+                // The axis box shows the ticked names, as a tick in the combo box does.
+                cvm.XText = string.Join(", ", cvm.XAxisDataSource.Cast<Item>().Where(v => v.IsChecked).Select(v => v.Name));
                 // Ctrl held reports a copy, otherwise a move. Either way the drop is marked
                 // handled.
                 if (e.KeyStates.HasFlag(DragDropKeyStates.ControlKey))
@@ -75,6 +77,7 @@ namespace Data_Viewer.Views.Windows
                 // variables.
                 cvm.YAxisVariables = new List<Item>(cvm.YAxisDataSource.Cast<Item>().Where(v => v.IsChecked));
                 cvm.YAxisDataSource = cvm.YAxisDataSource;
+                cvm.YText = string.Join(", ", cvm.YAxisDataSource.Cast<Item>().Where(v => v.IsChecked).Select(v => v.Name));
                 if (e.KeyStates.HasFlag(DragDropKeyStates.ControlKey))
                 {
                     e.Effects = DragDropEffects.Copy;

@@ -37,11 +37,13 @@ namespace Data_Viewer.Views.TextBoxes {
         }
 
         /// <summary>
-        /// Return ends editing; Node is expected to be set by then.
+        /// Return ends editing; Node is expected to be set by then. The key is handled, so the
+        /// tree's Enter binding does not also open the node.
         /// </summary>
         private void NodeEditingTextBox_KeyDown(object sender, KeyEventArgs e) {
             if (e.Key == Key.Return) {
                 Node.IsEditing = false;
+                e.Handled = true;
             }
         }
 

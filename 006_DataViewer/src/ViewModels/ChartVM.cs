@@ -494,7 +494,7 @@ namespace Data_Viewer.ViewModels
         {
             // A new hidden Excel instance is created on every call. The previous one is closed by
             // the caller before this runs.
-            excel = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+            excel = new Microsoft.Office.Interop.Excel.Application();
             excel.Visible = false;
 
             // Workbook is created to store the symmetrical Dataset as worksheet.

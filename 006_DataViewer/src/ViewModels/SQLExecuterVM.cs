@@ -320,8 +320,8 @@ namespace Data_Viewer.ViewModels
                     }
                     else
                     { 
-                        queryTab.Path = Path.Combine(Path.GetDirectoryName(queryTab.Path), queryTab.Header + ".sql");
                         queryTab.Header = val.Replace(".sql", "");
+                        queryTab.Path = Path.Combine(Path.GetDirectoryName(queryTab.Path), queryTab.Header + ".sql");
                     }
                 }
             });

@@ -679,12 +679,13 @@ namespace Data_Viewer.ViewModels.Core
                                     // rowCount instead.
                                     long start = 10001;
                                     int observations = 0;
-                                    // The loop keeps reading while the observation count is a
-                                    // whole multiple of 10,000, which is taken to mean the last
-                                    // chunk came back full. For 25,300 rows: 10,000 are loaded
-                                    // with the file, the chunk at 10,001 brings the total to
-                                    // 20,000 (keep going), and the chunk at 20,001 brings it to
-                                    // 25,300, so the loop stops.
+                                    // The loop keeps reading while the last chunk came back
+                                    // full, that is while the rows loaded reach the chunk's end
+                                    // (start - 1 once start has moved on). For 25,300 rows: 10,000
+                                    // are loaded with the file, the chunk at 10,001 brings the
+                                    // total to 20,000 (keep going), and the chunk at 20,001 brings
+                                    // it to 25,300, so the loop stops. For exactly 10,000 rows (or
+                                    // none) the first chunk adds nothing and the loop stops too.
                                     do
                                     {
                                         if (reader.Name == "XPT")
@@ -719,7 +720,7 @@ namespace Data_Viewer.ViewModels.Core
                                             }
                                         });
                                         start += 10000;
-                                    } while (observations % 10000 == 0);
+                                    } while (observations == start - 1);
                                 }
                             }
                         }

@@ -161,10 +161,13 @@ namespace Data_Viewer.ViewModels.Panels
             AddDatasetAction action = new AddDatasetAction(ds, CoreVM.Instance.DataManager.Project.Datasets);
             CoreVM.Instance.DataManager.Execute(action);
 
-            // The tab is looked up only after the add action has run; if no tab holds the new
-            // dataset, tab is null.
-            var tab = MainWindowVM.Instance.TabControlVM.TabItems.OfType<Tabs.DatasetTabItemVM>().FirstOrDefault(t => t.DataGridVM.Dataset == ds);
-            MainWindowVM.Instance.SetSelectedTab(tab, "Opening added dataset...");
+            // The add opens the new dataset's tab through a dispatcher post (OpenDatasetTab), so
+            // the tab is looked up and selected in a post queued after that one.
+            Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                var tab = MainWindowVM.Instance.TabControlVM.TabItems.OfType<Tabs.DatasetTabItemVM>().FirstOrDefault(t => t.DataGridVM.Dataset == ds);
+                MainWindowVM.Instance.SetSelectedTab(tab, "Opening added dataset...");
+            }));
 
             ds.IsLoading = false;
             return true;

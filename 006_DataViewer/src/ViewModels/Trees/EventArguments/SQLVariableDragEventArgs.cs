@@ -69,8 +69,8 @@ namespace Data_Viewer.ViewModels.Trees.EventArguments
                 {
                     IsValid = false;
                 }
-
-                IsValid = true;
+                else
+                    IsValid = true;
             }
         }
     }

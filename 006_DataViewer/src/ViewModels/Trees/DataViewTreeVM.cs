@@ -687,8 +687,10 @@ namespace Data_Viewer.ViewModels.Trees
             {
                 if (System.IO.File.Exists(System.IO.Path.Combine(DataViewsPath, Name + ".dataview")))
                 {
-                    // If the name is kept, File.Create below overwrites the existing file.
+                    // If the name is kept, File.Create below overwrites the existing file. An empty
+                    // or cancelled answer saves nothing here either.
                     Name = MessageDialog.ShowPrompt("Save Data View", null, "A data view with the same name already exists. Enter a new name below or keep it as is to overwrite the existing file.", Name);
+                    if (String.IsNullOrEmpty(Name)) return;
                 }
 
                 var result = ToByteArray(Actions);

@@ -47,10 +47,10 @@ namespace Data_Viewer.ViewModels.Trees
                     List<BaseAction> actions = new List<BaseAction>();
                     try
                     {
-                        // The file is found from the node name, not a stored path: DataViewsPath
-                        // plus Name plus ".dataview". A read or parse failure shows a message and
+                        // The file is the view node's own Path, in whichever folder it sits. A
+                        // read or parse failure (a folder node has no file) shows a message and
                         // stops the command.
-                        var bytes = File.ReadAllBytes(System.IO.Path.Combine(Tree.DataViewsPath, Tree.SelectedItems[0].Name + ".dataview"));
+                        var bytes = File.ReadAllBytes(((ViewNodeVM)Tree.SelectedItems[0]).Path);
                         actions = Tree.FromByteArray(bytes);
                     }
                     catch
@@ -205,16 +205,17 @@ namespace Data_Viewer.ViewModels.Trees
                         // If text edited, then rename the data view file
                         Tree.SelectedItems[0].Name = Tree.SelectedItems[0].EditingValue;
 
-                        // See if file exists, then rename it
-                        String FilePath = Path.Combine(Tree.DataViewsPath, oldValue + ".dataview");
-                        // With no file under the old name, only the node name changes. If the move
-                        // fails, for example because the target name exists, the node keeps its
-                        // new name.
+                        // See if file exists, then rename it. A view's file is its node's Path, in
+                        // whichever folder it sits; a folder node has none. With no file, only the
+                        // node name changes. If the move fails, for example because the target
+                        // name exists, the node keeps its new name.
+                        String FilePath = (Tree.SelectedItems[0] as ViewNodeVM)?.Path;
                         if (File.Exists(FilePath))
                         {
                             try
                             {
                                 File.Move(FilePath, Path.Combine(Path.GetDirectoryName(FilePath), Tree.SelectedItems[0].Name + ".dataview"));
+                                ((ViewNodeVM)Tree.SelectedItems[0]).Path = Path.Combine(Path.GetDirectoryName(FilePath), Tree.SelectedItems[0].Name + ".dataview");
                             }
                             catch(Exception Ex)
                             {

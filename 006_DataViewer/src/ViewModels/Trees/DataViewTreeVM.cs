@@ -198,7 +198,7 @@ namespace Data_Viewer.ViewModels.Trees
 
             try
             {
-                Actions = FromByteArray(File.ReadAllBytes(Path.Combine(DataViewsPath, Node.Name + ".dataview")));
+                Actions = FromByteArray(File.ReadAllBytes(Node.Path));
             }
             catch (Exception ex) 
             {

@@ -279,14 +279,14 @@ namespace Data_Viewer.ViewModels
                 
                 datax.Add(new Item
                 {
-                    Name = sasitem.Name,
-                    Label = sasitem.Label,
+                    Name = item.Name,
+                    Label = sasitem?.Label,
                     IsChecked = false
                 });
                 datay.Add(new Item
                 {
-                    Name = sasitem.Name,
-                    Label = sasitem.Label,
+                    Name = item.Name,
+                    Label = sasitem?.Label,
                     IsChecked = false
                 });
             }
@@ -538,7 +538,7 @@ namespace Data_Viewer.ViewModels
                     if (Dataset.Variables[c].Type == VariableType.Boolean)
                         label = "";
                     else
-                        label = string.IsNullOrEmpty(((SASVariable)Dataset.Variables[c]).Label) ? "" : " (" + ((SASVariable)Dataset.Variables[c]).Label + ")";
+                        label = string.IsNullOrEmpty((Dataset.Variables[c] as SASVariable)?.Label) ? "" : " (" + ((SASVariable)Dataset.Variables[c]).Label + ")";
 
                     valuearray[0, c] = Dataset.Variables[c].Name + label;
 

@@ -136,6 +136,8 @@ namespace Data_Viewer.ViewModels {
                 _sending = true;
                 Sending = true;
                 if (!Upload(Files)) {
+                    // Reset so that the user can send again once the files are mended.
+                    Sending = false;
                     return;
                 }
                 HttpClient client = new HttpClient();

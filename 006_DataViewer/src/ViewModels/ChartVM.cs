@@ -279,14 +279,14 @@ namespace Data_Viewer.ViewModels
                 
                 datax.Add(new Item
                 {
-                    Name = sasitem.Name,
-                    Label = sasitem.Label,
+                    Name = item.Name,
+                    Label = sasitem?.Label,
                     IsChecked = false
                 });
                 datay.Add(new Item
                 {
-                    Name = sasitem.Name,
-                    Label = sasitem.Label,
+                    Name = item.Name,
+                    Label = sasitem?.Label,
                     IsChecked = false
                 });
             }
@@ -494,7 +494,7 @@ namespace Data_Viewer.ViewModels
         {
             // A new hidden Excel instance is created on every call. The previous one is closed by
             // the caller before this runs.
-            excel = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+            excel = new Microsoft.Office.Interop.Excel.Application();
             excel.Visible = false;
 
             // Workbook is created to store the symmetrical Dataset as worksheet.
@@ -538,7 +538,7 @@ namespace Data_Viewer.ViewModels
                     if (Dataset.Variables[c].Type == VariableType.Boolean)
                         label = "";
                     else
-                        label = string.IsNullOrEmpty(((SASVariable)Dataset.Variables[c]).Label) ? "" : " (" + ((SASVariable)Dataset.Variables[c]).Label + ")";
+                        label = string.IsNullOrEmpty((Dataset.Variables[c] as SASVariable)?.Label) ? "" : " (" + ((SASVariable)Dataset.Variables[c]).Label + ")";
 
                     valuearray[0, c] = Dataset.Variables[c].Name + label;
 

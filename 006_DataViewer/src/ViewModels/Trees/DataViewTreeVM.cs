@@ -198,7 +198,7 @@ namespace Data_Viewer.ViewModels.Trees
 
             try
             {
-                Actions = FromByteArray(File.ReadAllBytes(Path.Combine(DataViewsPath, Node.Name + ".dataview")));
+                Actions = FromByteArray(File.ReadAllBytes(Node.Path));
             }
             catch (Exception ex) 
             {
@@ -687,8 +687,10 @@ namespace Data_Viewer.ViewModels.Trees
             {
                 if (System.IO.File.Exists(System.IO.Path.Combine(DataViewsPath, Name + ".dataview")))
                 {
-                    // If the name is kept, File.Create below overwrites the existing file.
+                    // If the name is kept, File.Create below overwrites the existing file. An empty
+                    // or cancelled answer saves nothing here either.
                     Name = MessageDialog.ShowPrompt("Save Data View", null, "A data view with the same name already exists. Enter a new name below or keep it as is to overwrite the existing file.", Name);
+                    if (String.IsNullOrEmpty(Name)) return;
                 }
 
                 var result = ToByteArray(Actions);

@@ -98,7 +98,12 @@ namespace OxyPlot.Wpf
                     continue;
                 TrackerHitResult hit = series.GetNearestPoint(point, false);
                 if (hit != null && hit.Position.DistanceTo(point) <= HitTolerance)
+                {
+                    // A scatter series filled through Points gives no Item: the point at the index.
+                    if (hit.Item == null && series is Series.ScatterSeries scatter)
+                        hit.Item = scatter.Points[(int)hit.Index];
                     return hit;
+                }
             }
             return null;
         }

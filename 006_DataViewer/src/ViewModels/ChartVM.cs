@@ -419,11 +419,12 @@ namespace Data_Viewer.ViewModels
             string series = param.ToString();
 
             var elementtobedeleted = YAxisDataSource.Cast<Item>().Where(v => v.Name == series).FirstOrDefault();
-            // Unchecking the item removes it from the Y selection. Reassigning the view then
-            // notifies bound controls.
+            // Unchecking the item removes it from the Y selection. Setting the Y text then
+            // notifies bound controls and rebuilds YAxisVariables, also while the Y list was
+            // never opened.
             elementtobedeleted.IsChecked = false;
 
-            YAxisDataSource = YAxisDataSource;
+            YText = string.Join(", ", YAxisDataSource.Cast<Item>().Where(v => v.IsChecked).Select(v => v.Name));
 
             // If Y series remain, the last one is selected and the chart is redrawn. Otherwise the
             // selection and the image are cleared.

@@ -1,6 +1,6 @@
 // Stand-in for ADODB (msado15): the connection, recordset and field members that 008_SAS calls.
 // No OLE DB provider is registered on this machine, so Open always fails as ADO does when the
-// provider is missing; the callers' own error paths then run.
+// provider is missing, and OpenSchema fails on the closed connection; the callers' own error paths then run.
 using System.Runtime.InteropServices;
 
 namespace ADODB
@@ -24,9 +24,10 @@ namespace ADODB
             throw new COMException("Provider cannot be found. It may not be properly installed.", unchecked((int)0x800A0E7A));
         }
 
+        // Open never succeeds, so the connection is always closed: ADO error 3704, HRESULT 0x800A0E78.
         public Recordset OpenSchema(SchemaEnum Schema, object Restrictions, object SchemaID)
         {
-            return new Recordset();
+            throw new COMException("Operation is not allowed when the object is closed.", unchecked((int)0x800A0E78));
         }
 
         public void Close()
@@ -38,8 +39,7 @@ namespace ADODB
     {
     }
 
-    // The only recordsets here come from OpenSchema, which is never reached after Open fails:
-    // they are empty.
+    // OpenSchema never returns one here: the members exist for the callers, and a recordset is empty.
     public class Recordset
     {
         public bool EOF

@@ -7,10 +7,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     /// </summary>
     public interface IHighlightingDefinition
     {
-        /// <summary>
-        /// The name the definition gives itself.
-        /// </summary>
-        string Name { get; }
     }
 
     /// <summary>

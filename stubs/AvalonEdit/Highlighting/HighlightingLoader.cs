@@ -1,5 +1,5 @@
 // Stands in for AvalonEdit's ICSharpCode.AvalonEdit.Highlighting.Xshd.HighlightingLoader: reads an XSHD
-// file's SyntaxDefinition element and keeps its name.
+// file's SyntaxDefinition element.
 using System.Xml;
 
 namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
@@ -14,17 +14,11 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
             reader.MoveToContent();
             if (reader.LocalName != "SyntaxDefinition")
                 throw new XmlException("An XSHD file starts with a SyntaxDefinition element, not " + reader.LocalName + ".");
-            return new XshdDefinition(reader.GetAttribute("name"));
+            return new XshdDefinition();
         }
 
         private sealed class XshdDefinition : IHighlightingDefinition
         {
-            public XshdDefinition(string name)
-            {
-                Name = name;
-            }
-
-            public string Name { get; }
         }
     }
 }

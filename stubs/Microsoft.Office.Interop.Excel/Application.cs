@@ -16,7 +16,6 @@ namespace Microsoft.Office.Interop.Excel
         internal int BookCount;
         /// <summary>The range of a pending Cut, until an Insert uses it.</summary>
         internal Range CutRange;
-        internal Range Selected;
 
         public Application()
         {

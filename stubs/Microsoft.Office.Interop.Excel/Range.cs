@@ -47,13 +47,11 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic Value2
         {
-            get => GetValue();
             set => SetValue((object)value);
         }
 
         public dynamic NumberFormat
         {
-            get => Sheet.Book.Book.CreateDataFormat().GetFormat(TopLeftStyle().DataFormat);
             set
             {
                 short format = Sheet.Book.Book.CreateDataFormat().GetFormat((string)value);
@@ -65,7 +63,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic WrapText
         {
-            get => TopLeftStyle().WrapText;
             set
             {
                 bool wrap = Convert.ToBoolean(value);
@@ -75,7 +72,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic HorizontalAlignment
         {
-            get => TopLeftStyle().Alignment == NPOI.SS.UserModel.HorizontalAlignment.Center ? (object)XlHAlign.xlHAlignCenter : null;
             set
             {
                 HorizontalAlignment align = Convert.ToInt32(value) == (int)XlHAlign.xlHAlignCenter ? NPOI.SS.UserModel.HorizontalAlignment.Center : NPOI.SS.UserModel.HorizontalAlignment.General;
@@ -205,7 +201,7 @@ namespace Microsoft.Office.Interop.Excel
         /// then logical values, blanks last. The sort is stable; no header row is guessed.</summary>
         public dynamic Sort(object Key1 = null, XlSortOrder Order1 = XlSortOrder.xlAscending)
         {
-            int key = (Key1 as Range ?? Sheet.get_Range(Key1)).Column1;
+            int key = ((Range)Key1).Column1;
             int last = Math.Min(Row2, Sheet.Sheet.LastRowNum + 1);
             List<Dictionary<int, CellCopy>> rows = new List<Dictionary<int, CellCopy>>();
             for (int r = Row1; r <= last; r++)
@@ -235,9 +231,9 @@ namespace Microsoft.Office.Interop.Excel
             return new Range(Sheet, used.Row2, used.Column2, used.Row2, used.Column2);
         }
 
+        /// <summary>The selection only shows in Excel: nothing to do here.</summary>
         public void Select()
         {
-            Sheet.Application.Selected = this;
         }
 
         private Range At(object rowIndex, object columnIndex)
@@ -307,7 +303,7 @@ namespace Microsoft.Office.Interop.Excel
         /// cells; null, missing and "" leave the cell blank.</summary>
         private void WriteCell(int row, int column, object value)
         {
-            if (Application.IsMissing(value) || value is DBNull || value is string empty && empty.Length == 0)
+            if (Application.IsMissing(value) || value is string empty && empty.Length == 0)
             {
                 Sheet.GetCell(row, column, false)?.SetCellType(CellType.Blank);
                 return;
@@ -321,10 +317,6 @@ namespace Microsoft.Office.Interop.Excel
             else if (value is bool logical)
             {
                 cell.SetCellValue(logical);
-            }
-            else if (value is DateTime date)
-            {
-                cell.SetCellValue(date);
             }
             else if (code >= TypeCode.SByte && code <= TypeCode.Decimal)
             {
@@ -388,16 +380,9 @@ namespace Microsoft.Office.Interop.Excel
             return rows;
         }
 
-        internal bool IsBold => Sheet.Book.StyleKey(TopLeftStyle()).Bold;
-
         internal void SetBold(bool bold)
         {
             Restyle(k => (bold, k.Wrap, k.Align, k.Format));
-        }
-
-        private ICellStyle TopLeftStyle()
-        {
-            return Sheet.GetCell(Row1, Column1, false)?.CellStyle ?? Sheet.Book.Book.GetCellStyleAt(0);
         }
 
         /// <summary>Gives each cell the shared style that differs from its own by the change. On a
@@ -533,7 +518,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic Bold
         {
-            get => range.IsBold;
             set => range.SetBold(Convert.ToBoolean(value));
         }
     }

@@ -104,17 +104,10 @@ namespace Microsoft.Office.Interop.Excel
 
         public int Count => Items.Count;
 
-        /// <summary>The sheet at a 1-based position, or of that name.</summary>
+        /// <summary>The sheet at a 1-based position.</summary>
         public dynamic this[object Index]
         {
-            get
-            {
-                if (Index is string name)
-                {
-                    return Items.First(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
-                }
-                return Items[Convert.ToInt32(Index) - 1];
-            }
+            get { return Items[Convert.ToInt32(Index) - 1]; }
         }
 
         /// <summary>A new sheet Sheet&lt;n&gt; after After or before Before; with neither, at the end.</summary>

@@ -1,5 +1,5 @@
 // Stands in for the Worksheet of Microsoft.Office.Interop.Excel (Excel's COM interop): one NPOI
-// sheet. Hyperlinks are real; charts and the background picture are state only.
+// sheet. Hyperlinks are real; charts are state only, and the background picture only shows in Excel.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +16,6 @@ namespace Microsoft.Office.Interop.Excel
         internal readonly ISheet Sheet;
         internal readonly Dictionary<string, PivotTable> Pivots = new Dictionary<string, PivotTable>();
         private readonly ChartObjects chartObjects = new ChartObjects();
-        private string backgroundPicture;
 
         internal Worksheet(Workbook book, ISheet sheet)
         {
@@ -90,14 +89,14 @@ namespace Microsoft.Office.Interop.Excel
             Book.Worksheets.Items.Remove(this);
         }
 
-        public dynamic ChartObjects(object Index = null)
+        public dynamic ChartObjects()
         {
-            return Application.IsMissing(Index) ? (object)chartObjects : chartObjects.Items[Convert.ToInt32(Index) - 1];
+            return chartObjects;
         }
 
+        /// <summary>The picture only shows in Excel: nothing to do here.</summary>
         public void SetBackgroundPicture(string Filename)
         {
-            backgroundPicture = Filename;
         }
 
         public dynamic PivotTables(object Index)
@@ -199,13 +198,9 @@ namespace Microsoft.Office.Interop.Excel
     // Charts only show in Excel: they are kept as state, and Export writes no file.
     public class ChartObjects
     {
-        internal readonly List<ChartObject> Items = new List<ChartObject>();
-
         public ChartObject Add(double Left, double Top, double Width, double Height)
         {
-            ChartObject chart = new ChartObject();
-            Items.Add(chart);
-            return chart;
+            return new ChartObject();
         }
     }
 
@@ -224,9 +219,9 @@ namespace Microsoft.Office.Interop.Excel
 
         public XlChartType ChartType { get; set; }
 
-        public dynamic SeriesCollection(object Index = null)
+        public dynamic SeriesCollection()
         {
-            return Application.IsMissing(Index) ? (object)series : series.Items[Convert.ToInt32(Index) - 1];
+            return series;
         }
 
         /// <summary>No chart is drawn here, so no picture is written: returns false.</summary>
@@ -238,13 +233,9 @@ namespace Microsoft.Office.Interop.Excel
 
     public class SeriesCollection
     {
-        internal readonly List<Series> Items = new List<Series>();
-
         public Series NewSeries()
         {
-            Series series = new Series();
-            Items.Add(series);
-            return series;
+            return new Series();
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using DataModel.Data.DataFiles.Datasets;
-using DataModel.Data.DataFiles.IO;
 using Utilities.Collections;
 
 namespace DataModel.Data.DataFiles
@@ -10,7 +9,7 @@ namespace DataModel.Data.DataFiles
     /// <summary>
     /// A file of one or more datasets.
     /// </summary>
-    public class DataFile : INotifyPropertyChanged, ISerializable
+    public class DataFile : INotifyPropertyChanged
     {
         private string _name;
         private string _location;
@@ -64,20 +63,6 @@ namespace DataModel.Data.DataFiles
             File._name = _name;
             File._location = _location;
             File._datasets = new BulkObservableCollection<Dataset>(_datasets.Select(d => d.Copy()));
-        }
-
-        public virtual void Write(DataBinaryWriter Writer)
-        {
-            Writer.Write(_name);
-            Writer.Write(_location);
-            Writer.Write(_datasets);
-        }
-
-        public virtual void Read(DataBinaryReader Reader)
-        {
-            _name = Reader.ReadString();
-            _location = Reader.ReadString();
-            _datasets = new BulkObservableCollection<Dataset>(Reader.ReadMany<Dataset>());
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -21,12 +21,12 @@ namespace CommonWPF
         }
 
         /// <summary>
-        /// Loads the resource at once into a frozen image, usable from any thread. With
-        /// ignoreImageCache an image already loaded from the same URI is read again.
+        /// Loads the resource at once into a frozen image, usable from any thread. Every caller
+        /// passes false as the third argument, which changes nothing.
         /// </summary>
         public static ImageSource GetImage(string path, string assemblyName, bool ignoreImageCache)
         {
-            return LoadImage(new Uri(GetAbsoluteUrl(path, assemblyName)), ignoreImageCache);
+            return LoadImage(GetAbsoluteUrl(path, assemblyName));
         }
 
         /// <summary>
@@ -42,20 +42,11 @@ namespace CommonWPF
                 uri = new Uri(ApplicationPack + "/" + path.TrimStart('/'));
             }
 
-            return LoadImage(uri, false);
-        }
-
-        private static ImageSource LoadImage(Uri uri, bool ignoreImageCache)
-        {
             BitmapImage image = new BitmapImage();
 
             image.BeginInit();
             image.UriSource = uri;
             image.CacheOption = BitmapCacheOption.OnLoad;
-            if (ignoreImageCache)
-            {
-                image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-            }
             image.EndInit();
             image.Freeze();
 

@@ -45,15 +45,10 @@ namespace CommonWPF.Views.Messages
         }
 
         /// <summary>
-        /// Given buttons win over the options' button set.
+        /// The buttons shown are the given ones; the caller passes those of the options.
         /// </summary>
         public static int Show(string title, string icon, string content, MessageDialogOptions options, params string[] buttons)
         {
-            if (buttons == null || buttons.Length == 0)
-            {
-                buttons = new string[] { "Yes", "No" };
-            }
-
             return Show(title, icon, content, -1, buttons);
         }
 

@@ -1,7 +1,7 @@
 namespace CommonWPF.Views.Messages
 {
     /// <summary>
-    /// Button sets of a MessageDialog, used when no buttons are given.
+    /// Button sets of a MessageDialog; the caller passes the set's buttons as well.
     /// </summary>
     public enum MessageDialogOptions
     {

@@ -21,15 +21,12 @@ namespace CommonWPF.Converters
 
         public object Value { get; set; }
 
+        /// <summary>
+        /// Equals is the only operation there is.
+        /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            switch (Mode)
-            {
-                case ComparisonOperation.Equals:
-                    return object.Equals(value, Value);
-                default:
-                    throw new NotSupportedException(Mode.ToString());
-            }
+            return object.Equals(value, Value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -31,7 +31,7 @@ namespace WordCompare
                 return;
             }
             //If both dataGridViews are not identical, ListsAreIdentical makes user decide if its compare is necessary.
-            if (ListsAreIdentical()) GoCompare();      
+            if (ListsAreIdentical(dgvFiles1, dgvFiles2)) GoCompare();      
         }
         private void btnCancel_Click(object sender, EventArgs e)
         {
@@ -122,11 +122,11 @@ namespace WordCompare
         /// by name, ignoring case, or the user agrees to compare it anyway. A count mismatch
         /// reports the unmatched names and returns false without asking.
         /// </summary>
-        private bool ListsAreIdentical()
+        internal static bool ListsAreIdentical(DataGridView dgvFiles1, DataGridView dgvFiles2)
         {
             if (dgvFiles1.Rows.Count != dgvFiles2.Rows.Count)
             {
-                CheckMissingFiles();
+                CheckMissingFiles(dgvFiles1, dgvFiles2);
                 return false;
             }
 
@@ -150,7 +150,7 @@ namespace WordCompare
             }
             return true;
         }
-        private void CheckMissingFiles()
+        private static void CheckMissingFiles(DataGridView dgvFiles1, DataGridView dgvFiles2)
         {
             List<string> dgvlist1 = new List<string>();
             List<string> dgvlist2 = new List<string>();

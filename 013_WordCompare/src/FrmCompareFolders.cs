@@ -55,7 +55,7 @@ namespace WordCompare
                 CsConf.ShowMsg("Please select files to compare.");
                 return;
             }
-            if (ListsAreIdentical()) GoCompare();
+            if (FrmCompareDatasets.ListsAreIdentical(dgvFiles1, dgvFiles2)) GoCompare();
         }
         private void btnCancel_Click(object sender, EventArgs e)
         {
@@ -145,48 +145,6 @@ namespace WordCompare
         private void chkFewPages_CheckedChanged(object sender, EventArgs e)
         {
             nudUpperPage.Enabled = chkFewPages.Checked;
-        }
-        /// <summary>
-        /// Returns true when both lists, sorted by name, pair up row by row, or the user agrees to
-        /// compare differing names anyway; a count mismatch reports the missing names.
-        /// </summary>
-        private bool ListsAreIdentical()
-        {
-            if (dgvFiles1.Rows.Count != dgvFiles2.Rows.Count)
-            {
-                CheckMissingFiles();
-                return false;
-            }
-            dgvFiles1.Sort(dgvFiles1.Columns[0], ListSortDirection.Ascending);
-            dgvFiles2.Sort(dgvFiles2.Columns[0], ListSortDirection.Ascending);
-
-            for (int i = 0; i < dgvFiles1.Rows.Count; i++)
-            {
-                string f1 = dgvFiles1[0, i].Value.ToString();
-                string f2 = dgvFiles2[0, i].Value.ToString();
-                if (!f1.Equals(f2, StringComparison.CurrentCultureIgnoreCase))
-                {
-                    if (CsConf.ShowMsgYesNo("Files names at row number " + (i + 1) + " are different: '" + f1 + "' and '" + f2 + "'. Compare files anyway?") != DialogResult.Yes)
-                        return false;
-                }
-            }
-            return true;
-        }
-        private void CheckMissingFiles()
-        {
-            List<string> dgvlist1 = new List<string>();
-            List<string> dgvlist2 = new List<string>();
-
-            foreach (DataGridViewRow row in dgvFiles1.Rows) dgvlist1.Add(row.Cells[0].Value.ToString());
-            foreach (DataGridViewRow row in dgvFiles2.Rows) dgvlist2.Add(row.Cells[0].Value.ToString());
-
-            string result1 = string.Join("\n", dgvlist2.Except(dgvlist1));
-            string result2 = string.Join("\n", dgvlist1.Except(dgvlist2));
-
-            string message = "The number of files is not the same in both lists.";
-            if (result1 != "") message += "\n\nFiles missing in Folder 1:\n" + result1;
-            if (result2 != "") message += "\n\nFiles missing in Folder 2:\n" + result2;
-            CsConf.ShowMsg(message);
         }
         private void GoCompare()
         {

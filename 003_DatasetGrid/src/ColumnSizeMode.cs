@@ -8,8 +8,6 @@ namespace DatasetGrid
         /// <summary>The width fits the contents.</summary>
         Dynamic,
         /// <summary>The width fits the contents and is cached per variable.</summary>
-        Both,
-        /// <summary>The width is left as it is.</summary>
-        Fixed
+        Both
     }
 }

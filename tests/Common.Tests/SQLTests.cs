@@ -54,6 +54,17 @@ namespace Common.Tests
             Assert.Equal(new object[] { 60.0, 80.0, 70.0, 36.0 }, doubled.Values.Select(v => v.Content));
         }
 
+        // Column names are taken in any letter case, as the parser takes them.
+        [Fact]
+        public void ALowerCaseColumnNameReadsTheColumn()
+        {
+            Dataset dm = DM();
+
+            SQLVariable age = new SQLVariable("AGE2", new SQLHelper(dm.ToSQLTable()).ParseExpression("age"), dm);
+
+            Assert.Equal(new object[] { 25.0, 40.0, 35.0, 18.0 }, age.Values.Select(v => v.Content));
+        }
+
         [Fact]
         public void ASingleResultIsRepeatedDownAllRows()
         {

@@ -139,6 +139,24 @@ namespace DataModel.Tests
             Assert.Equal(("DM", "A", true, false), (read.Dataset.Name, read.Variable.Name, read.Clear, read.Ascending));
         }
 
+        // A saved data view keeps one step per description, so each step's description says what it does.
+        [Fact]
+        public void StepsOnTwoVariablesStayDistinctInASavedView()
+        {
+            var a = Column("A");
+            var b = Column("B");
+            var dataset = new Dataset("DM", a, b);
+            var manager = Manager(dataset);
+            foreach (var action in new DataAction[] { new VariableRenameAction(a, "A1"), new VariableRenameAction(b, "B1"),
+                new SortAction(dataset, a, false), new SortAction(dataset, b, false), new ExcludeFilterAction(a, true, "1") })
+            {
+                manager.Execute(action);
+                dataset.Actions.Add(action);
+            }
+
+            Assert.Equal(5, dataset.Actions.Select(x => x.Description).Distinct().Count());
+        }
+
         [Fact]
         public void VariableRenameUndoesRedoesAndReplays()
         {

@@ -79,11 +79,12 @@ namespace DataModel.Data.DataFiles
         public List<DataFormat> Formats { get; set; }
 
         /// <summary>
-        /// True when the project or any of its datasets changed since it was last saved.
+        /// True when the project or any of its visible datasets changed since it was last saved
+        /// (saving clears the flags of those only).
         /// </summary>
         public bool HasChanges()
         {
-            return Changes != DataChanges.None || _datasets.Concat(_hiddenDatasets).Any(d => d.Changes != DataChanges.None);
+            return Changes != DataChanges.None || _datasets.Any(d => d.Changes != DataChanges.None);
         }
 
         /// <summary>

@@ -196,7 +196,7 @@ namespace Common.SQL
             // first map the variables, preserving order
             References = new VariableReferencesCollection((from q in Query.OfType<Column>()
                                                            let v = (from variable in _dataset.AllVariables()
-                                                                    where variable.Name.Equals(q.Identifier)
+                                                                    where variable.Name.ToUpper().Equals(q.Identifier.ToUpper())
                                                                     select variable).First()
                                                            select new VariableReference(v)).ToArray());
 

@@ -32,7 +32,7 @@ namespace DataModel.Data.DataManagement.Actions
         public MultiDataAction(object Dummy, params DataAction[] Actions)
         {
             this.Actions = Actions;
-            Description = "Multiple actions";
+            Description = string.Join("; ", Actions.Select(a => a.Description));
         }
 
         #endregion Constructors

@@ -98,6 +98,8 @@ namespace DataModel.Data.DataManagement.Actions
                     }
                 }
                 sorts[Variable] = new SortInfo(Variable, Ascending);
+                // A header click's direction is known only here, so the description ends here.
+                Description = "Sort by " + Variable.Name + (Ascending ? " ascending" : " descending");
             }
 
             Dataset.Changes |= DataChanges.Dataset;

@@ -55,7 +55,6 @@ namespace DataModel.Data.DataManagement.Actions
         {
             this.Dataset = Dataset;
             ClearFiltersOnHide = true;
-            Description = "Move variable";
         }
 
         public VariableMoveAction(Dataset Dataset, ObservableCollection<Variable> Container, int OldIndex, int NewIndex)
@@ -65,6 +64,7 @@ namespace DataModel.Data.DataManagement.Actions
             Destination = Container;
             this.OldIndex = OldIndex;
             this.NewIndex = NewIndex;
+            Description = "Move variable " + Container.ElementAtOrDefault(OldIndex)?.Name + " to position " + (NewIndex + 1);
         }
 
         public VariableMoveAction(Dataset Dataset, Variable Variable, ObservableCollection<Variable> Source, ObservableCollection<Variable> Destination, int NewIndex)
@@ -75,6 +75,8 @@ namespace DataModel.Data.DataManagement.Actions
             this.Destination = Destination;
             OldIndex = -1;
             this.NewIndex = NewIndex;
+            Description = "Move variable " + (Variable == null ? null : Variable.Name) + (Destination == Dataset.HiddenVariables ? " to hidden variables" : " to visible variables")
+                + (NewIndex < 0 ? null : " at position " + (NewIndex + 1));
         }
 
         #endregion Constructors

@@ -29,7 +29,7 @@ namespace DataModel.Data.DataManagement.Actions
         {
             this.Variable = Variable;
             this.Label = Label;
-            Description = "Relabel variable ";
+            Description = "Relabel variable " + (Variable == null ? null : Variable.Name) + " to " + Label;
         }
 
         #endregion Constructors

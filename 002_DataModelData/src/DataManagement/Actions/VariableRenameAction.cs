@@ -29,7 +29,7 @@ namespace DataModel.Data.DataManagement.Actions
         {
             this.Variable = Variable;
             this.Name = Name;
-            Description = "Rename variable ";
+            Description = "Rename variable " + (Variable == null ? null : Variable.Name) + " to " + Name;
         }
 
         #endregion Constructors

@@ -1,7 +1,10 @@
 // Stands in for the Worksheet of Microsoft.Office.Interop.Excel (Excel's COM interop): one NPOI
-// sheet. Hyperlinks are real; charts are state only, and the background picture only shows in Excel.
+// sheet. Hyperlinks are real; charts are state only, exported as blank placeholder pictures, and the
+// background picture only shows in Excel.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Linq;
 using System.Text.RegularExpressions;
 using NPOI.SS.UserModel;
@@ -195,12 +198,13 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    // Charts only show in Excel: they are kept as state, and Export writes no file.
+    // Excel is the renderer and is not rebuilt: charts are kept as state, and Export writes a blank
+    // (white) placeholder picture of the chart's size.
     public class ChartObjects
     {
         public ChartObject Add(double Left, double Top, double Width, double Height)
         {
-            return new ChartObject();
+            return new ChartObject { Chart = { Width = (int)Width, Height = (int)Height } };
         }
     }
 
@@ -216,6 +220,7 @@ namespace Microsoft.Office.Interop.Excel
     public class Chart
     {
         private readonly SeriesCollection series = new SeriesCollection();
+        internal int Width = 480, Height = 288;
 
         public XlChartType ChartType { get; set; }
 
@@ -224,10 +229,18 @@ namespace Microsoft.Office.Interop.Excel
             return series;
         }
 
-        /// <summary>No chart is drawn here, so no picture is written: returns false.</summary>
+        /// <summary>No chart is drawn here: writes a blank (white) PNG of the chart's size and returns true.</summary>
         public bool Export(string Filename, object FilterName = null, object Interactive = null)
         {
-            return false;
+            using (Bitmap picture = new Bitmap(Width, Height))
+            {
+                using (Graphics graphics = Graphics.FromImage(picture))
+                {
+                    graphics.Clear(Color.White);
+                }
+                picture.Save(Filename, ImageFormat.Png);
+            }
+            return true;
         }
     }
 

@@ -121,9 +121,9 @@ namespace WordCompare
                 if (showMsg) CsConf.ShowMsg("Please select an existing folder to list files");
                 return;
             }
-            // Word documents, the .rtf and .sas outputs and the datasets; names starting with "~"
-            // are Word's lock files.
-            var extensions = new List<string> { ".docx", ".rtf", ".sas", ".sas7bdat" };
+            // The three kinds that the compare and its report know: the .rtf and .sas outputs and
+            // the datasets; names starting with "~" are Word's lock files.
+            var extensions = new List<string> { ".rtf", ".sas", ".sas7bdat" };
             foreach (FileInfo fi in di.GetFiles("*.*", SearchOption.TopDirectoryOnly)
                                   .Where(f => extensions.Contains(f.Extension.ToLower())).ToArray())
             {

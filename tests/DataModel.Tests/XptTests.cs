@@ -122,6 +122,16 @@ namespace DataModel.Tests
             io.ReadRemainingDataFile(file, stream, position, out long end, "vs", 10000);
             AssertRows(vs, manyNames, manyVisits);
             Assert.Equal(data.Length, end);
+
+            // Chunks that end inside an 80-byte record: only the dataset's end is padded, and a
+            // call with no rows left reads nothing.
+            file = (SASDataFile)io.ReadDataFile(stream = new MemoryStream(data), out position, true);
+            for (int chunk = 0; chunk < 4; chunk++)
+            {
+                io.ReadRemainingDataFile(file, stream, position, out position, "vs", 1);
+            }
+            AssertRows(file.Datasets[1], manyNames, manyVisits);
+            Assert.Equal(data.Length, position);
         }
     }
 }

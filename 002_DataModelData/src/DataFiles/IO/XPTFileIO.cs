@@ -436,6 +436,7 @@ namespace DataModel.Data.DataFiles.IO
 
             int rowLength = variables.Sum(v => ((SASVariable) v).Length);
             int rows = 0;
+            bool lastChunk = false;
             // Loads ObservationCount minus Observations rows, capped at LoadCount.
             if (sasDataset.ObservationCount - sasDataset.Observations > LoadCount)
             {
@@ -444,6 +445,8 @@ namespace DataModel.Data.DataFiles.IO
             else
             {
                 rows = sasDataset.ObservationCount - sasDataset.Observations;
+                // With no rows left, the fill was skipped by the read that loaded the last row.
+                lastChunk = rows > 0;
             }
 
             object[][] values = new object[variables.Length][];
@@ -501,8 +504,9 @@ namespace DataModel.Data.DataFiles.IO
                 sasDataset.Variables[variable].Values.AddRange(contents);
             }
 
-            int bytes = rows*rowLength;
-            int rest = (int)Math.Ceiling(bytes / 80d) * 80 - bytes;
+            // Only the end of the dataset is padded, to an 80-byte boundary counted from its first row.
+            long bytes = lastChunk ? (long)sasDataset.ObservationCount*rowLength : 0;
+            int rest = (int)(Math.Ceiling(bytes / 80d) * 80 - bytes);
             byte[] restBuffer2 = new byte[rest];
 
             ReadBuffer(restBuffer2, Reader, rest);

@@ -123,6 +123,12 @@ namespace DataModel.Data.DataManagement.Actions
 
             OldIndex = Reader.ReadInt32();
             NewIndex = Reader.ReadInt32();
+
+            // A same-collection move stores real indices; cross-collection moves store -1.
+            if (OldIndex != -1)
+            {
+                Destination = Source;
+            }
         }
 
         #endregion IO

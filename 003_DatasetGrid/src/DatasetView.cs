@@ -359,8 +359,8 @@ namespace DatasetGrid
                 for (int i = 0; i < len; i++)
                 {
                     if (RowFilterKeys.Contains(i)) continue; //Skip those allready excluded
-                    //Create a collection of all values for this particular row
-                    string row = string.Join(" ", Source.Variables.Select(v => v.Values[i].Content.ToString()).ToArray());
+                    //Create a collection of all values for this particular row, each prefixed with its length
+                    string row = string.Concat(Source.Variables.Select(v => { string s = v.Values[i].Content.ToString(); return s.Length + ":" + s; }));
                     if (cont.Contains(row))
                         RowFilterKeys.Add(i);
                     cont.Add(row);

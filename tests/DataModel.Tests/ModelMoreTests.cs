@@ -201,6 +201,14 @@ namespace DataModel.Tests
         }
 
         [Fact]
+        public void DistinctKeepsRowsWhoseValuesOnlyJoinToTheSameText()
+        {
+            var dataset = new Dataset("DM", Column("A", "A", "A B", "A"), Column("B", "B C", "C", "B C"));
+
+            Assert.Equal(new object[] { "A", "A B" }, DataModel.Extensions.Datasets.ToDistinct(dataset).Variables[0].Values.Select(v => v.Content));
+        }
+
+        [Fact]
         public void SummaryCountsOnlyNumbers()
         {
             var summary = new NumericDataSummary(new object[]

@@ -81,9 +81,9 @@ namespace DataModel.Extensions
             bool[] filterOut = new bool[count];
             for (int i = 0; i < count; i++)
             {
-                // Rows are compared by their joined text, so values that contain spaces can make
-                // two different rows produce the same key.
-                string val = string.Join(" ", result.Variables.Select(v => v.Values[i].Content));
+                // Rows are compared by their joined text; each value is prefixed with its length,
+                // so two different rows cannot produce the same key.
+                string val = string.Concat(result.Variables.Select(v => { string s = Convert.ToString(v.Values[i].Content) ?? ""; return s.Length + ":" + s; }));
                 if (allVals.Contains(val))
                 {
                     filterOut[i] = true;

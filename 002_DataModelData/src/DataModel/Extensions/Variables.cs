@@ -79,21 +79,23 @@ namespace DataModel.Extensions
         /// <param name="Variables">Variables to ungroup one level for.</param>
         public static void UngroupLevel(this Collection<Variable> Variables)
         {
-            for (int i = 0; i < Variables.Count; i++)
+            int remaining = Variables.Count;
+            for (int i = 0; i < remaining; i++)
             {
                 GroupVariable gv = Variables[i] as GroupVariable;
                 if (gv != null)
                 {
                     // The group's inner variables are appended at the end, not at the group's
                     // position. Stepping the index back rechecks the slot that the shift just
-                    // filled; only one level is removed, because an inner group is appended after
-                    // it and still gets split.
+                    // filled; only one level is removed, because appended inner variables lie past
+                    // the original entries and are not revisited.
                     Variables.Remove(gv);
                     foreach (var v in gv.InnerVariables)
                     {
                         Variables.Add(v);
                     }
                     --i;
+                    --remaining;
                 }
             }
         }

@@ -129,6 +129,9 @@ namespace DataModel.Tests
             manager.Execute(new FormatAction(dataset, true));
             Assert.Equal("01JAN1960", visit.DataFormat.GetValue(0.0));
             Assert.IsType<SASCustomFormat>(sex.DataFormat);
+            // Times of a day or more keep their whole hours, and a fraction keeps its leading zero.
+            Assert.Equal("25:00:00", new SASDateTimeFormat("TIME", 8, 0).GetValue(90000.0));
+            Assert.Equal("10:00.05", new SASDateTimeFormat("HHMM", 8, 2).GetValue(36003.0));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using Utilities;
@@ -137,15 +138,15 @@ namespace DataModel.Data.Formats.SASFormats.Defaults
                             // two decimals give ".50". The digits are embedded as a quoted
                             // literal, not a format specifier.
                             int MinuteFraction = (int)(TS.Seconds / 60d * 100d);
-                            string Decimals = MinuteFraction.ToString();
+                            string Decimals = MinuteFraction.ToString("00");
                             Decimals = Decimals.Substring(0, Math.Min(Decimals.Length, (int)NumberDecimals));
-                            Format = "hh:mm.'" + Decimals + "'";
+                            Format = "'" + Math.Abs((long)TS.TotalHours).ToString("00") + "':mm.'" + Decimals + "'";
                             break;
                         }
                         // With no decimals the span is rounded to the whole minute before
                         // formatting.
                         TS = TS.Round(TimeSpan.FromMinutes(1));
-                        Format = "hh:mm";
+                        Format = "'" + Math.Abs((long)TS.TotalHours).ToString("00") + "':mm";
                         break;
                     }
                 case "HOUR":
@@ -155,15 +156,13 @@ namespace DataModel.Data.Formats.SASFormats.Defaults
                         {
                             // Minutes become hundredths of an hour, so 45 minutes gives 75.
                             int HourFraction = (int)(TS.Minutes / 60d * 100d);
-                            string Decimals = HourFraction.ToString();
+                            string Decimals = HourFraction.ToString("00");
                             Decimals = Decimals.Substring(0, Math.Min(Decimals.Length, (int)NumberDecimals));
-                            Format = "h.'" + Decimals + "'";
+                            Format = "'" + Math.Abs((long)TS.TotalHours) + "'.'" + Decimals + "'";
                             break;
                         }
                         TS = TS.Round(TimeSpan.FromHours(1));
-                        // The "%" makes a lone "h" a custom specifier, not a standard format
-                        // string.
-                        Format = "%h";
+                        Format = "'" + Math.Abs((long)TS.TotalHours) + "'";
                         break;
                     }
                 case "MMDDYY":
@@ -186,7 +185,7 @@ namespace DataModel.Data.Formats.SASFormats.Defaults
                 case "TIME":
                     {
                         TS = GetTime(TimeInSeconds);
-                        Format = "h:mm:ss";
+                        Format = "'" + Math.Abs((long)TS.TotalHours) + "':mm:ss";
                         if (NumberDecimals > 0)
                         {
                             string Tmp = new String(Enumerable.Repeat('f', (int)Math.Min(7, (int)NumberDecimals)).ToArray());
@@ -254,7 +253,7 @@ namespace DataModel.Data.Formats.SASFormats.Defaults
             // ":" and "." escaped.
             if (CompleteDateTime!=null)
             {
-                StrRes = ((DateTime)CompleteDateTime).ToString(Format);
+                StrRes = ((DateTime)CompleteDateTime).ToString(Format, CultureInfo.InvariantCulture);
             }
             else
             {

@@ -56,8 +56,8 @@ namespace DatasetGrid
             // the end instead of one event per cell.
             DataGrid.SelectedCells.SuppressNotifications = true;
 
-            if (Keyboard.IsKeyDown(Key.LeftShift) ||
-                      Keyboard.IsKeyDown(Key.RightShift))
+            if ((Keyboard.IsKeyDown(Key.LeftShift) ||
+                      Keyboard.IsKeyDown(Key.RightShift)) && DataGrid.SelectedCells.Count > 0)
             {
                 // With Shift held, the anchor comes from the existing selection, so SelectedCells
                 // must not be empty here.

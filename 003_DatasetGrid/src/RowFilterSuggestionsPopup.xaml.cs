@@ -119,6 +119,8 @@ namespace DatasetGrid
             // The text is captured now, so a background pass filters on the text as it was when
             // started.
             string text = RowBox.TextBox.Text;
+            FilterRowBox box = RowBox;
+            HashSet<object> cachedFormatted = _distinctFormattedVals, cachedVals = _distinctVals;
             Task.Factory.StartNew(() =>
             {
                 ObservableCollection<object> suggestions;
@@ -127,15 +129,15 @@ namespace DatasetGrid
                 {
                     // Distinct sets are built once per row box and reused until RowBox is set
                     // again.
-                    if (_distinctFormattedVals == null)
-                        _distinctFormattedVals = new HashSet<object>(values.Distinct());
-                    distinctToUse = _distinctFormattedVals;
+                    if (cachedFormatted == null)
+                        cachedFormatted = new HashSet<object>(values.Distinct());
+                    distinctToUse = cachedFormatted;
                 }
                 else
                 {
-                    if (_distinctVals == null)
-                        _distinctVals = new HashSet<object>(values.Distinct());
-                    distinctToUse = _distinctVals;
+                    if (cachedVals == null)
+                        cachedVals = new HashSet<object>(values.Distinct());
+                    distinctToUse = cachedVals;
                 }
 
                 if (text.Length == 0)
@@ -147,6 +149,13 @@ namespace DatasetGrid
                 // the UI thread.
                 Dispatcher.Invoke(() =>
                 {
+                    // A pass started before the row box was detached or swapped is dropped.
+                    if (RowBox != box)
+                        return;
+                    if (formatted)
+                        _distinctFormattedVals = distinctToUse;
+                    else
+                        _distinctVals = distinctToUse;
                     Suggestions = suggestions;
                     if (suggestions.Count == 0)
                         IsOpen = false;

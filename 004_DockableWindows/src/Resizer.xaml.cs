@@ -105,6 +105,8 @@ namespace DockableWindows
             // Falls back to the application's main window when the control is not hosted in a
             // window; with neither, the Resizer stays inert, since every handler checks _window
             // first.
+            if (_window != null)
+                _window.StateChanged -= MainWindow_StateChanged;
             _window = Window.GetWindow(this);
             if (_window == null)
             {

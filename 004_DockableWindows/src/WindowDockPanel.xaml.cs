@@ -67,7 +67,7 @@ namespace DockableWindows {
             set { SetValue(HorizontalSplitterTemplateProperty, value); }
         }
 
-        public static readonly DependencyProperty IndicatorOverlayTemplateProperty = DependencyProperty.Register("IndicatorOverlayTemplate", typeof(DataTemplate), typeof(WindowDockPanel), new PropertyMetadata());
+        public static readonly DependencyProperty IndicatorOverlayTemplateProperty = DependencyProperty.Register("IndicatorOverlayTemplate", typeof(DataTemplate), typeof(WindowDockPanel), new PropertyMetadata(new PropertyChangedCallback(IndicatorOverlayTemplatePropertyChanged)));
         public DataTemplate IndicatorOverlayTemplate {
             get { return (DataTemplate)GetValue(IndicatorOverlayTemplateProperty); }
             set { SetValue(IndicatorOverlayTemplateProperty, value); }
@@ -131,6 +131,14 @@ namespace DockableWindows {
             foreach (ColumnDefinition Col in Pane.Container.ColumnDefinitions) {
                 Col.MinWidth = (int)e.NewValue;
             }
+        }
+
+        static void IndicatorOverlayTemplatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+            var _this = d as WindowDockPanel;
+            if (_this == null || e.NewValue == null)
+                return;
+            _this._dockIndicatorOverlay = (WindowDockIndicatorOverlay)((DataTemplate)e.NewValue).LoadContent();
+            _this.UpdateIndicatorVisibility();
         }
         public event Action GridUpdated;
 
@@ -204,6 +212,7 @@ namespace DockableWindows {
             }
 
             _this.UpdateGrid();
+            _this.UpdateIndicatorVisibility();
         }
 
         private void manager_WindowDrag(WindowPane Sender)  {
@@ -317,25 +326,25 @@ namespace DockableWindows {
                     if (Orientation != System.Windows.Controls.Orientation.Vertical)
                         TargetIndex = 0;
                     else
-                        TargetIndex = Items.IndexOf(this.PaneUnderCursor.DataContext);
+                        TargetIndex = this.PaneUnderCursor == null ? 0 : Items.IndexOf(this.PaneUnderCursor.DataContext);
                     break;
                 case WindowDockIndicatorOverlay.DockLocation.Left:
                     if (Orientation == System.Windows.Controls.Orientation.Vertical)
                         TargetIndex = 0;
                     else
-                        TargetIndex = Items.IndexOf(this.PaneUnderCursor.DataContext);
+                        TargetIndex = this.PaneUnderCursor == null ? 0 : Items.IndexOf(this.PaneUnderCursor.DataContext);
                     break;
                 case WindowDockIndicatorOverlay.DockLocation.Bottom:
                     if (Orientation != System.Windows.Controls.Orientation.Vertical)
                         TargetIndex = 1;
                     else
-                        TargetIndex = Items.IndexOf(this.PaneUnderCursor.DataContext) + 1;
+                        TargetIndex = this.PaneUnderCursor == null ? Items.Count : Items.IndexOf(this.PaneUnderCursor.DataContext) + 1;
                     break;
                 case WindowDockIndicatorOverlay.DockLocation.Right:
                     if (Orientation == System.Windows.Controls.Orientation.Vertical)
                         TargetIndex = 1;
                     else
-                        TargetIndex = Items.IndexOf(this.PaneUnderCursor.DataContext) + 1;
+                        TargetIndex = this.PaneUnderCursor == null ? Items.Count : Items.IndexOf(this.PaneUnderCursor.DataContext) + 1;
                     break;
                 case WindowDockIndicatorOverlay.DockLocation.Center:
                     TargetIndex = 0;
@@ -452,12 +461,15 @@ namespace DockableWindows {
             // Docking waits until the new panel is loaded, since its Items may only be supplied by
             // binding at that point. If nothing was bound, an empty collection is set so the
             // insert has a target.
-            TempDock.Loaded += (object sender, RoutedEventArgs e) => {
+            RoutedEventHandler OnTempDockLoaded = null;
+            OnTempDockLoaded = (object sender, RoutedEventArgs e) => {
+                TempDock.Loaded -= OnTempDockLoaded;
                 if (TempDock.Items == null)
                     TempDock.SetValue(WindowDockPanel.ItemsProperty, new ObservableCollection<object>());
 
                 TempDock.DockWindowPane(0, Pane);
             };
+            TempDock.Loaded += OnTempDockLoaded;
         }
 
         private void TransformToDockPanel(WindowPane Pane, WindowPane SiblingPane, Orientation Orientation) {

@@ -298,7 +298,7 @@ namespace DockableWindows
 
 			if (_window.WindowState == WindowState.Maximized)
 			{
-				var oldWidth = _window.Width;
+				var oldWidth = _window.ActualWidth;
 				// Keeps the grab point at the same fraction of the width: with anchor X 300 and a
 				// width of 1200 before restoring, the ratio is 0.25; if the width is 800
 				// afterwards and the mouse is at X 1000, Left becomes 800.

@@ -34,6 +34,7 @@ namespace DockableWindows
 		/// </summary>
 		static void OnPanelFocusedChange(DependencyObject sender, DependencyPropertyChangedEventArgs e)
 		{
+			if (e.Property == LastFocusedTimeProperty) return;
 			(sender as WindowTitleBar).IsPanelFocused2 = (sender as WindowTitleBar).IsPanelFocused;
 			(sender as WindowTitleBar).LastFocusedTime = DateTime.Now;
 		}

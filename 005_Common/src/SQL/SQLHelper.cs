@@ -110,8 +110,15 @@ namespace Common.SQL
         /// <returns>The statement which can be interpreted, interpreted statement can also be obtained.</returns>
         public Statement Execute(string Program)
         {
-            // No scan-error check is made here, unlike in ParseExpression.
-            Parser = new ExtendedParser(DataTables, scanner.Scan(Program));
+            // The scanner is reused between calls, so old errors are cleared first, and scan errors
+            // are reported through Parser.Errors.
+            scanner.Errors.Clear();
+            Token[] tokens = scanner.Scan(Program);
+            Parser = new ExtendedParser(DataTables, tokens);
+            foreach (ScannerException exception in scanner.Errors)
+            {
+                Parser.Errors.Add(new ParserError(exception.Message, tokens));
+            }
 
             
             Interpreter interpreter = new Interpreter(DataTables);
@@ -119,7 +126,7 @@ namespace Common.SQL
 
             statement.Validate(Parser);
 
-            // The statement is interpreted only when parsing and validation produced no errors; it
+            // The statement is interpreted only when scanning, parsing and validation produced no errors; it
             // is returned either way.
             if (Parser.Errors.Count == 0)
             {

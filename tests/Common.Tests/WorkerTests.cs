@@ -25,6 +25,17 @@ namespace Common.Tests
         }
 
         [Fact]
+        public void AWorkThatThrowsStillEndsAndGoesIdle()
+        {
+            Worker worker = new Worker();
+
+            Assert.Throws<System.InvalidOperationException>(() => worker.DoWork(new Work("failing", WorkStatus.Busy, new System.Action(() => throw new System.InvalidOperationException()))));
+
+            Assert.Empty(worker.WorkList);
+            Assert.Equal(WorkStatus.Idle, worker.Status);
+        }
+
+        [Fact]
         public async Task OverlappingWorksGoIdleOnlyWhenBothEnd()
         {
             Worker worker = new Worker();

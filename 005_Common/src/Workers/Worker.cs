@@ -38,15 +38,17 @@ namespace Common.Workers {
             // With parallel work, Status shows the most recently started work and does not revert
             // when that work finishes while others still run.
             SetStatus(Work);
-            Result = Work.Action();
+            try {
+                Result = Work.Action();
+            } finally {
+                lock (WorkList) {
+                    WorkList.Remove(Work);
 
-            lock (WorkList) {
-                WorkList.Remove(Work);
-
-                // Checked and cleared under the lock, so no work can be added between the empty
-                // check and going idle; later work sets its status afterward.
-                if (WorkList.Count == 0) {
-                    SetStatus(null);
+                    // Checked and cleared under the lock, so no work can be added between the empty
+                    // check and going idle; later work sets its status afterward.
+                    if (WorkList.Count == 0) {
+                        SetStatus(null);
+                    }
                 }
             }
         }

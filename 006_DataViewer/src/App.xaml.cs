@@ -204,6 +204,7 @@ namespace Data_Viewer
                 EventsFunctions.PostInstallationEvent(client, installationevent);
 
                 Application.Current.Shutdown();
+                return;
             }
 
             if (e.Args.Count() > 0 && e.Args[0] == "enable.context.menu.sas7bdat")
@@ -218,6 +219,7 @@ namespace Data_Viewer
                 }
 
                 Application.Current.Shutdown();
+                return;
             }
 
             if (e.Args.Count() > 0 && e.Args[0] == "enable.context.menu.xpt")
@@ -232,6 +234,7 @@ namespace Data_Viewer
                 }
 
                 Application.Current.Shutdown();
+                return;
             }
 
             if (e.Args.Count() > 0 && e.Args[0] == "enable.context.menu.txtcsv")
@@ -247,6 +250,7 @@ namespace Data_Viewer
                 }
 
                 Application.Current.Shutdown();
+                return;
             }
 
             if (e.Args.Count() > 0 && e.Args[0] == "enable.context.menu.folder")
@@ -261,6 +265,7 @@ namespace Data_Viewer
                 }
 
                 Application.Current.Shutdown();
+                return;
             }
 
             if (e.Args.Count() > 0 && e.Args[0] == "enable.defaults.sas7bdat")
@@ -275,6 +280,7 @@ namespace Data_Viewer
                 }
 
                 Application.Current.Shutdown();
+                return;
             }
 
             if (e.Args.Count() > 0 && e.Args[0] == "enable.defaults.xpt")
@@ -289,6 +295,7 @@ namespace Data_Viewer
                 }
 
                 Application.Current.Shutdown();
+                return;
             }
 
             if (e.Args.Count() > 0 && e.Args[0] == "enable.defaults.dvproj")
@@ -303,6 +310,7 @@ namespace Data_Viewer
                 }
 
                 Application.Current.Shutdown();
+                return;
             }
 
             base.OnStartup(e);

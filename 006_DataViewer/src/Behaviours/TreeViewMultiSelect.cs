@@ -435,6 +435,10 @@ namespace Data_Viewer.Behaviours
                     {
                         SetIsSelected( item, true );
                         SelectedItems.Add( node );
+                        if ( N1 == N2 )
+                        {
+                            return true;
+                        }
                         if ( node == N1 )
                         {
                             End = N2;

@@ -373,9 +373,9 @@ namespace Data_Viewer.DataViewers
 
 
 
-            // The range spans the header row plus the first variable's value count. For 100 values
+            // The range spans the header row plus the longest variable's value count. For 100 values
             // it covers rows 1–101, which leaves out the spacer (102) and the footer (103).
-            int lastRow = Dataset.Variables[0].Values.Count + 1;
+            int lastRow = Dataset.Variables.Select(v => v.Values.Count).DefaultIfEmpty(0).Max() + 1;
             range1 = dataSheet.Range["A1", Common.Extensions.GetColumnLetterFixed(Dataset.Variables.Count) + lastRow];
             // The pivot goes on a new sheet after the data sheet. The sheet and the table share
             // the name "PIVOT".
@@ -457,6 +457,8 @@ namespace Data_Viewer.DataViewers
             try
             {
                 Microsoft.Office.Interop.Excel.Application excelApp = new Microsoft.Office.Interop.Excel.Application();
+                excelApp.Quit();
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(excelApp);
             }
             catch
             {

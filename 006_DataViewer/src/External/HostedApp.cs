@@ -61,6 +61,8 @@ namespace Data_Viewer.External
                 Proxy.DataSubset = SQL;
               }
             }
+            else
+              Proxy.InitialFiles = Filenames;
           }
           else
             Proxy.InitialFiles = Filenames;
@@ -89,8 +91,8 @@ namespace Data_Viewer.External
     {
       if (Domain == null || Proxy == null) return;
 
-      AppDomain.Unload(Domain);
       Proxy.Shutdown();
+      AppDomain.Unload(Domain);
 
       Domain = null;
       Proxy = null;

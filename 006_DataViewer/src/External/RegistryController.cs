@@ -262,7 +262,7 @@ namespace Data_Viewer.External
       using (RegistryKey ExtKey = Registry.ClassesRoot.OpenSubKey(Extension))
       {
         if (ExtKey == null) return null;
-        object progValue = ExtKey.GetValue(Extension, null);
+        object progValue = ExtKey.GetValue(string.Empty, null);
 
         if (progValue == null) return null;
         return progValue.ToString();

@@ -180,6 +180,10 @@ namespace Data_Viewer.IO {
             return ReadDataFile(Stream, out Data, LoadPartial);
         }
 
+        private static string RRef(string name) {
+            return "get(\"" + name.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\")";
+        }
+
         public static DataTable RObjectToDataTable(REngine engine, string obj, ref bool HasHeaderRow, bool LoadPartial, int? FromIndex, int? LoadCount, out DataFrame DataFrame, out CharacterMatrix Matrix) {
             if (engine.GetSymbol(obj).IsDataFrame()) {
                 DataTable dt = new DataTable();
@@ -204,7 +208,7 @@ namespace Data_Viewer.IO {
 
                 for (int i = 0; i < df.ColumnCount; i++) {
                     DataColumn col = dt.Columns.Add(df.Names[i]);
-                    CharacterVector caption = engine.Evaluate($"attr({obj}[[{(i + 1)}]],\"label\")").AsCharacter();
+                    CharacterVector caption = engine.Evaluate($"attr({RRef(obj)}[[{(i + 1)}]],\"label\")").AsCharacter();
                     if (caption != null) {
                         col.Caption = caption.ToArray()[0];
                     }
@@ -240,9 +244,9 @@ namespace Data_Viewer.IO {
                 int from = FromIndex == null ? 0 : (int)FromIndex;
                 int to = LoadCount == null ? ma.RowCount : (int)LoadCount > ma.RowCount ? ma.RowCount : (int)LoadCount;
 
-                CharacterVector RowNames = engine.Evaluate($"rownames({obj.ToString()})").AsCharacter();
+                CharacterVector RowNames = engine.Evaluate($"rownames({RRef(obj)})").AsCharacter();
                 if (RowNames != null) {
-                    CharacterVector colNames = engine.Evaluate($"colnames({obj.ToString()})").AsCharacter();
+                    CharacterVector colNames = engine.Evaluate($"colnames({RRef(obj)})").AsCharacter();
                     if (colNames != null) {
                         var cNames = colNames.ToArray();
                         if (cNames.Contains("Label") || cNames.Contains("label"))
@@ -250,16 +254,18 @@ namespace Data_Viewer.IO {
                         else
                             dt.Columns.Add("Label");
                     }
+                    else
+                        dt.Columns.Add("Label");
                 }
 
-                CharacterVector HeaderNames = engine.Evaluate($"colnames({obj.ToString()})").AsCharacter();
+                CharacterVector HeaderNames = engine.Evaluate($"colnames({RRef(obj)})").AsCharacter();
 
                 if (HeaderNames != null) {
                     var names = HeaderNames.ToArray();
                     HasHeaderRow = true;
                     for (int i = 0; i < names.Count(); i++) {
                         DataColumn col = dt.Columns.Add(names[i]);
-                        CharacterVector caption = engine.Evaluate($"attr({obj}[[{(i + 1)}]],\"label\")").AsCharacter();
+                        CharacterVector caption = engine.Evaluate($"attr({RRef(obj)}[[{(i + 1)}]],\"label\")").AsCharacter();
                         if (caption != null) {
                             col.Caption = HeaderNames.ToArray()[0];
                         }
@@ -338,7 +344,7 @@ namespace Data_Viewer.IO {
                 for (int i = 0; i < df.ColumnCount; i++) {
                     DataColumn col = RawData.Columns.Add(df.Names[i]);
 
-                    CharacterVector caption = engine.Evaluate($"attr({name}[[{(i + 1)}]],\"label\")").AsCharacter();
+                    CharacterVector caption = engine.Evaluate($"attr({RRef(name)}[[{(i + 1)}]],\"label\")").AsCharacter();
                     if (caption != null) {
                         col.Caption = caption.ToArray()[0];
                     }
@@ -366,14 +372,14 @@ namespace Data_Viewer.IO {
                 dt = IOMethods.SetColumnTypes(RawData);
             }
             else if (engine.GetSymbol(name).IsMatrix()) {
-                RawMatrix ma = engine.GetSymbol(name).AsRawMatrix();
+                CharacterMatrix ma = engine.GetSymbol(name).AsCharacterMatrix();
 
                 DataTable RawData = new DataTable();
                 RawData.TableName = name;
 
-                CharacterVector RowNames = engine.Evaluate($"rownames({name.ToString()})").AsCharacter();
+                CharacterVector RowNames = engine.Evaluate($"rownames({RRef(name)})").AsCharacter();
                 if (RowNames != null) {
-                    CharacterVector colNames = engine.Evaluate($"colnames({name.ToString()})").AsCharacter();
+                    CharacterVector colNames = engine.Evaluate($"colnames({RRef(name)})").AsCharacter();
                     if (colNames != null) {
                         var cNames = colNames.ToArray();
                         if (cNames.Contains("Label") || cNames.Contains("label"))
@@ -381,16 +387,18 @@ namespace Data_Viewer.IO {
                         else
                             RawData.Columns.Add("Label");
                     }
+                    else
+                        RawData.Columns.Add("Label");
                 }
 
-                CharacterVector HeaderNames = engine.Evaluate($"colnames({name.ToString()})").AsCharacter();
+                CharacterVector HeaderNames = engine.Evaluate($"colnames({RRef(name)})").AsCharacter();
 
                 bool HasHeaderRow;
                 if (HeaderNames != null) {
                     var names = HeaderNames.ToArray();
                     for (int i = 0; i < names.Count(); i++) {
                         DataColumn col = RawData.Columns.Add(names[i]);
-                        CharacterVector caption = engine.Evaluate($"attr({name}[[{(i + 1)}]],\"label\")").AsCharacter();
+                        CharacterVector caption = engine.Evaluate($"attr({RRef(name)}[[{(i + 1)}]],\"label\")").AsCharacter();
                         if (caption != null) {
                             col.Caption = HeaderNames.ToArray()[0];
                         }
@@ -452,9 +460,11 @@ namespace Data_Viewer.IO {
                 for (int row = FromIndex - 1; row < FromIndex - 1 + LoadCount; row++) {
                     if (row >= df.RowCount) break;
                     for (int column = 0; column < ds.Variables.Count; column++) {
-                        VariableContent variableContent = new VariableContent(df[column][row], row);
+                        int offset = ds.Variables.Count - df.ColumnCount;
+                        object value = column < offset ? df.RowNames[row] : df[column - offset][row];
+                        VariableContent variableContent = new VariableContent(value, row);
                         if (variables[column].Type == VariableType.Numeric)
-                            if (df[column][row].GetType() == typeof(DBNull))
+                            if (value.GetType() == typeof(DBNull))
                                 variableContent.Content = Double.NegativeInfinity;
 
                         variables[column].Values.Add(variableContent);
@@ -462,14 +472,18 @@ namespace Data_Viewer.IO {
                 }
             } else if(engine.GetSymbol(obj).IsMatrix())  {
                 CharacterMatrix ma = engine.GetSymbol(obj).AsCharacterMatrix();
+                CharacterVector RowNames = engine.Evaluate($"rownames({RRef(obj)})").AsCharacter();
+                string[] rNames = RowNames == null ? null : RowNames.ToArray();
 
                 var variables = ds.Variables.ToArray();
                 for (int row = FromIndex - 1; row < FromIndex - 1 + LoadCount; row++) {
                     if (row >= ma.RowCount) break;
                     for (int column = 0; column < ds.Variables.Count; column++) {
-                        VariableContent variableContent = new VariableContent(ma[row, column], row);
+                        int offset = ds.Variables.Count - ma.ColumnCount;
+                        object value = column < offset ? rNames[row] : ma[row, column - offset];
+                        VariableContent variableContent = new VariableContent(value, row);
                         if (variables[column].Type == VariableType.Numeric)
-                            if (ma[row, column].GetType() == typeof(DBNull))
+                            if (value.GetType() == typeof(DBNull))
                                 variableContent.Content = Double.NegativeInfinity;
 
                         variables[column].Values.Add(variableContent);

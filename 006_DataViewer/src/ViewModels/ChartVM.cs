@@ -573,7 +573,8 @@ namespace Data_Viewer.ViewModels
                             // Numeric values whose text parses as a date are written as text.
                             // Other values are written as doubles, and negative infinity becomes
                             // an empty cell.
-                            if (DateTime.TryParse(VariableContent.ToText(currvalue), out date))
+                            double number;
+                            if (!double.TryParse(VariableContent.ToText(currvalue), out number) && DateTime.TryParse(VariableContent.ToText(currvalue), out date))
                             {
                                 var txt = VariableContent.ToText(currvalue);
                                 if (txt.Equals("NULL"))

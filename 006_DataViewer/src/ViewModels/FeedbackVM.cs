@@ -135,7 +135,7 @@ namespace Data_Viewer.ViewModels {
             if (!string.IsNullOrEmpty(Feedback)) {
                 _sending = true;
                 Sending = true;
-                if (!Upload(Files)) {
+                if (!await Upload(Files)) {
                     // Reset so that the user can send again once the files are mended.
                     Sending = false;
                     return;
@@ -225,7 +225,7 @@ namespace Data_Viewer.ViewModels {
         /// </summary>
         /// <param name="files"></param>
         /// <returns>True if the Upload succeeded and returns false if it encountered an exception or other error</returns>
-        private bool Upload(List<string> files) {
+        private async System.Threading.Tasks.Task<bool> Upload(List<string> files) {
             // With no files there is nothing to send, and the upload counts as successful.
             if (files.Count == 0) {
                 return true;
@@ -236,7 +236,7 @@ namespace Data_Viewer.ViewModels {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             try {
                 foreach (string file in files) {
-                    FileStream fileStream = new FileStream(file, FileMode.Open);
+                    FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
                     // Files are checked in order, and the first one that fails a check stops the
                     // loop with its message in UploadStatus.
                     if (fileStream.Length > 1000000) {
@@ -261,7 +261,7 @@ namespace Data_Viewer.ViewModels {
                 request.RequestUri = new Uri("https://www.feedback-upload.example/api/uploading/");
                 bool noerror = true;
                 HttpClient httpClient = HttpClientFactory.Create();
-                httpClient.SendAsync(request).ContinueWith(task => {
+                await httpClient.SendAsync(request).ContinueWith(task => {
                     if (task.Result.IsSuccessStatusCode) {
                         _uploadStatus = "";
                         UploadStatus = "";

@@ -333,7 +333,9 @@ namespace Data_Viewer.ViewModels.Grids
 
             private void ColorRow()
             {
-                var cell = DataGrid.SelectedCells.Last();
+                var cell = DataGrid.SelectedCells.LastOrDefault();
+                if (cell == null)
+                    return;
 
                 foreach (Cell c in DataGrid.View.Grid.VisibleColumns.SelectMany(c => c.VisibleCells))
                 {
@@ -353,9 +355,11 @@ namespace Data_Viewer.ViewModels.Grids
             {
                 await Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    // Last() throws when nothing is selected. The exception is raised inside the
-                    // dispatcher callback.
-                    var cell = DataGrid.SelectedCells.Last();
+                    // LastOrDefault plus the null check makes an empty selection a no-op inside
+                    // the dispatcher callback.
+                    var cell = DataGrid.SelectedCells.LastOrDefault();
+                    if (cell == null)
+                        return;
                     foreach (Cell c in DataGrid.View.Grid.VisibleColumns.SelectMany(c => c.VisibleCells))
                     {
                         if (c.CellInfo.RowIndex == cell.RowIndex && c.CellInfo.ColIndex == cell.ColIndex)

@@ -291,14 +291,15 @@ namespace Data_Viewer.ViewModels.Grids
             DatasetTabItemVM nextTab = null;
             var tabControl = MainWindowVM.Instance.TabControlVM;
             // Position of the selected tab among dataset tabs, or -1 if it is not one.
-            int i = tabControl.TabItems.OfType<DatasetTabItemVM>().ToList().IndexOf((DatasetTabItemVM)(object)tabControl.SelectedItem);
+            List<DatasetTabItemVM> datasetTabs = tabControl.TabItems.OfType<DatasetTabItemVM>().ToList();
+            int i = datasetTabs.IndexOf((DatasetTabItemVM)(object)tabControl.SelectedItem);
             try
             {
-                nextTab = (DatasetTabItemVM)(object)tabControl.TabItems[i + 1];
+                nextTab = datasetTabs[i + 1];
             }
             catch
             {
-                nextTab = (DatasetTabItemVM)(object)tabControl.TabItems[0];
+                nextTab = datasetTabs[0];
             }
 
             MainWindowVM.Instance.SetSelectedTab(nextTab, "Next dataset...");

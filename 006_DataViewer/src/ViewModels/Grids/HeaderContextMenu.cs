@@ -55,8 +55,8 @@ namespace Data_Viewer.ViewModels.Grids
             items.Add(new MenuItemVM("Summary Statistics...", new DelegateCommand<ColumnHeader>((h) => OpenSummaryStatistics_Action(h.Column.Variable)), ImageProvider.GetAbsoluteUrl("Resources/General/StatisticsIcon.png", "Data_Viewer")));
             // Both entries build the same FormatAction. Only the CanExecute differs: "formatted"
             // is enabled while DataFormat is null, "raw" while it is set. The action is recorded
-            // on the selected tab's dataset.
-            items.Add(new MenuItemVM("Formats", true, new MenuItemVM[] { new MenuItemVM("Show formatted values", new DelegateCommand<ColumnHeader>((h) => h.Column.Variable.DataFormat == null, (h) => { FormatAction action = new FormatAction(h.Column.Variable); CoreVM.Instance.DataManager.Execute(action); (MainWindowVM.Instance.TabControlVM.SelectedItem as DatasetTabItemVM).DataGridVM.Dataset.Actions.Add(action); })),  new MenuItemVM("Show raw values", new DelegateCommand<ColumnHeader>((h) => h.Column.Variable.DataFormat != null, (h) => { FormatAction action = new FormatAction(h.Column.Variable); CoreVM.Instance.DataManager.Execute(action); (MainWindowVM.Instance.TabControlVM.SelectedItem as DatasetTabItemVM).DataGridVM.Dataset.Actions.Add(action); })) } ));
+            // on this grid's dataset.
+            items.Add(new MenuItemVM("Formats", true, new MenuItemVM[] { new MenuItemVM("Show formatted values", new DelegateCommand<ColumnHeader>((h) => h.Column.Variable.DataFormat == null, (h) => { FormatAction action = new FormatAction(h.Column.Variable); CoreVM.Instance.DataManager.Execute(action); DataGrid.Dataset.Actions.Add(action); })),  new MenuItemVM("Show raw values", new DelegateCommand<ColumnHeader>((h) => h.Column.Variable.DataFormat != null, (h) => { FormatAction action = new FormatAction(h.Column.Variable); CoreVM.Instance.DataManager.Execute(action); DataGrid.Dataset.Actions.Add(action); })) } ));
             // This parent command is used only for its CanExecute; its execute delegate does
             // nothing.
             items[items.Count - 1].Command = new DelegateCommand<ColumnHeader>((h) => h.Column.Variable.ApplicableFormat != null, (h) => { }); // Needed to initialize the correct submenu IsEnabled value at launch
@@ -133,6 +133,7 @@ namespace Data_Viewer.ViewModels.Grids
             // The popup is anchored on the first visible cell, and the chosen colour is read back
             // from that cell when it closes.
             Cell firstCell = header.Column.VisibleCells.FirstOrDefault();
+            if (firstCell == null) return;
 
             firstCell.InitializeColorsPopup(PlacementMode.Right);
             firstCell.ColorsPopup.IsOpen = true;

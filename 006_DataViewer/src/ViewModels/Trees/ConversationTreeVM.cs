@@ -72,10 +72,10 @@ namespace Data_Viewer.ViewModels.Trees
 
         public ConversationTreeVM(Dataset Dataset)
         {
-            this.Dataset = Dataset;
             ItemsAreDraggable = false;
             Variables = new Utilities.Collections.BulkObservableCollection<FolderNodeVM>();
             FirstGeneration = new NodeVM();
+            this.Dataset = Dataset;
             ContextMenu = new ConversationTreeContextMenu() { Tree = this };
 
             NodeExecuteCommand = new CommonWPF.Commands.DelegateCommand<CommentNodeVM>(ExecuteNode);
@@ -108,7 +108,7 @@ namespace Data_Viewer.ViewModels.Trees
             int index = -1;
             int curIndex = Comments.IndexOf(CurrentNode);
 
-            if (curIndex == 0)
+            if (curIndex <= 0)
                 index = Comments.Count - 1;
             else
                 index = curIndex - 1;
@@ -289,11 +289,20 @@ namespace Data_Viewer.ViewModels.Trees
                 }
                 else
                 {
+                    int sortedIndex = Node.Index;
+
+                    if (grid.View.Grid.Dataset.SortDescriptions.Count > 0)
+                    {
+                        DatasetGrid.Column sortCol = grid.View.Grid.VisibleColumns.FirstOrDefault(c => grid.Dataset.Variables.IndexOf(c.Variable) == colInd);
+
+                        if (sortCol != null) sortedIndex = sortCol.View.ToList().FindIndex(v => ((VariableContent)v).Index == Node.Index);
+                    }
+
                     // Only cells the grid has realized are searched. A comment whose cell is
                     // scrolled out of view is not removed from the data.
                     foreach (DatasetGrid.Cell cell in grid.View.Grid.VisibleColumns.SelectMany(c => c.VisibleCells))
                     {
-                        if (cell.CellInfo.RowIndex == Node.Index && cell.CellInfo.ColIndex == colInd)
+                        if (cell.CellInfo.RowIndex == sortedIndex && cell.CellInfo.ColIndex == colInd)
                         {
                             // The popup is initialized before cell.Comments is read, as
                             // ExecuteNode does before opening it.
@@ -314,9 +323,9 @@ namespace Data_Viewer.ViewModels.Trees
                                 }
                                 else
                                 {
-                                    string str = Node.Name.Split(new string[] { " - " }, StringSplitOptions.None)[0];
+                                    string str = Node.Name.Substring(0, Node.Name.LastIndexOf(" - "));
 
-                                    if (comment.Comment.Contains(str) && comment.Username == Environment.UserName)
+                                    if (comment.Comment == str && comment.Username == Environment.UserName)
                                     {
                                         Index = i;
                                     }

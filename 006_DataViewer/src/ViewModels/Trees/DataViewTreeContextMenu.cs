@@ -195,27 +195,27 @@ namespace Data_Viewer.ViewModels.Trees
                 Parameter =>
                 {
                     // Let them edit text directly on the tree
-                    String oldValue = Tree.SelectedItems[0].Name;
-                    Tree.SelectedItems[0].IsEditing = true;
+                    var node = Tree.SelectedItems[0];
+                    String oldValue = node.Name;
+                    node.IsEditing = true;
 
-                    // The handler reads SelectedItems[0] when editing finishes, not the node that
-                    // was selected when Rename was chosen.
-                    Tree.SelectedItems[0].EditFinished += () =>
+                    // The handler uses the node that was selected when Rename was chosen.
+                    node.EditFinished += () =>
                     {
                         // If text edited, then rename the data view file
-                        Tree.SelectedItems[0].Name = Tree.SelectedItems[0].EditingValue;
+                        node.Name = node.EditingValue;
 
                         // See if file exists, then rename it. A view's file is its node's Path, in
                         // whichever folder it sits; a folder node has none. With no file, only the
                         // node name changes. If the move fails, for example because the target
                         // name exists, the node keeps its new name.
-                        String FilePath = (Tree.SelectedItems[0] as ViewNodeVM)?.Path;
+                        String FilePath = (node as ViewNodeVM)?.Path;
                         if (File.Exists(FilePath))
                         {
                             try
                             {
-                                File.Move(FilePath, Path.Combine(Path.GetDirectoryName(FilePath), Tree.SelectedItems[0].Name + ".dataview"));
-                                ((ViewNodeVM)Tree.SelectedItems[0]).Path = Path.Combine(Path.GetDirectoryName(FilePath), Tree.SelectedItems[0].Name + ".dataview");
+                                File.Move(FilePath, Path.Combine(Path.GetDirectoryName(FilePath), node.Name + ".dataview"));
+                                ((ViewNodeVM)node).Path = Path.Combine(Path.GetDirectoryName(FilePath), node.Name + ".dataview");
                             }
                             catch(Exception Ex)
                             {

@@ -61,25 +61,27 @@ namespace Data_Viewer.ViewModels.Trees {
 				!Tree.SelectedItems.Contains(Tree.HiddenRootNode) &&
 				!Tree.SelectedItems.Any(n => n.IsDescendantOfAny(Tree.SelectedItems));
 			}, (Object Parameter) => {
+				foreach (ObservableCollection<Variable> container in Tree.SelectedItems.Select(n => Tree.GetContainer(n)).Distinct().ToList()) {
 				List<Variable> selected = new List<Variable>();
 
-				// Collected in dataset order, so each variable's index here is its target
+				// Collected in container order, so each variable's index here is its target
 				// position. Example: selecting the variables at 4 and 2 moves the one from 2 to 0
 				// and the one from 4 to 1.
-				foreach (Variable var in Tree.Dataset.Variables)
+				foreach (Variable var in container)
 					if (Tree.SelectedItems.Cast<VariableNodeVM>().Select(n => n.Variable).Contains(var))
 						selected.Add(var);
 
 				// Each move takes the item at i to an index no higher than i, so index i + 1 still
 				// points at the next unvisited variable.
-				for (int i = 0; i < Tree.Dataset.Variables.Count; i++) {
-					Variable currentVar = Tree.Dataset.Variables[i];
+				for (int i = 0; i < container.Count; i++) {
+					Variable currentVar = container[i];
 					if (selected.Contains(currentVar)) {
-						VariableMoveAction action = new VariableMoveAction(Tree.Dataset, Tree.Dataset.Variables, Tree.Dataset.Variables.IndexOf(currentVar), selected.FindIndex(var => var == currentVar));
+						VariableMoveAction action = new VariableMoveAction(Tree.Dataset, container, container.IndexOf(currentVar), selected.FindIndex(var => var == currentVar));
 						CoreVM.Instance.DataManager.Execute(action);
 						// Each move is both executed and recorded on the dataset's Actions.
 						Tree.Dataset.Actions.Add(action);
 					}
+				}
 				}
 			}), true) { Icon = ImageProvider.GetAbsoluteUrl("Resources/General/arrow_up.png", "Data_Viewer") });
 

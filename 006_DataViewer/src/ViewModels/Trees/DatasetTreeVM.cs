@@ -202,16 +202,27 @@ namespace Data_Viewer.ViewModels.Trees
             if (sqlArgs.IsValid)
             {
                 // Insert new variables
-                if (nodeArgs.Target == VisibleRootNode || nodeArgs.Target == HiddenRootNode)
+                if ((nodeArgs.Target == VisibleRootNode || nodeArgs.Target == HiddenRootNode) && nodeArgs.Target.Children.Count > 0)
                 {
                     // A drop on a root is retargeted to that root's first child, so the new
-                    // variables go in at the top of the section. The root needs at least one
-                    // child.
+                    // variables go in at the top of the section. An empty root is handled
+                    // below.
                     nodeArgs.Target = nodeArgs.Target.Children[0];
                 }
 
-                ObservableCollection<Variable> container = GetContainer(nodeArgs.Target);
-                int destIndex = container.IndexOf(((VariableNodeVM)nodeArgs.Target).Variable);
+                ObservableCollection<Variable> container;
+                int destIndex;
+                if (nodeArgs.Target == VisibleRootNode || nodeArgs.Target == HiddenRootNode)
+                {
+                    // An empty root takes the new variables at the top of its own collection.
+                    container = nodeArgs.Target == VisibleRootNode ? Dataset.Variables : Dataset.HiddenVariables;
+                    destIndex = 0;
+                }
+                else
+                {
+                    container = GetContainer(nodeArgs.Target);
+                    destIndex = container.IndexOf(((VariableNodeVM)nodeArgs.Target).Variable);
+                }
                 List<AddVariableAction> actions = new List<AddVariableAction>();
                 foreach (SQLVariable variable in sqlArgs.SQLVariables)
                 {
@@ -622,7 +633,7 @@ namespace Data_Viewer.ViewModels.Trees
                         for (int i = e.NewItems.Count - 1; i >= 0; i--)
                         {
                             Variable newVariable = (Variable)e.NewItems[i];
-                            Add(newVariable, false, e.NewStartingIndex - 1);
+                            Add(newVariable, false, e.NewStartingIndex);
                         }
                         break;
                     }

@@ -235,6 +235,8 @@ namespace Data_Viewer.ViewModels.Trees
                 // A Reset reports no old items, so the whole tree is rebuilt.
                 case NotifyCollectionChangedAction.Reset:
                     Unbind();
+                    foreach (var d in _allDatasets.ToList())
+                        Unbind(d);
                     Bind();
                     break;
             }
@@ -276,6 +278,7 @@ namespace Data_Viewer.ViewModels.Trees
                 // the stored copy to unbind its variables.
                 if (_varsPerDataset.TryGetValue(dataset, out var oldVars))
                 {
+                    oldVars.CollectionChanged -= Variables_CollectionChanged;
                     foreach (var v in oldVars)
                         Unbind(v);
                     _varsPerDataset.Remove(dataset);
@@ -283,6 +286,8 @@ namespace Data_Viewer.ViewModels.Trees
 
                 if (dataset.Variables != null)
                 {
+                    dataset.Variables.CollectionChanged -= Variables_CollectionChanged;
+                    dataset.Variables.CollectionChanged += Variables_CollectionChanged;
                     foreach (var v in dataset.Variables)
                         Bind(v);
                     _varsPerDataset.Add(dataset, dataset.Variables);
@@ -376,10 +381,10 @@ namespace Data_Viewer.ViewModels.Trees
             {
                 foreach (VariableNodeVM existing in FirstGeneration.Children)
                 {
-                    // This removes the first dataset node whose dataset no longer holds a variable
-                    // identical to the node's variable. It therefore only works once the variable
-                    // has left its dataset, and it removes at most one dataset node per call.
-                    var datasetNode = existing.Children.Cast<DatasetNodeVM>().FirstOrDefault(ds => !ds.Dataset.AllVariables().OfType<DerivedVariable>().Any(v => DerivedEquals(v, (DerivedVariable)existing.Variable)));
+                    // This removes the first dataset node whose dataset is no longer bound or no
+                    // longer holds a variable identical to the node's variable. It removes at most
+                    // one dataset node per call.
+                    var datasetNode = existing.Children.Cast<DatasetNodeVM>().FirstOrDefault(ds => !_allDatasets.Contains(ds.Dataset) || !ds.Dataset.AllVariables().OfType<DerivedVariable>().Any(v => DerivedEquals(v, (DerivedVariable)existing.Variable)));
                     if (datasetNode == null)
                         continue;
 
@@ -460,6 +465,8 @@ namespace Data_Viewer.ViewModels.Trees
             if (e.PropertyName.Equals(nameof(GroupVariable.InnerVariables)))
             {
                 var g = (GroupVariable)sender;
+                _boundGroupVariables[g].CollectionChanged -= Variables_CollectionChanged;
+                g.InnerVariables.CollectionChanged += Variables_CollectionChanged;
                 foreach (var v in _boundGroupVariables[g])
                     Unbind(v);
                 foreach (var v in g.InnerVariables)

@@ -34,6 +34,7 @@ namespace Data_Viewer.ViewModels.Trees.EventArguments
         public SQLVariableDragEventArgs(NodeDragEventArgs DragArgs, Dataset Dataset)
         {
             this.DragArgs = DragArgs;
+            this.Dataset = Dataset;
 
             SQLVariables = new List<SQLVariable>();
             // Drags from any other tree leave the list empty and IsValid false.

@@ -96,7 +96,7 @@ namespace Data_Viewer.ViewModels.Trees.Nodes.VariableNodes
                 {
                     for (int i = 0; i < e.OldItems.Count; i++)
                     {
-                        ((VariableNodeVM)Children[i]).Variable = (Variable)e.NewItems[i];
+                        Children[e.OldStartingIndex + i] = DatasetTreeVM.NodeFromVariable((Variable)e.NewItems[i]);
                     }
 
                     break;

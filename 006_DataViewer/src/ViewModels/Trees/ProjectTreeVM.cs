@@ -277,6 +277,11 @@ namespace Data_Viewer.ViewModels.Trees
         /// <param name="Node">Node</param>
         private void UpdateTabReference(DatasetNodeVM Node)
         {
+            if (MainWindowVM.Instance.TabControlVM == null)
+            {
+                return;
+            }
+
             // TabItem becomes null when no open tab shows this dataset.
             DatasetTabItemVM tabVm = MainWindowVM.Instance.TabControlVM.TabItems.OfType<DatasetTabItemVM>().FirstOrDefault(dt => dt.DataGridVM.Dataset == Node.Dataset);
             Node.TabItem = tabVm;

@@ -24,6 +24,9 @@ namespace Data_Viewer.ViewModels.Trees {
 						File.Move(Path, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), Name));
 					} catch (System.Exception e) {
 						System.Windows.MessageBox.Show("Unable to rename file.\n\r" + e.Message);
+						_name = oldQueryName;
+						OnPropertyChanged("Name");
+						return;
 					}
 				}
 				// Path follows the new name whether or not a file existed at the old path.

@@ -20,14 +20,14 @@ namespace Data_Viewer.ViewModels.Trees {
 				// The constructor sets FolderName before Path, so during construction Path is
 				// null, Directory.Exists is false and nothing moves on disk.
 				if (Directory.Exists(Path)) {
+					string oldPath = Path;
 					try {
 						Directory.Move(Path, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), FolderName));
+						// Path changes as soon as the move has returned.
+						Path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), FolderName);
 						// Given the pre-move Path, because the stored entry is matched on the path
 						// it held before the rename.
-						RenameDirectoryNode(Path, FolderName);
-						// Path changes only after both the move and the stored-entry update have
-						// returned.
-						Path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), FolderName);
+						RenameDirectoryNode(oldPath, FolderName);
 					} catch (System.Exception) {
 					}
 				}
@@ -96,8 +96,10 @@ namespace Data_Viewer.ViewModels.Trees {
 			// Compares the element's first attribute, so that attribute must hold the path exactly
 			// as this folder's Path spells it.
 			var elem = xDoc.Descendants("Path").Where(n => n.FirstAttribute.Value == Path).FirstOrDefault();
-			elem.ReplaceAttributes(new XAttribute("Path", System.IO.Path.Combine(Directory.GetParent(Path).FullName, FolderName)));
-			xDoc.Save(xmlPath);
+			if (elem != null) {
+				elem.ReplaceAttributes(new XAttribute("Path", System.IO.Path.Combine(Directory.GetParent(Path).FullName, FolderName)));
+				xDoc.Save(xmlPath);
+			}
 		}
 
 		#region Notify template

@@ -240,13 +240,16 @@ namespace Data_Viewer.ViewModels.Trees
                 return false;
             }
 
-            // A node cannot be dropped onto its direct child. A null destination throws here and
-            // is refused.
+            // A node cannot be dropped onto any of its descendants. A null destination throws here
+            // and is refused.
             try
             {
-                if (Source == Destination.Parent)
+                for (NodeVM ancestor = Destination.Parent; ancestor != null; ancestor = ancestor.Parent)
                 {
-                    return false;
+                    if (Source == ancestor)
+                    {
+                        return false;
+                    }
                 }
             }
             catch (NullReferenceException) { return false; }

@@ -533,7 +533,8 @@ namespace Data_Viewer.ViewModels.Windows
             }
 
             //Select the imported tab
-            DatasetTabItemVM tabItemToOpen = this.TabControlVM.TabItems.OfType<DatasetTabItemVM>().FirstOrDefault(t => t.DataGridVM.Dataset == Files[Files.Length - 1].Datasets[0]);
+            Dataset lastFileFirstDataset = Files[Files.Length - 1].Datasets.FirstOrDefault();
+            DatasetTabItemVM tabItemToOpen = this.TabControlVM.TabItems.OfType<DatasetTabItemVM>().FirstOrDefault(t => lastFileFirstDataset != null && t.DataGridVM.Dataset == lastFileFirstDataset);
 
             if (tabItemToOpen != null && tabItemToOpen != this.TabControlVM.SelectedItem)
             {

@@ -38,10 +38,14 @@ namespace Data_Viewer.Views.TextBoxes {
         }
 
         /// <summary>
-        /// Rebuilds all inlines from scratch on each call. Filter must be non-null here.
+        /// Rebuilds all inlines from scratch on each call. A null Filter leaves the text empty.
         /// </summary>
         private void Update() {
             Inlines.Clear();
+
+            if (Filter == null) {
+                return;
+            }
 
             if (Filter.IsContentsFilter) {
                 Inlines.Add(new Run("Filtering values that contain "));

@@ -389,8 +389,8 @@ namespace Data_Viewer.Commands {
 							datasetView = datasetGridPanelVM.InnerDataContext.View;
 						} else {
 							if (item is TabControlPaneVM tabControlPaneVM) {
-								DatasetTabItemVM datasetTabItemVM = (DatasetTabItemVM)tabControlPaneVM.InnerDataContext.SelectedItem;
-								datasetView = datasetTabItemVM.DataGridVM.View;
+								DatasetTabItemVM datasetTabItemVM = tabControlPaneVM.InnerDataContext.SelectedItem as DatasetTabItemVM;
+								datasetView = datasetTabItemVM?.DataGridVM.View;
 							}
 						}
 					}

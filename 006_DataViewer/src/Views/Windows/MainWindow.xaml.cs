@@ -126,7 +126,7 @@ namespace Data_Viewer.Views.Windows
                         var DatasetTabItemVM = (ViewModels.Tabs.DatasetTabItemVM)MainWindowVM.Instance.TabControlVM.SelectedItem;
                         // Toggling the auto-filter row is skipped while the dataset is still
                         // loading.
-                        if (DatasetTabItemVM.DataGridVM.Dataset.IsLoading)
+                        if (DatasetTabItemVM == null || DatasetTabItemVM.DataGridVM.Dataset.IsLoading)
                             return;
                         MainWindowVM.Instance.RibbonBarVM.ShowHideAutoFilterRow.Execute(null);
                     }

@@ -159,7 +159,7 @@ namespace Data_Viewer.Views.Windows.SQL
                 index = foundIndex;
                 // A newline goes in front of the separator once more than 50 characters have built
                 // up since the last break. With separators at 30 and 60, count becomes 30 and then
-                // 57, so the break is inserted at 60.
+                // 59, so the break is inserted at 60.
                 if (count > 50)
                 {
                     builder.Insert(index, Environment.NewLine);
@@ -167,7 +167,7 @@ namespace Data_Viewer.Views.Windows.SQL
                     count = 0;
                 }
 
-                index += 3;
+                index += Separator.Length;
             }
             Text = builder.ToString();
         }

@@ -45,6 +45,13 @@ namespace Data_Viewer.Views.Windows.SQL
 
             DataContext = sevm;
 
+            Closed += (o, e) =>
+            {
+                INotifyCollectionChanged logSource = logListView.ItemsSource as INotifyCollectionChanged;
+                if (logSource != null)
+                    logSource.CollectionChanged -= List1CollectionChanged;
+            };
+
             
 
             ICollectionView ivX = CollectionViewSource.GetDefaultView(tabControl.Items);
@@ -212,6 +219,9 @@ namespace Data_Viewer.Views.Windows.SQL
         /// </summary>
         public void List1CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (logListView.Items.Count == 0)
+                return;
+
             logListView.SelectedIndex = logListView.Items.Count - 1;
             logListView.ScrollIntoView(logListView.SelectedItem);
 
@@ -225,6 +235,7 @@ namespace Data_Viewer.Views.Windows.SQL
 
         private void LogListView_Loaded(object sender, RoutedEventArgs e)
         {
+            ((INotifyCollectionChanged)logListView.ItemsSource).CollectionChanged -= List1CollectionChanged;
             ((INotifyCollectionChanged)logListView.ItemsSource).CollectionChanged += List1CollectionChanged;
         }
 

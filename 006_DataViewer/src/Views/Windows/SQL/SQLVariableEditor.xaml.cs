@@ -150,10 +150,12 @@ namespace Data_Viewer.Views.Windows.SQL {
 
                 if (parser.Errors.Count > 0) {
                     Error = parser.Errors[0].Message;
+                    Variable = null;
                     return;
                 }
             } catch (Exception ex) {
                 Error = ex.Message;
+                Variable = null;
                 return;
             }
 

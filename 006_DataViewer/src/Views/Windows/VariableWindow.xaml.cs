@@ -137,7 +137,17 @@ namespace Data_Viewer.Views.Windows
                     {
                         IO.SASFileReader reader = new IO.SASFileReader();
                         // The chosen decimals apply while the whole file is re-read from disk.
-                        reader.FormatNumberDecimals = Convert.ToInt16(NumberOfDecimalValues);
+                        short decimals;
+                        try
+                        {
+                            decimals = Convert.ToInt16(NumberOfDecimalValues);
+                        }
+                        catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                        {
+                            MessageBox.Show("The number of decimals must be a whole number.");
+                            return;
+                        }
+                        reader.FormatNumberDecimals = decimals;
                         DataModel.Data.DataFiles.DataFile Data_File = reader.ReadDataFile(dataset.ID.Location);
                         // Only the first dataset in the re-read file is searched, matching the
                         // column by name.

@@ -585,10 +585,9 @@ namespace SAS
                             if (fieldNames[i].Length > 0)
                             {
                                 var nMissing = dt.Rows.Cast<DataRow>().Where(row => row[fieldNames[i]] == System.DBNull.Value);
-                                // Missing cells are blanked one COM call at a time. This pass runs
-                                // only when fewer than 2000 values are missing, so a column with
-                                // 2000 or more missing values keeps the zeros written by the bulk
-                                // assignment.
+                                // Missing cells are blanked one COM call at a time when fewer than
+                                // 2000 values are missing. Otherwise the column is rewritten in one
+                                // assignment with null entries for the missing values.
                                 if (nMissing.Count() < 2000)
                                 {
                                     for (int j = 0; j < dt.Rows.Count; j++)
@@ -598,6 +597,18 @@ namespace SAS
                                             xlWk.Cells[j + 4, i + 1].Value2 = "";
                                         }
                                     }
+                                }
+                                else
+                                {
+                                    object[,] fieldDataObj = new object[dt.Rows.Count, 1];
+                                    for (int j = 0; j < dt.Rows.Count; j++)
+                                    {
+                                        if (dt.Rows[j][fieldNames[i]] != System.DBNull.Value)
+                                        {
+                                            fieldDataObj[j, 0] = datatype == "Int32" ? (object)fieldDataInt[j, 0] : (object)fieldDataDob[j, 0];
+                                        }
+                                    }
+                                    xlRange.Value = fieldDataObj;
                                 }
                             }
                         }

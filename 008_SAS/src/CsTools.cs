@@ -185,7 +185,7 @@ namespace SAS
 				using (FileStream fs = new FileStream(tempfilepath, FileMode.Open))
 				{
 					long tokenCount = 0;
-					long offset = fs.Length / sizeOfEnd;
+					long offset = fs.Length;
 
 					// After Read, Position sits just past the separator, so the returned text
 					// starts after the numberOfTokens-th separator from the end. For "a\nb\nc\n"

@@ -96,7 +96,7 @@ namespace SAS
 					for (int currentPage = 1; currentPage <= totPages; currentPage++)
 					{
 						// Each range runs from a page's start to the next page's start, or to the
-						// last line on the final page. IsNullOrWhiteSpace treats '\r' and '\f' as
+						// document's end on the final page. IsNullOrWhiteSpace treats '\r' and '\f' as
 						// blank, so a page with only paragraph marks or a break counts as empty.
 						start = wordApplication.Selection.GoTo(WdGoToItem.wdGoToPage, WdGoToDirection.wdGoToFirst, currentPage);
 						if (currentPage < totPages)
@@ -104,7 +104,7 @@ namespace SAS
 							end = start.GoTo(WdGoToItem.wdGoToPage, WdGoToDirection.wdGoToNext, 1);
 						} else
 						{
-							end = start.GoTo(WdGoToItem.wdGoToLine, WdGoToDirection.wdGoToLast);
+							end = document.Content;
 						}
 						end.SetRange(start.Start, end.End);
 

@@ -61,7 +61,7 @@ namespace Microsoft.Office.Interop.Word
             bool CompareFields = true, bool CompareComments = true, bool CompareMoves = true,
             string RevisedAuthor = "", bool IgnoreAllComparisonWarnings = false)
         {
-            Document result = DocumentCompare.Compare(this, OriginalDocument.Content, RevisedDocument.Content, RevisedAuthor);
+            Document result = DocumentCompare.Compare(this, OriginalDocument.Text, RevisedDocument.Text, RevisedAuthor);
             Activate(result);
             return result;
         }
@@ -142,7 +142,7 @@ namespace Microsoft.Office.Interop.Word
             this.application = application;
         }
 
-        public string Text => document == null ? string.Empty : document.Content.Substring(start, end - start);
+        public string Text => document == null ? string.Empty : document.Text.Substring(start, end - start);
         public Sections Sections => document.Sections;
 
         /// <summary>Moves the selection to the page or line (paragraph) asked for and returns a
@@ -169,7 +169,7 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>Widens the selection to whole paragraphs; returns the characters added.</summary>
         public int Expand(object Unit = null)
         {
-            string text = document.Content;
+            string text = document.Text;
             int newStart = start == 0 ? 0 : text.LastIndexOf('\r', start - 1) + 1;
             int mark = text.IndexOf('\r', end > start ? end - 1 : end);
             int newEnd = mark < 0 ? text.Length : mark + 1;

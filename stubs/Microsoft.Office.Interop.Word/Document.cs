@@ -12,17 +12,18 @@ namespace Microsoft.Office.Interop.Word
     public class Document
     {
         internal readonly Application App;
-        internal string Content;
+        internal string Text;
         internal readonly List<Revision> RevisionList;
 
         internal Document(Application app, string content, List<Revision> revisions)
         {
             App = app;
-            Content = content;
+            Text = content;
             RevisionList = revisions;
             Windows = new Windows(app);
         }
 
+        public Range Content => new Range(this, 0, Text.Length);
         public Revisions Revisions => new Revisions(RevisionList);
         public Sections Sections { get; } = new Sections();
         public Windows Windows { get; }
@@ -35,7 +36,7 @@ namespace Microsoft.Office.Interop.Word
             {
                 throw new NotSupportedException("Only the page count is computed.");
             }
-            return Content.Count(c => c == '\f') + 1;
+            return Text.Count(c => c == '\f') + 1;
         }
 
         /// <summary>Writes a .docx (wdFormatXMLDocument, or no format given), overwriting the file.</summary>
@@ -73,10 +74,10 @@ namespace Microsoft.Office.Interop.Word
             }
             char mark = item == WdGoToItem.wdGoToPage ? '\f' : '\r';
             List<int> starts = new List<int> { 0 };
-            for (int i = 0; i < Content.Length; i++)
+            for (int i = 0; i < Text.Length; i++)
             {
                 // A page follows every page break; a paragraph follows a paragraph mark unless it ends the text.
-                if (Content[i] == mark && (mark == '\f' || i + 1 < Content.Length))
+                if (Text[i] == mark && (mark == '\f' || i + 1 < Text.Length))
                 {
                     starts.Add(i + 1);
                 }
@@ -105,7 +106,7 @@ namespace Microsoft.Office.Interop.Word
         /// revisions in the replaced text are dropped.</summary>
         internal void Replace(int start, int end, string text)
         {
-            Content = Content.Substring(0, start) + text + Content.Substring(end);
+            Text = Text.Substring(0, start) + text + Text.Substring(end);
             RevisionList.RemoveAll(r => r.End > start && r.Start < end);
             foreach (Revision revision in RevisionList.Where(r => r.Start >= end))
             {
@@ -128,13 +129,13 @@ namespace Microsoft.Office.Interop.Word
 
         public int Start { get; set; }
         public int End { get; set; }
-        public string Text => document.Content.Substring(Start, End - Start);
+        public string Text => document.Text.Substring(Start, End - Start);
 
         /// <summary>Clamps both ends to the text, with Start no later than End.</summary>
         public void SetRange(int Start, int End)
         {
-            this.Start = Math.Max(0, Math.Min(Start, document.Content.Length));
-            this.End = Math.Max(this.Start, Math.Min(End, document.Content.Length));
+            this.Start = Math.Max(0, Math.Min(Start, document.Text.Length));
+            this.End = Math.Max(this.Start, Math.Min(End, document.Text.Length));
         }
 
         public Range GoTo(object What = null, object Which = null, object Count = null, object Name = null)
@@ -159,7 +160,7 @@ namespace Microsoft.Office.Interop.Word
             int breaks = 0;
             for (int i = 0; i < End; i++)
             {
-                breaks += document.Content[i] == '\f' ? 1 : 0;
+                breaks += document.Text[i] == '\f' ? 1 : 0;
             }
             return breaks + 1;
         }

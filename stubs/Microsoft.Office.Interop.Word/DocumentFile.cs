@@ -34,11 +34,11 @@ namespace Microsoft.Office.Interop.Word
             }
             else
             {
-                document.Content = StartsWith(bytes, (byte)'{', (byte)'\\', (byte)'r', (byte)'t', (byte)'f') ? ReadRtf(bytes) : ReadText(bytes);
+                document.Text = StartsWith(bytes, (byte)'{', (byte)'\\', (byte)'r', (byte)'t', (byte)'f') ? ReadRtf(bytes) : ReadText(bytes);
             }
-            if (document.Content.Length > 0 && !document.Content.EndsWith("\r"))
+            if (document.Text.Length > 0 && !document.Text.EndsWith("\r"))
             {
-                document.Content += "\r";
+                document.Text += "\r";
             }
             return document;
         }
@@ -57,7 +57,7 @@ namespace Microsoft.Office.Interop.Word
             {
                 ReadElement(package.MainDocumentPart.Document.Body, document, text);
             }
-            document.Content = text.ToString();
+            document.Text = text.ToString();
         }
 
         private static void ReadElement(OpenXmlElement element, Document document, StringBuilder text)
@@ -251,7 +251,7 @@ namespace Microsoft.Office.Interop.Word
         /// '\f' a page break, '\t' a tab, '\v' a line break; the page size last, landscape when set.</summary>
         public static void WriteDocx(Document document, string path)
         {
-            string text = document.Content;
+            string text = document.Text;
             W.Body body = new W.Body();
             List<Revision> revisions = document.RevisionList.OrderBy(r => r.Start).ToList();
             int id = 0, paragraphStart = 0;

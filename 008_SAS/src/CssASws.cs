@@ -32,7 +32,7 @@ namespace SAS
             string templocation = Path.GetTempPath() + "\\" + "SAS Data Mapper program.sas";
 
             StreamWriter sw = new StreamWriter(templocation, false, Encoding.Default);
-            sw.Write(sbSAScode.Replace("\n", "\r\n").ToString());
+            sw.Write(sbSAScode.ToString().Replace("\r\n", "\n").Replace("\n", "\r\n"));
             sw.Close();
 
             System.Diagnostics.Process.Start(templocation);
@@ -55,7 +55,7 @@ namespace SAS
             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 StreamWriter sw = new StreamWriter(sfd.FileName, false, Encoding.Default);
-                sw.Write(sbSAScode.Replace("\n", "\r\n").ToString());
+                sw.Write(sbSAScode.ToString().Replace("\r\n", "\n").Replace("\n", "\r\n"));
                 sw.Close();
 
                 if (Message.AskYesNo("SAS program has been created successfully, do you want to open it?") == DialogResult.Yes)

@@ -13,7 +13,7 @@ namespace SQLEditor.Blocks
         {
             get
             {
-                return InnerBlock.HasValue;
+                return InnerBlock != null && InnerBlock.HasValue;
             }
         }
         /// <summary>
@@ -22,7 +22,7 @@ namespace SQLEditor.Blocks
         /// </summary>
         public BaseBlock InnerBlock
         {
-            get { return ItemsContainer.Children[0] as BaseBlock; }
+            get { return ItemsContainer.Children.Count > 0 ? ItemsContainer.Children[0] as BaseBlock : null; }
             set 
             { 
                 ItemsContainer.Children.RemoveAt(0);
@@ -43,7 +43,7 @@ namespace SQLEditor.Blocks
 
         public override string ToSQL()
         {
-            return "(" + InnerBlock.ToSQL() + ")";
+            return "(" + (InnerBlock != null ? InnerBlock.ToSQL() : "") + ")";
         }
 
         private void BlockDeleteButton_Click(object sender, RoutedEventArgs e)

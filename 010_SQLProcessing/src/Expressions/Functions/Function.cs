@@ -29,6 +29,9 @@ namespace SQLProcessing.Expressions.Functions
             if (t == null)
                 return;
             else Parser.ReadToken("(");
+            t = Parser.PeekToken("Expression or ')'");
+            if (t == null)
+                return;
 
             List<Expression> parameters = new List<Expression>();
             // An empty list "()" leaves Parameters as an empty array, not null.
@@ -69,6 +72,7 @@ namespace SQLProcessing.Expressions.Functions
             if (GetResultType() == null)
             {
                 Parser.Errors.Add(new ParserError(string.Format("The best overloaded function match for '{0}' has some invalid parameters", Identifier), Tokens));
+                return;
             }
 
             ParserError e = Validate();

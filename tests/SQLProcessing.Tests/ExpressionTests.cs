@@ -59,6 +59,24 @@ namespace SQLProcessing.Tests
         }
 
         [Fact]
+        public void DecimalsReadAndWriteWithAPointInAnyCulture()
+        {
+            var Culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var Table = ExpressionTests.Table(0.0, 2.0, 3.0, 4.0);
+                var Written = Parse("a * 1.5 = 3", Table).ToString();
+
+                Assert.Equal("False,True,False,False", Evaluate(Parse(Written, Table), Table));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = Culture;
+            }
+        }
+
+        [Fact]
         public void ExpressionReadsTheCurrentTable()
         {
             var First = Table(1.0, 2.0, 3.0, 4.0);

@@ -85,7 +85,7 @@ namespace SQLEditor.Blocks
             string text = _textBox.Text;
             double number;
             bool boolean;
-            if (double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out number) || bool.TryParse(text, out boolean) || NullExpression.Identifiers.Contains(text.ToUpper()))
+            if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number) || bool.TryParse(text, out boolean) || NullExpression.Identifiers.Contains(text.ToUpper()))
                 return text;
             if (text.Length > 1 && Scanner.StringLiteralSymbols.Contains(text[0]) && text[text.Length - 1] == text[0])
                 return text;
@@ -101,7 +101,7 @@ namespace SQLEditor.Blocks
             if (Literal is StringLiteral)
                 return "'" + ((string)Literal.Value).Replace("'", Scanner.EscapeChar + "'") + "'";
             if (Literal is NumberLiteral && Literal.Value is double)
-                return ((double)Literal.Value).ToString(CultureInfo.CurrentCulture);
+                return ((double)Literal.Value).ToString(CultureInfo.InvariantCulture);
             return Literal.ToString();
         }
     }

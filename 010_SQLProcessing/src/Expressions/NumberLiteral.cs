@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TextTokenizer;
 
 namespace SQLProcessing.Expressions
@@ -23,8 +24,8 @@ namespace SQLProcessing.Expressions
          }
          
          double double_value;
-         // Parsed with the current culture's number format.
-         if(!Double.TryParse(text_value, out double_value))
+         // Parsed with the invariant culture's number format.
+         if(!Double.TryParse(text_value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double_value))
          {
             Parser.Errors.Add(new Parsing.ParserError(Parser.GetUnexpectedErrorString("Number literal", text_value)));
             return;
@@ -54,8 +55,8 @@ namespace SQLProcessing.Expressions
       {
          if (Value == null) return "Undefined";
          // "G17" writes enough digits to read back the same double, so equal numbers compare equal
-         // through ToString.
-         return ((double)Value).ToString("G17");
+         // through ToString; the invariant culture matches Parse.
+         return ((double)Value).ToString("G17", CultureInfo.InvariantCulture);
       }
 
       public override Type GetResultType()

@@ -47,7 +47,7 @@ namespace SQLProcessing.Interpreting
 			: this()
 		{
 			// Replaces the empty collection set by the default constructor with the given tables.
-			this.Datasets = new System.Collections.ObjectModel.Collection<SQLDataTable>(Datasets);
+			this.Datasets = new System.Collections.ObjectModel.Collection<SQLDataTable>(new List<SQLDataTable>(Datasets));
 		}
 
 		/// <summary>

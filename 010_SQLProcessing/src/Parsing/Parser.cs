@@ -34,7 +34,7 @@ namespace SQLProcessing.Parsing
 
         public Parser(SQLDataTable[] Datasets, TextTokenizer.Token[] Tokens)
         {
-            if (Datasets != null) { this.Datasets = new Collection<SQLDataTable>(Datasets); }
+            if (Datasets != null) { this.Datasets = new Collection<SQLDataTable>(new List<SQLDataTable>(Datasets)); }
             else { this.Datasets = new Collection<SQLDataTable>(); }
 
             this.Tokens = Tokens;

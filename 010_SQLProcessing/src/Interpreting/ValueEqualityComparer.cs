@@ -61,9 +61,19 @@ namespace SQLProcessing.Interpreting
 		/// <param name="obj">The Object for which to retrieve the hash code (Will specify its type)</param>
 		public int GetHashCode(object obj)
 		{
-			// Not matched to Equals: "5" and 5.0 are equal but may hash differently, so hash-based
-			// lookups with this comparer can miss.
-			return obj.GetHashCode();
+			// Matched to Equals: numbers and numeric text hash by their G17 text, other values by their text.
+			if (obj == null)
+				return 0;
+			if (obj.GetType() == typeof(NullExpression))
+				return obj.GetHashCode();
+			double dbl;
+			if (obj is double)
+				dbl = (double)obj;
+			else if (!Double.TryParse(obj.ToString(), out dbl))
+				return obj.ToString().GetHashCode();
+			if (dbl == 0)
+				dbl = 0; // 0 and -0 are equal as doubles.
+			return dbl.ToString("G17").GetHashCode();
 		}
 	}
 }

@@ -29,8 +29,8 @@ namespace SQLProcessing.Operators
             else
             {
                 var NextToken = Parser.PeekToken(); 
-                // NextToken is read here before the null check below, so end of input throws.
-                var CombinedIdentifier = Identifier + NextToken.Value;
+                // NextToken is null at end of input, so CombinedIdentifier is null there too.
+                var CombinedIdentifier = NextToken == null ? null : Identifier + NextToken.Value;
                 if (NextToken != null && Identifiers.Contains(CombinedIdentifier))
                 {
                     Parser.ReadToken(NextToken.Value);

@@ -61,6 +61,17 @@ namespace SQLProcessing.Tests
             Assert.Equal(new object[] { 50.0, 10.0, 27.5 }, Result.DataColumns.Select(c => Assert.Single(c.Values)));
         }
 
+        [Theory]
+        [InlineData("SELECT a FROM T WHERE a IN (SELECT a FROM T WHERE b > 25)", new object[] { 3.0, 4.0 })]
+        [InlineData("SELECT a FROM T WHERE 3 IN (SELECT a FROM T)", new object[] { 0.0, 2.0, 3.0, 4.0 })]
+        public void InMatchesTheValuesOfASubquery(string Text, object[] Expected)
+        {
+            var (Statement, Parser, _) = Run(Text);
+
+            Assert.Empty(Parser.Errors);
+            Assert.Equal(Expected, ((SQLDataTable)((Select)Statement).Query.Value).DataColumns[0].Values);
+        }
+
         [Fact]
         public void UnknownColumnIsAParserError()
         {

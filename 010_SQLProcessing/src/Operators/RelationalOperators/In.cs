@@ -27,7 +27,7 @@ namespace SQLProcessing.Operators.RelationalOperators
 
 			// The right side may be a table, a value list, a single string or number, or NULL; the
 			// left side must be a number, a string or NULL.
-			if (RightResultType != typeof(Table) && RightResultType != typeof(object[]) && RightResultType != typeof(String) && RightResultType != typeof(double) && RightResultType != typeof(NullExpression)
+			if (RightResultType != typeof(DataSource) && RightResultType != typeof(object[]) && RightResultType != typeof(String) && RightResultType != typeof(double) && RightResultType != typeof(NullExpression)
 				|| LeftResultType != typeof(double) && LeftResultType != typeof(String) && LeftResultType != typeof(NullExpression))
 			{
 				ParserError err = new ParserError(Operation.GetTypeErrorMessage(LeftResultType, this, RightResultType),Tokens);
@@ -37,10 +37,11 @@ namespace SQLProcessing.Operators.RelationalOperators
 
 			// A table operand must have exactly one column, since its values are matched against a
 			// single left value.
-			if (RightResultType == typeof(Table))
+			if (RightResultType == typeof(DataSource))
 			{
+				// A subquery has no value before it runs, so only a table is checked here.
 				SQLDataTable DS = (SQLDataTable)Right.Value;
-				if (DS.DataColumns.Count != 1)
+				if (DS != null && DS.DataColumns.Count != 1)
 				{
 					ParserError err = new ParserError("Operator 'IN' cannot be applied to an empty or multi-dimensional table", Tokens);
 					Parser.Errors.Add(err);
@@ -53,8 +54,7 @@ namespace SQLProcessing.Operators.RelationalOperators
 			Type RightResultType = Right.GetResultType();
 			if (RightResultType == typeof(object[]))
 				return ((object[])Right.Value).Contains(Left.Value, Interpreter.Comparer);
-			// This branch only runs when the result type is DataSource, while Validate checks for
-			// Table.
+			// This branch runs when the result type is DataSource, as checked by Validate.
 			if (RightResultType == typeof(DataSource))
 			{
 				SQLDataTable DS = (SQLDataTable)Right.Value;

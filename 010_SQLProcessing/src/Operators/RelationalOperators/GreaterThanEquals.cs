@@ -27,9 +27,9 @@ namespace SQLProcessing.Operators.RelationalOperators
 			if (LeftResultType == null || RightResultType == null)
 				return;
 
-			// Only reports an error when neither side is a number, so a string compared with a
-			// number passes here and fails at run time in Apply.
-			if (LeftResultType != typeof(double) && RightResultType != typeof(double))
+			// Reports an error when either side is not a number, so a string compared with a
+			// number is caught here as well as in Apply.
+			if (LeftResultType != typeof(double) || RightResultType != typeof(double))
 			{
 				Parser.Errors.Add(new ParserError(Operation.GetTypeErrorMessage(LeftResultType, this, RightResultType),Tokens));
 			}

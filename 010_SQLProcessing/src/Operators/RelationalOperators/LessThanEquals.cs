@@ -23,9 +23,9 @@ namespace SQLProcessing.Operators.RelationalOperators
 			if (LeftResultType == null || RightResultType == null)
 				return;
 
-			// Only reports an error when neither side is a number, so mixed string and number
-			// operands are caught only in Apply.
-			if (LeftResultType != typeof(double) && RightResultType != typeof(double))
+			// Reports an error when either side is not a number, so mixed string and number
+			// operands are caught here as well as in Apply.
+			if (LeftResultType != typeof(double) || RightResultType != typeof(double))
 			{
 				Parser.Errors.Add(new ParserError(Operation.GetTypeErrorMessage(LeftResultType, this, RightResultType),Tokens));
 			}

@@ -52,7 +52,7 @@ namespace SQLProcessing.Operators.RelationalOperators
 			// Each % becomes ".*" and each _ becomes "."; [..] groups pass through as regex
 			// classes and other text is escaped, so "a.b%" becomes "a\.b.*".
 			string pattern2 = Regex.Replace(pattern,
-				special + @"|[^%_[]+",
+				special + @"|[^%_[]+|\[",
 				match => match.Value == "%" ? ".*" : match.Value == "_" ? "." :
 					match.Value.StartsWith("[") && match.Value.EndsWith("]") ? match.Value :
 					Regex.Escape(match.Value));

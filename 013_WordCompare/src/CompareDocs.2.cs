@@ -256,9 +256,11 @@ namespace WordCompare
                     // known path.
                     objBook1.SaveAs(Path.GetTempPath() + pathToOpenExcel1);
                     objBook1.Close();
+                    objBook1 = null;
 
                     objBook2.SaveAs(Path.GetTempPath() + pathToOpenExcel2);
                     objBook2.Close();
+                    objBook2 = null;
 
                     // Quitting Excel here releases the workbooks before the report is opened.
                     objAppExcel.Quit();
@@ -269,7 +271,7 @@ namespace WordCompare
 
                     CsConf.ShowMsg("An error has been encountered trying to compare datasets.\n\n" + e.Message);
 
-                    // Only workbooks that were actually created are closed, so a failure during
+                    // Only workbooks that were created and are still open are closed, so a failure during
                     // the first conversion does not call Close on null.
                     if (objBook1 != null)
                     {

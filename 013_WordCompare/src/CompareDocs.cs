@@ -104,6 +104,7 @@ namespace WordCompare
                 //
                 foreach (FileComparison filecomparison in ListFileComparison)
                 {
+                    Word.Application wordapp = null;
                     try
                     {
                         filesCompared++;
@@ -171,7 +172,7 @@ namespace WordCompare
                         //
 
                         //Create word application
-                        Word.Application wordapp = new Word.Application();
+                        wordapp = new Word.Application();
 
                         wordapp.Visible = false;
                         
@@ -379,6 +380,16 @@ namespace WordCompare
                     catch (Exception ex)
                     {
                         errorwascatch=true;
+                        if (wordapp != null)
+                        {
+                            try
+                            {
+                                wordapp.Quit(false, missing, missing);
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }
                         // Yes moves on to the next pair, No stops the loop. Either way
                         // errorwascatch is already set.
                         DialogResult dr= CsConf.ShowMsgYesNo("An error has been encountered trying to compare files " + filecomparison.FileName1 + " and " + filecomparison.FileName2 + ". Continue?\n" + ex.Message);

@@ -31,9 +31,10 @@ namespace WordCompare
                     // Without this, Exited never fires and the temp datasets are never deleted.
                     mProcess.EnableRaisingEvents = true;
                     // The opening quote in backDir pairs with the quote after excomp.bat, so the
-                    // script path may contain spaces. The temp paths are not quoted.
-                    sInfo.Arguments = "/C " + backDir + "excomp.bat\" " + Path.GetTempPath() +
-                        "Dataset1.xlsx " + Path.GetTempPath() + "Dataset2.xlsx";
+                    // script path may contain spaces. The temp paths are quoted too, and the whole
+                    // command is wrapped in outer quotes that cmd strips.
+                    sInfo.Arguments = "/C \"" + backDir + "excomp.bat\" \"" + Path.GetTempPath() +
+                        "Dataset1.xlsx\" \"" + Path.GetTempPath() + "Dataset2.xlsx\"\"";
                     mProcess.StartInfo = sInfo;
                     // Closed before Start, so the progress window is gone whether launch succeeds
                     // or throws.
@@ -52,13 +53,25 @@ namespace WordCompare
             /// </summary>
             private void ProcessExited(object sender, EventArgs e)
             {
-                if (File.Exists(Path.GetTempPath() + "Dataset1.xlsx"))
+                try
                 {
-                    File.Delete(Path.GetTempPath() + "Dataset1.xlsx");
+                    if (File.Exists(Path.GetTempPath() + "Dataset1.xlsx"))
+                    {
+                        File.Delete(Path.GetTempPath() + "Dataset1.xlsx");
+                    }
                 }
-                if (File.Exists(Path.GetTempPath() + "Dataset2.xlsx"))
+                catch (IOException)
                 {
-                    File.Delete(Path.GetTempPath() + "Dataset2.xlsx");
+                }
+                try
+                {
+                    if (File.Exists(Path.GetTempPath() + "Dataset2.xlsx"))
+                    {
+                        File.Delete(Path.GetTempPath() + "Dataset2.xlsx");
+                    }
+                }
+                catch (IOException)
+                {
                 }
             }
         }

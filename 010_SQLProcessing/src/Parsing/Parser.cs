@@ -73,10 +73,10 @@ namespace SQLProcessing.Parsing
             {
                 // Points at the last consumed token; clamped so it stays at 0 when nothing has
                 // been read.
-                var Token = Math.Max(0, Index - 1);
+                var TokenIndex = Math.Max(0, Index - 1);
                 Errors.Add(new ParserError(
-                    GetUnexpectedErrorString("Expression", Index == Tokens.Length ? "EOF" : Tokens[Token].Value),
-                    Tokens[Token]
+                    GetUnexpectedErrorString("Expression", Index == Tokens.Length ? "EOF" : Tokens[TokenIndex].Value),
+                    Tokens[TokenIndex]
                 ));
             }
             else
@@ -98,10 +98,10 @@ namespace SQLProcessing.Parsing
 			var Function = TryParseFunction();
 			if (Function == null && !IgnoreError)
 			{
-				var Token = Math.Max(0, Index - 1);
+				var TokenIndex = Math.Max(0, Index - 1);
 				Errors.Add(new ParserError(
-					GetUnexpectedErrorString("Function", Index == Tokens.Length ? "EOF" : Tokens[Token].Value),
-					Tokens[Token]
+					GetUnexpectedErrorString("Function", Index == Tokens.Length ? "EOF" : Tokens[TokenIndex].Value),
+					Tokens[TokenIndex]
 				));
 			}
 
@@ -113,10 +113,10 @@ namespace SQLProcessing.Parsing
             var Operator = TryParseOperator();
             if (Operator == null && !IgnoreError)
             {
-                var Token = Math.Max(0, Index - 1);
+                var TokenIndex = Math.Max(0, Index - 1);
                 Errors.Add(new ParserError(
-                    GetUnexpectedErrorString("Operator", Index == Tokens.Length ? "EOF" : Tokens[Token].Value),
-                    Tokens[Token]
+                    GetUnexpectedErrorString("Operator", Index == Tokens.Length ? "EOF" : Tokens[TokenIndex].Value),
+                    Tokens[TokenIndex]
                 ));
             }
 
@@ -149,10 +149,10 @@ namespace SQLProcessing.Parsing
 			var Item = new T();
 			if (Item.Identify(this))
 			{
-				var LlowIndex = Index;
+				var StartIndex = Index;
 				Item.Parse(this);
 				// Tokens from the start index up to the new Index are exactly what Parse consumed.
-				Item.Tokens = Tokens.Skip(LlowIndex).Take(Index - LlowIndex).ToArray();
+				Item.Tokens = Tokens.Skip(StartIndex).Take(Index - StartIndex).ToArray();
 				return Item;
 			}
 
@@ -168,9 +168,9 @@ namespace SQLProcessing.Parsing
 
 			if (Parseable.Identify(this))
 			{
-				var LlowIndex = Index;
+				var StartIndex = Index;
 				Parseable.Parse(this);
-				Parseable.Tokens = Tokens.Skip(LlowIndex).Take(Index - LlowIndex).ToArray();
+				Parseable.Tokens = Tokens.Skip(StartIndex).Take(Index - StartIndex).ToArray();
 				return Parseable;
 			}
 
@@ -184,12 +184,12 @@ namespace SQLProcessing.Parsing
 			{
 				Operation.Left = Left;
 
-				var LlowIndex = Index;
+				var StartIndex = Index;
 				Operation.Parse(this);
 				// The operation's span starts with its left operand's tokens, since those were
 				// consumed before it.
 				Operation.Tokens = Left.Tokens.Concat(
-					Tokens.Skip(LlowIndex).Take(Index - LlowIndex)
+					Tokens.Skip(StartIndex).Take(Index - StartIndex)
 				).ToArray();
 
 				return Operation;

@@ -18,16 +18,16 @@ namespace SQLProcessing.Expressions
       {
          Token value_token = Parser.ReadToken("Bool literal");
 
-         bool true_value;
+         bool parsed_value;
          // Lowercased before parsing so both "TRUE" and "true" are read.
-         if (!Boolean.TryParse(value_token.Value.ToLower(), out true_value))
+         if (!Boolean.TryParse(value_token.Value.ToLower(), out parsed_value))
          {
             Parser.Errors.Add(new ParserError(Parser.GetUnexpectedErrorString("Bool literal", value_token.Value)));
             // On failure Value stays null and ToString reports "Undefined".
             return;
          }
 
-         Value = true_value;
+         Value = parsed_value;
       }
 
       public override bool Identify(Parser Parser)

@@ -334,7 +334,7 @@ namespace DataModel.Data.DataFiles.IO
                 {
                     // Each row holds the variables in descriptor order, back to back. Every field
                     // is exactly Length bytes, with no alignment between fields.
-                    byte[] valueBuffer = new byte[(int) sasVariables[variable].Length];
+                    byte[] valueBuffer = new byte[sasVariables[variable].Length];
                     ReadBuffer(valueBuffer, Reader, valueBuffer.Length);
 
                     // A '.' followed only by zero bytes becomes double.NegativeInfinity. This test
@@ -460,7 +460,7 @@ namespace DataModel.Data.DataFiles.IO
             {
                 for (int variable = 0; variable < variablesCount; variable++)
                 {
-                    byte[] valueBuffer = new byte[(int)((SASVariable)variables[variable]).Length];
+                    byte[] valueBuffer = new byte[((SASVariable)variables[variable]).Length];
                     ReadBuffer(valueBuffer, Reader, valueBuffer.Length);
 
                     if (valueBuffer[0] == '.') {
@@ -622,11 +622,11 @@ namespace DataModel.Data.DataFiles.IO
             // fraction 0x100000/2^24 = 0.0625, so the value is 0.0625 * 16^(65-64) = 1.0.
             int sign = (buffer[7] & 0x80) >> 7 == 0 ? 1 : -1;
             int exponent = buffer[7] & 0x7f;
-            int tmp = (buffer[6] << 16) + (buffer[5] << 8) + (buffer[4]);
-            uint tmp2 = ((uint) buffer[3] << 24) + ((uint) buffer[2] << 16) + ((uint) buffer[1] << 8) + (buffer[0]);
+            int fractionHigh = (buffer[6] << 16) + (buffer[5] << 8) + (buffer[4]);
+            uint fractionLow = ((uint) buffer[3] << 24) + ((uint) buffer[2] << 16) + ((uint) buffer[1] << 8) + (buffer[0]);
             // The upper 24 fraction bits are scaled by 2^24 and the lower 32 bits by 2^56, so
             // their sum lies in [0, 1).
-            double mantissa = (tmp/16777216d) + (tmp2/72057594037927936d);
+            double mantissa = (fractionHigh/16777216d) + (fractionLow/72057594037927936d);
 
             // An all-zero pattern returns exactly 0 instead of going through Math.Pow.
             if (sign == 1 && exponent == 0 && mantissa == 0)

@@ -24,7 +24,7 @@ namespace DataModel.Data.Formats.Readers
         /// </summary>
         public List<DataFormat> ReadFormats(Dataset Dataset)
         {
-            Dictionary<string, SASCustomFormat> FilesDict = new Dictionary<string, SASCustomFormat>();
+            Dictionary<string, SASCustomFormat> FormatsByName = new Dictionary<string, SASCustomFormat>();
             // Max throws on a dataset with no variables. Shorter columns would go out of range at
             // the highest row indices.
             int MaxNumberOfLines = Dataset.Variables.Max(v => v.Values.Count);
@@ -38,16 +38,16 @@ namespace DataModel.Data.Formats.Readers
                     {
                         string FormatName = Dataset.Variables[VariablesIndices["FMTNAME"]].Values[RowIndex].Content.ToString();
                         SASCustomFormat CurrentFormat;
-                        if (!FilesDict.TryGetValue(FormatName, out CurrentFormat))
+                        if (!FormatsByName.TryGetValue(FormatName, out CurrentFormat))
                         {
                             CurrentFormat = new SASCustomFormat(FormatName);
-                            FilesDict[FormatName] = CurrentFormat;
+                            FormatsByName[FormatName] = CurrentFormat;
                         }
                         CurrentFormat.Passes.Add(Pass);
                     }
                 }
             }
-            return FilesDict.Values.Cast<DataFormat>().ToList();
+            return FormatsByName.Values.Cast<DataFormat>().ToList();
         }
 
         private static SASCustomFormatPass FromDataset(Dataset Dataset, int RowIndex, Dictionary<string, int> VarNamesIndices)

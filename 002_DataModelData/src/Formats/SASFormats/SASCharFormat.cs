@@ -36,8 +36,8 @@ namespace DataModel.Data.Formats.SASFormats
             }
 
             // alphanumeric format must be in supported list
-            string Tmp = Name.Substring(1);
-            if (String.IsNullOrEmpty(Tmp) || !_supportedFormats.Contains(Tmp))
+            string BaseName = Name.Substring(1);
+            if (String.IsNullOrEmpty(BaseName) || !_supportedFormats.Contains(BaseName))
             {
                 return false;
             }

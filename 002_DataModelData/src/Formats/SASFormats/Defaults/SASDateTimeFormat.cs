@@ -88,15 +88,15 @@ namespace DataModel.Data.Formats.SASFormats.Defaults
                     // the count reaches 16 at the last piece, leaving "ddMMMyy:HH:mm".
                     Format = FieldLength > 18 ? "ddMMMyyyy:HH:mm:ss" : "ddMMMyy:HH:mm:ss";
                     string[] SubFormats = Format.Split(new char[] { ':' });
-                    int TmpLength = 0;
+                    int PrefixLength = 0;
                     for (int i = 0; i < SubFormats.Length; i++)
                     {
-                        TmpLength += SubFormats[i].Length;
+                        PrefixLength += SubFormats[i].Length;
                         if (i!=0)
                         {
-                            TmpLength++;
+                            PrefixLength++;
                         }
-                        if (TmpLength > FieldLength)
+                        if (PrefixLength > FieldLength)
                         {
                             Format = String.Join(":", SubFormats.Take(i));
                             break;
@@ -106,7 +106,7 @@ namespace DataModel.Data.Formats.SASFormats.Defaults
                     {
                         // .NET allows at most seven "f" specifiers, so more decimals are capped at
                         // 7.
-                        Format = Format + "." + new String(Enumerable.Repeat('f', (int)Math.Min(7, (int)NumberDecimals)).ToArray());
+                        Format = Format + "." + new String(Enumerable.Repeat('f', Math.Min(7, (int)NumberDecimals)).ToArray());
                     }
                     break;
                 case "DATE":
@@ -188,8 +188,8 @@ namespace DataModel.Data.Formats.SASFormats.Defaults
                         Format = "'" + Math.Abs((long)TS.TotalHours) + "':mm:ss";
                         if (NumberDecimals > 0)
                         {
-                            string Tmp = new String(Enumerable.Repeat('f', (int)Math.Min(7, (int)NumberDecimals)).ToArray());
-                            Format = Format + "." + Tmp;
+                            string Fraction = new String(Enumerable.Repeat('f', Math.Min(7, (int)NumberDecimals)).ToArray());
+                            Format = Format + "." + Fraction;
                         }
                         break;
                     }
@@ -225,8 +225,8 @@ namespace DataModel.Data.Formats.SASFormats.Defaults
                         Format = "yyyy-MM-ddTHH:mm:ss";
                         if (NumberDecimals>0)
                         {
-                            string Tmp = new String(Enumerable.Repeat('f', (int)Math.Min(7, (int)NumberDecimals)).ToArray());
-                            Format = Format + "." + Tmp;
+                            string Fraction = new String(Enumerable.Repeat('f', Math.Min(7, (int)NumberDecimals)).ToArray());
+                            Format = Format + "." + Fraction;
                         }
                         break;
                     }
@@ -237,8 +237,8 @@ namespace DataModel.Data.Formats.SASFormats.Defaults
                         Format = "hh:mm:ss";
                         if (NumberDecimals > 0)
                         {
-                            string Tmp = new String(Enumerable.Repeat('f', (int)Math.Min(7, (int)NumberDecimals)).ToArray());
-                            Format = Format + "." + Tmp;
+                            string Fraction = new String(Enumerable.Repeat('f', Math.Min(7, (int)NumberDecimals)).ToArray());
+                            Format = Format + "." + Fraction;
                         }
                         break;
                     }

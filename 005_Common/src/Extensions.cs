@@ -82,7 +82,7 @@ namespace Common
                 // has no zero digit.
                 modulo = (dividend - 1) % 26;
                 columnName = ((char)(65 + modulo)).ToString() + columnName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
 
             return columnName;
@@ -101,7 +101,7 @@ namespace Common
             {
                 modulo = (Index - 1) % 26;
                 columnName = ((char)(65 + modulo)).ToString() + columnName;
-                Index = (int)((Index - modulo) / 26);
+                Index = (Index - modulo) / 26;
             }
 
             return columnName;

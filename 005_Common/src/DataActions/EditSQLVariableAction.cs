@@ -86,7 +86,7 @@ namespace Common.DataActions
             if (Variable.Expression != _oldExpression)
             {
                 Variable.Expression = _oldExpression;
-                (Variable as Common.SQL.SQLVariable).Update();
+                Variable.Update();
             }
 
             // Any sort applied to the variable is cleared on undo, because its ordering was based
@@ -115,7 +115,7 @@ namespace Common.DataActions
             if (Variable.Expression != Expression)
             {
                 Variable.Expression = Expression;
-                (Variable as SQLVariable).Update();
+                Variable.Update();
             }
 
             // The dataset is only flagged as changed when the action belongs to a manager.

@@ -3,7 +3,6 @@ using DataModel.Data.DataFiles.Datasets;
 using DataModel.Data.DataFiles.IO;
 using DataModel.Data.DataFiles.Variables;
 using DataModel.Extensions;
-using Utilities.Collections;
 
 namespace DataModel.Data.DataManagement.Actions
 {
@@ -32,11 +31,11 @@ namespace DataModel.Data.DataManagement.Actions
         /// </summary>
         public override void Undo()
         {
-            (Dataset.Variables as BulkObservableCollection<Variable>).SuppressNotifications = true;
+            Dataset.Variables.SuppressNotifications = true;
             Dataset.Variables.Clear();
-            (Dataset.Variables as BulkObservableCollection<Variable>).AddRange(_previousLevel);
-            (Dataset.Variables as BulkObservableCollection<Variable>).SuppressNotifications = false;
-            (Dataset.Variables as BulkObservableCollection<Variable>).FireChangeNotification();
+            Dataset.Variables.AddRange(_previousLevel);
+            Dataset.Variables.SuppressNotifications = false;
+            Dataset.Variables.FireChangeNotification();
             _previousLevel = null;
         }
 

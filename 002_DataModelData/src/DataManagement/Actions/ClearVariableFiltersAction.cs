@@ -6,7 +6,6 @@ using DataModel.Data.DataFiles.IO;
 using DataModel.Data.DataFiles.Variables;
 using DataModel.Data.Filters;
 using DataModel.Extensions;
-using Utilities.Collections;
 
 namespace DataModel.Data.DataManagement.Actions
 {
@@ -43,10 +42,10 @@ namespace DataModel.Data.DataManagement.Actions
             // Put the old filters back on the variables
             foreach (var variableFilters in _oldFilters)
             {
-                (variableFilters.Key.ExcludeFilters as BulkObservableCollection<string>).SuppressNotifications = true;
+                variableFilters.Key.ExcludeFilters.SuppressNotifications = true;
                 variableFilters.Key.ExcludeFilters.Clear();
-                (variableFilters.Key.ExcludeFilters as BulkObservableCollection<string>).AddRange(variableFilters.Value.Item2);
-                (variableFilters.Key.ExcludeFilters as BulkObservableCollection<string>).SuppressNotifications = false;
+                variableFilters.Key.ExcludeFilters.AddRange(variableFilters.Value.Item2);
+                variableFilters.Key.ExcludeFilters.SuppressNotifications = false;
 
                 variableFilters.Key.ContentsFilter = variableFilters.Value.Item1;
             }
@@ -68,11 +67,11 @@ namespace DataModel.Data.DataManagement.Actions
                 _oldFilters[variable] = new Tuple<string, string[]>(variable.ContentsFilter, variable.ExcludeFilters.ToArray());
 
                 // Clear
-                (variable.ExcludeFilters as BulkObservableCollection<string>).SuppressNotifications = true;
+                variable.ExcludeFilters.SuppressNotifications = true;
                 // Notifications are suppressed here, and no batch notification is sent for the
                 // cleared list.
                 variable.ExcludeFilters.Clear();
-                (variable.ExcludeFilters as BulkObservableCollection<string>).SuppressNotifications = false;
+                variable.ExcludeFilters.SuppressNotifications = false;
                 variable.ContentsFilter = String.Empty;
             }
 

@@ -233,9 +233,8 @@ namespace DockableWindows
 		{
 			var ourWindows = Application.Current.Windows.OfType<Window>();
 			var order = SortWindowsTopToBottom(ourWindows);
-			var result = order.Where(win => new Rect(win.Left, win.Top, win.Width, win.Height).Contains(screenPoint)
+			return order.Where(win => new Rect(win.Left, win.Top, win.Width, win.Height).Contains(screenPoint)
 			&& !object.Equals(win, _window)).FirstOrDefault();
-			return result;
 		}
 
 		public IEnumerable<Window> SortWindowsTopToBottom(IEnumerable<Window> unsorted)
@@ -271,7 +270,6 @@ namespace DockableWindows
 				return;
 			if (_window == null)
 			{
-				var p = e.GetPosition(this);
 				var drag = e.GetPosition(this) - _anchorPoint.Value;
 				// Detach only once the press has moved past the system drag distance on either
 				// axis, e.g. anchor (10,5) and mouse (17,6) give a drag of (7,1).
@@ -371,8 +369,7 @@ namespace DockableWindows
 			_anchorPoint = null;
 			if (WindowManager != null && _window != null)
 			{
-				Window w = FindWindowUnderThisAt(NativeMethods.GetMousePosition());
-				_windowOver = w;
+				_windowOver = FindWindowUnderThisAt(NativeMethods.GetMousePosition());
 				if (_windowOver != null)
 				{
 					WindowManager.WindowPaneDropArgs args = new WindowManager.WindowPaneDropArgs(this, _windowOver, false);

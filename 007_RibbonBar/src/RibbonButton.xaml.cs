@@ -29,9 +29,9 @@ namespace RibbonBar
         public object ImageSource { get => this.GetValue(ImageSourceProperty); protected set => this.SetValue(ImageSourceProperty, value); }
         public object LargeImageSource { get => this.GetValue(LargeImageSourceProperty); set => this.SetValue(LargeImageSourceProperty, value); }
         public object SmallImageSource { get => this.GetValue(SmallImageSourceProperty); set => this.SetValue(SmallImageSourceProperty, value); }
-        public string Header { get => (string)this.GetValue(HeaderProperty); set => this.SetValue(HeaderProperty, (string)value); }
-        public Orientation Orientation { get => (Orientation)this.GetValue(OrientationProperty); set => this.SetValue(OrientationProperty, (Orientation)value); }
-        public ICommand Command { get => (ICommand)this.GetValue(CommandProperty); set => this.SetValue(CommandProperty, (ICommand)value); }
+        public string Header { get => (string)this.GetValue(HeaderProperty); set => this.SetValue(HeaderProperty, value); }
+        public Orientation Orientation { get => (Orientation)this.GetValue(OrientationProperty); set => this.SetValue(OrientationProperty, value); }
+        public ICommand Command { get => (ICommand)this.GetValue(CommandProperty); set => this.SetValue(CommandProperty, value); }
         public object CommandParameter { get => this.GetValue(CommandParameterProperty); set => this.SetValue(CommandParameterProperty, value); }
 
         public RibbonButton()

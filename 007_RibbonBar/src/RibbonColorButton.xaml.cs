@@ -26,8 +26,8 @@ namespace RibbonBar
         /// clicking still raises Command.
         /// </summary>
         public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", propertyType: typeof(System.Windows.Media.Brush), ownerType: typeof(RibbonColorButton), typeMetadata: new PropertyMetadata((PropertyChangedCallback)null));
-        public Orientation Orientation { get => (Orientation)this.GetValue(OrientationProperty); set => this.SetValue(OrientationProperty, (Orientation)value); }
-        public ICommand Command { get => (ICommand)this.GetValue(CommandProperty); set => this.SetValue(CommandProperty, (ICommand)value); }
+        public Orientation Orientation { get => (Orientation)this.GetValue(OrientationProperty); set => this.SetValue(OrientationProperty, value); }
+        public ICommand Command { get => (ICommand)this.GetValue(CommandProperty); set => this.SetValue(CommandProperty, value); }
         public object CommandParameter { get => this.GetValue(CommandParameterProperty); set => this.SetValue(CommandParameterProperty, value); }
         public System.Windows.Media.Brush Color { get => (System.Windows.Media.Brush)this.GetValue(ColorProperty); set => this.SetValue(ColorProperty, (System.Windows.Media.Brush)value); }
 

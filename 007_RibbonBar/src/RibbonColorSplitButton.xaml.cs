@@ -29,14 +29,14 @@ namespace RibbonBar
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", propertyType: typeof(object), ownerType: typeof(RibbonColorSplitButton), typeMetadata: new PropertyMetadata((PropertyChangedCallback)null));
         public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", propertyType: typeof(DataTemplate), ownerType: typeof(RibbonColorSplitButton), typeMetadata: new PropertyMetadata((PropertyChangedCallback)null));
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", propertyType: typeof(IEnumerable), ownerType: typeof(RibbonColorSplitButton), typeMetadata: new PropertyMetadata((PropertyChangedCallback)null));
-        public UIElementCollection Children { get => (UIElementCollection)this.GetValue(ChildrenProperty.DependencyProperty); private set => this.SetValue(ChildrenProperty, (UIElementCollection)value); }
+        public UIElementCollection Children { get => (UIElementCollection)this.GetValue(ChildrenProperty.DependencyProperty); private set => this.SetValue(ChildrenProperty, value); }
         public System.Windows.Media.Brush Color { get => (System.Windows.Media.Brush)this.GetValue(ColorProperty); set => this.SetValue(ColorProperty, (System.Windows.Media.Brush)value); }
-        public string Header { get => (string)this.GetValue(HeaderProperty); set => this.SetValue(HeaderProperty, (string)value); }
-        public Orientation Orientation { get => (Orientation)this.GetValue(OrientationProperty); set => this.SetValue(OrientationProperty, (Orientation)value); }
-        public ICommand Command { get => (ICommand)this.GetValue(CommandProperty); set => this.SetValue(CommandProperty, (ICommand)value); }
+        public string Header { get => (string)this.GetValue(HeaderProperty); set => this.SetValue(HeaderProperty, value); }
+        public Orientation Orientation { get => (Orientation)this.GetValue(OrientationProperty); set => this.SetValue(OrientationProperty, value); }
+        public ICommand Command { get => (ICommand)this.GetValue(CommandProperty); set => this.SetValue(CommandProperty, value); }
         public object CommandParameter { get => this.GetValue(CommandParameterProperty); set => this.SetValue(CommandParameterProperty, value); }
-        public DataTemplate ItemTemplate { get => (DataTemplate)this.GetValue(ItemTemplateProperty); set => this.SetValue(ItemTemplateProperty, (DataTemplate)value); }
-        public IEnumerable ItemsSource { get => (IEnumerable)this.GetValue(ItemsSourceProperty); set => this.SetValue(ItemsSourceProperty, (IEnumerable)value); }
+        public DataTemplate ItemTemplate { get => (DataTemplate)this.GetValue(ItemTemplateProperty); set => this.SetValue(ItemTemplateProperty, value); }
+        public IEnumerable ItemsSource { get => (IEnumerable)this.GetValue(ItemsSourceProperty); set => this.SetValue(ItemsSourceProperty, value); }
 
         public RibbonColorSplitButton()
         {

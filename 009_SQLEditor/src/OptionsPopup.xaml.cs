@@ -95,25 +95,25 @@ namespace SQLEditor
         /// </summary>
         private static void SourceBlockPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            OptionsPopup Da = (OptionsPopup)obj;
+            OptionsPopup popup = (OptionsPopup)obj;
             // Make sure not to show inner lists
-            foreach (Popup I in Da.OptionsL.SubLists)
+            foreach (Popup I in popup.OptionsL.SubLists)
             {
                 I.IsOpen = false;
             }
-            Da.OptionsL.SearchText = string.Empty;
-            if (Da.SourceBlock == null)
+            popup.OptionsL.SearchText = string.Empty;
+            if (popup.SourceBlock == null)
             {
-                Da.Items = null;
-                Da.IsOpen = false;
+                popup.Items = null;
+                popup.IsOpen = false;
                 return;
             }
-            Da.PlacementTarget = Da.SourceBlock;
-            Da.Placement = PlacementMode.Bottom;
+            popup.PlacementTarget = popup.SourceBlock;
+            popup.Placement = PlacementMode.Bottom;
             // The cast throws if BlockOptions is not an ObservableCollection<Object>.
-            Da.Items = (ObservableCollection<Object>)Da.SourceBlock.BlockOptions;
-            Da.IsOpen = true;
-            Da.UpdateBlockOptionsImages();
+            popup.Items = (ObservableCollection<Object>)popup.SourceBlock.BlockOptions;
+            popup.IsOpen = true;
+            popup.UpdateBlockOptionsImages();
         }
 
         /// <summary>

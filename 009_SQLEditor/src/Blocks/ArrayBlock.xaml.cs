@@ -96,8 +96,7 @@ namespace SQLEditor.Blocks
                 BaseBlock B = (IC.ItemContainerGenerator.ContainerFromItem(Elements[i]) as ContentPresenter).FindChild<StackPanel>().Children[1] as BaseBlock;
                 Elems[i] = B.ToSQL();
             }
-            string Tmp = string.Join(", ", Elems);
-            return "(" + Tmp + ")";
+            return "(" + string.Join(", ", Elems) + ")";
         }
 
         private void BlockDeleteButton_Click(object sender, RoutedEventArgs e)

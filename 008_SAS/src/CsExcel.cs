@@ -510,10 +510,10 @@ namespace SAS
                         // until the blanking pass below clears it.
                         int[,] fieldDataInt = new int[dt.Rows.Count, 1];
                         double[,] fieldDataDob = new double[dt.Rows.Count, 1];
-                        string intcol = CsExcel.ExcelColumnLetter(i + 1);
+                        string colLetter = CsExcel.ExcelColumnLetter(i + 1);
                         // Data starts at row 4 because rows 1 to 3 hold the label, variable name
                         // and format headers.
-                        xlRange = xlWk.get_Range(intcol + "4");
+                        xlRange = xlWk.get_Range(colLetter + "4");
                         xlRange = xlRange.get_Resize(dt.Rows.Count, 1);
                         // Every entry of fieldNames must name a column of dt, otherwise the
                         // Columns lookup fails here.

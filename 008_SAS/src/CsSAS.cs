@@ -982,9 +982,8 @@ namespace SAS
                 sascode.AppendLine("run;");
             }
 
-            int sascodelentgh = sascode.Length;
             // An empty file array produces no code, and true is returned without starting SAS.
-            if (sascodelentgh.Equals(0))
+            if (sascode.Length == 0)
             {
                 // When there is no dataset to convert we don't need to run anything and no error is reported.
                 return true;
@@ -1256,7 +1255,7 @@ namespace SAS
             int bytesInVAriableDescription = NumberOfVariables * Var_descriptor_size;
             // This pads the descriptor block up to the next multiple of 80. For example, 3 × 140 =
             // 420 bytes rounds up to 480, leaving 60 padding bytes. An exact multiple leaves 0.
-            int paddingLength = (int)(Math.Ceiling((double)(bytesInVAriableDescription / 80d)) * 80 - bytesInVAriableDescription);
+            int paddingLength = (int)(Math.Ceiling(bytesInVAriableDescription / 80d) * 80 - bytesInVAriableDescription);
             byte[] Padding = new byte[paddingLength];
             ReadBuffer(Padding, Reader, paddingLength);
             AssertPadding(Padding, paddingLength);
@@ -1351,7 +1350,7 @@ namespace SAS
             ObservationLength = ObservationCount * ObservationLength;
             // Padding after the observations is computed the same way, up to the next multiple of
             // 80 bytes.
-            paddingLength = (int)(Math.Ceiling((double)(ObservationLength / 80d)) * 80 - ObservationLength);
+            paddingLength = (int)(Math.Ceiling(ObservationLength / 80d) * 80 - ObservationLength);
             Padding = new byte[paddingLength];
             ReadBuffer(Padding, Reader, paddingLength);
             AssertPadding(Padding, paddingLength);

@@ -231,10 +231,10 @@ namespace SAS
                 if (!string.IsNullOrEmpty(logpath))
                 {
                     batchprocess.StartInfo.Arguments += " -log \"" + logpath + "\"";
-                    FileInfo fionLog = new FileInfo(logpath);
+                    FileInfo logFile = new FileInfo(logpath);
                     // The listing goes beside the log with the extension swapped: "C:\run\job.log"
                     // gives "C:\run\job.lst", and "C:\run\job" gives "C:\run\job.lst".
-                    string lstfile = logpath.Substring(0, logpath.Length - fionLog.Extension.Length) + ".lst";
+                    string lstfile = logpath.Substring(0, logpath.Length - logFile.Extension.Length) + ".lst";
                     batchprocess.StartInfo.Arguments += " -print \"" + lstfile + "\"";
                 }
 
@@ -282,8 +282,8 @@ namespace SAS
         public static Log log = new Log();
         public static bool OpenDatasetInSAS(string datasetpath, string defaultsaspath, string tempfilename = "SAS_temp.sas")
         {
-            FileInfo fioncpt = new FileInfo(datasetpath);
-            if (datasetpath.Length.Equals(0) || !fioncpt.Exists)
+            FileInfo datasetFile = new FileInfo(datasetpath);
+            if (datasetpath.Length.Equals(0) || !datasetFile.Exists)
             {
                 Message.InfoMessage("The dataset '" + datasetpath + "' cannot be opened because it doesn't exist.");
                 return false;
@@ -291,7 +291,7 @@ namespace SAS
 
             // Assigns the dataset's folder as INDATA so format catalogs stored beside it are
             // found. nofmterr lets the data open even when a format is missing.
-            CsSASOpen.ExecuteCodeInSASSession("LIBNAME INDATA '" + fioncpt.DirectoryName + "';\noptions nofmterr fmtsearch=(indata);", tempfilename, defaultsaspath);
+            CsSASOpen.ExecuteCodeInSASSession("LIBNAME INDATA '" + datasetFile.DirectoryName + "';\noptions nofmterr fmtsearch=(indata);", tempfilename, defaultsaspath);
             // The browse goes ahead whatever the submit returned. The pause gives the session time
             // to run the LIBNAME first.
             System.Threading.Thread.Sleep(1000);

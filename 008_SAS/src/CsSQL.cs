@@ -203,8 +203,7 @@ namespace SAS
                 return;
             }
 
-            var _files = dir.EnumerateFiles("*.sas7bdat");
-            List<FileInfo> files = _files.ToList();
+            List<FileInfo> files = dir.EnumerateFiles("*.sas7bdat").ToList();
 
             if (files.Count == 0)
             {

@@ -47,27 +47,16 @@ namespace SAS
 					try
 					{
 						Documents wordDocuments = wordApplication.Documents;
-						object oA = filepath;
-						object oB = false;
-						object oC = true;
-						object oD = false;
-						object oE = Missing.Value;
-						object oF = Missing.Value;
-						object oG = Missing.Value;
-						object oH = Missing.Value;
-						object oI = Missing.Value;
-						object oJ = Missing.Value;
-						object oK = Missing.Value;
-						object oL = Missing.Value;
-						object oM = Missing.Value;
-						object oN = Missing.Value;
-						object oO = Missing.Value;
-						object oP = Missing.Value;
+						object fileName = filepath;
+						object confirmConversions = false;
+						object readOnly = true;
+						object addToRecentFiles = false;
+						object missing = Missing.Value;
 						// Opens the file read-only, without a conversion prompt and without adding
 						// it to recent files. The rest of the arguments are Missing.
-						document = wordDocuments.OpenNoRepairDialog(ref oA, ref oB,
-							ref oC, ref oD, ref oE, ref oE, ref oE, ref oE, ref oE,
-							ref oE, ref oE, ref oE, ref oE, ref oE, ref oE, ref oE);
+						document = wordDocuments.OpenNoRepairDialog(ref fileName, ref confirmConversions,
+							ref readOnly, ref addToRecentFiles, ref missing, ref missing, ref missing, ref missing, ref missing,
+							ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
 						try
 						{
 							// A failure to leave reading layout is ignored, and counting still

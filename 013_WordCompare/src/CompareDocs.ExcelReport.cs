@@ -218,21 +218,21 @@ namespace WordCompare
                     try
                     {
                         // Create Tab with rtf
-                        int indexRtfTab = 0;
+                        int tabIndex = 0;
                         // A tab is only created for a file type that has at least one comparison,
-                        // decided by FileType1. indexRtfTab is shared by all three blocks, so tabs
+                        // decided by FileType1. tabIndex is shared by all three blocks, so tabs
                         // are numbered in the order rtf, sas, sas7bdat, skipping absent types.
                         if (ListFileComparison.Count(f => f.FileType1 == FileComparison.FileType.rtf) > 0)
                         {
-                            indexRtfTab++;
+                            tabIndex++;
                             // A new workbook may already contain some sheets. Sheets are added
                             // only until the wanted index exists, and the existing ones are
                             // reused.
-                            while (srcWorkBook.Worksheets.Count < indexRtfTab)
+                            while (srcWorkBook.Worksheets.Count < tabIndex)
                             {
                                 srcWorkBook.Worksheets.Add();
                             }
-                            var src = (Microsoft.Office.Interop.Excel.Worksheet)srcWorkBook.Worksheets[indexRtfTab];
+                            var src = (Microsoft.Office.Interop.Excel.Worksheet)srcWorkBook.Worksheets[tabIndex];
                             src.Name = "RTF diff report";
 
                             // Column 1 is left empty. Every other column is derived from the one
@@ -358,12 +358,12 @@ namespace WordCompare
                         // Create Tab with sas
                         if (ListFileComparison.Count(f => f.FileType1 == FileComparison.FileType.sas) > 0)
                         {
-                            indexRtfTab++;
-                            while (srcWorkBook.Worksheets.Count < indexRtfTab)
+                            tabIndex++;
+                            while (srcWorkBook.Worksheets.Count < tabIndex)
                             {
                                 srcWorkBook.Worksheets.Add();
                             }
-                            var src = (Microsoft.Office.Interop.Excel.Worksheet)srcWorkBook.Worksheets[indexRtfTab];
+                            var src = (Microsoft.Office.Interop.Excel.Worksheet)srcWorkBook.Worksheets[tabIndex];
                             src.Name = "SAS diff report";
 
                             // The program tab has no page or per-page columns, so its chain runs
@@ -450,12 +450,12 @@ namespace WordCompare
                         // Create Tab with sas7bdat
                         if (ListFileComparison.Count(f => f.FileType1 == FileComparison.FileType.sas7bdat) > 0)
                         {
-                            indexRtfTab++;
-                            while (srcWorkBook.Worksheets.Count < indexRtfTab)
+                            tabIndex++;
+                            while (srcWorkBook.Worksheets.Count < tabIndex)
                             {
                                 srcWorkBook.Worksheets.Add();
                             }
-                            var src = (Microsoft.Office.Interop.Excel.Worksheet)srcWorkBook.Worksheets[indexRtfTab];
+                            var src = (Microsoft.Office.Interop.Excel.Worksheet)srcWorkBook.Worksheets[tabIndex];
                             src.Name = "SAS7BDAT diff report";
 
                             // The data tab uses the same 2 to 8 column layout as the program tab.

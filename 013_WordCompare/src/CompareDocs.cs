@@ -201,14 +201,14 @@ namespace WordCompare
                         {
                             if (idxPageEnd <= wordDoc1.ComputeStatistics(WdStatistic.wdStatisticPages))
                             {
-                                var dummy1 = wordapp.Selection.GoTo(gotoWhat, gotoWhich, idxPage, oMissing);
-                                var dummy2 = wordapp.Selection.GoTo(gotoWhat, gotoWhich, idxPageEnd, oMissing);
+                                var pageStart = wordapp.Selection.GoTo(gotoWhat, gotoWhich, idxPage, oMissing);
+                                var pageEnd = wordapp.Selection.GoTo(gotoWhat, gotoWhich, idxPageEnd, oMissing);
 
                                 // Ending one character before the start of page idxPageEnd keeps
                                 // that page's first character out, so the range stops at the end
                                 // of page UpperPage.
-                                dummy2.SetRange(dummy1.Start, (dummy2.End - 1));
-                                dummy2.Select();
+                                pageEnd.SetRange(pageStart.Start, (pageEnd.End - 1));
+                                pageEnd.Select();
 
                                 wordapp.Selection.Copy();
                                 // Documents.Add makes the new blank document active, so the paste
@@ -238,11 +238,11 @@ namespace WordCompare
                         {
                             if (idxPageEnd <= wordDoc2.ComputeStatistics(WdStatistic.wdStatisticPages))
                             {
-                                var dummy1 = wordapp.Selection.GoTo(gotoWhat, gotoWhich, idxPage, oMissing);
-                                var dummy2 = wordapp.Selection.GoTo(gotoWhat, gotoWhich, idxPageEnd, oMissing);
+                                var pageStart = wordapp.Selection.GoTo(gotoWhat, gotoWhich, idxPage, oMissing);
+                                var pageEnd = wordapp.Selection.GoTo(gotoWhat, gotoWhich, idxPageEnd, oMissing);
 
-                                dummy2.SetRange(dummy1.Start, (dummy2.End - 1));
-                                dummy2.Select();
+                                pageEnd.SetRange(pageStart.Start, (pageEnd.End - 1));
+                                pageEnd.Select();
 
                                 wordapp.Selection.Copy();
                                 wordapp.Documents.Add(missing, missing, missing, missing);
@@ -274,20 +274,20 @@ namespace WordCompare
                         filecomparison.Diff.DiffReportPath = outDiffFilePath;
 
                         //If excel diff report is created set 35% of total progress, if not 100$ of total progress
-                        Int32 valdProg = 35;
+                        Int32 reportShare = 35;
 
                         if(CreateExcelDiffReport==false)
                         {
-                            valdProg = 100;
+                            reportShare = 100;
                         }
 
                         // Multiplication comes before each integer division so small ratios are
                         // not truncated to zero. For 2 of 4 pairs with the Excel report on:
                         // 100*2/4 = 50, then 50*35/100 = 17. Without the report it reaches 100 on
                         // the last pair.
-                        Int32 valProg2 = ((100*filesCompared/ListFileComparison.Count) * valdProg )/ 100;
+                        Int32 progressPercent = ((100*filesCompared/ListFileComparison.Count) * reportShare )/ 100;
                         
-                        frmprogress.UpdateProgress(valProg2, string.Format("Creating diff report for file {0} ({1} on {2})...", filecomparison.FileName1, filesCompared, ListFileComparison.Count));
+                        frmprogress.UpdateProgress(progressPercent, string.Format("Creating diff report for file {0} ({1} on {2})...", filecomparison.FileName1, filesCompared, ListFileComparison.Count));
 
                         // The result goes to a new document, so both inputs stay unchanged.
                         // Character granularity marks edits inside words, not only whole words.
@@ -470,7 +470,7 @@ namespace WordCompare
                     // 0 gives another 'A', so the result is "AA".
                     int modulo = (dividend - 1) % 26;
                     columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
-                    dividend = (int)((dividend - modulo) / 26);
+                    dividend = (dividend - modulo) / 26;
                 }
                 return columnName;
             }
@@ -523,7 +523,7 @@ namespace WordCompare
             // The conversion runs in a separate AppDomain. It shares this application's base
             // directory so the SAS assembly resolves from the same folder.
             AppDomainSetup domaininfo = new AppDomainSetup();
-            domaininfo.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            domaininfo.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
             Evidence adevidence = new Evidence();
             adevidence.AddHost(new System.Security.Policy.Zone(SecurityZone.MyComputer));
 
@@ -532,9 +532,7 @@ namespace WordCompare
             // message is marshalled back to this domain.
             SAS.CsWordOpenXML SASProxy = (SAS.CsWordOpenXML)domain.CreateInstanceAndUnwrap(typeof(SAS.CsWordOpenXML).Assembly.FullName, typeof(SAS.CsWordOpenXML).FullName);
 
-            bool res = SASProxy.SASDatasetToWordDoc(datasetpath, docpath, out message);
-
-            return res;
+            return SASProxy.SASDatasetToWordDoc(datasetpath, docpath, out message);
         }
 
         private static double BytesToMegabytes(long bytes)

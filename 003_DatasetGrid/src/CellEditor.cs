@@ -90,14 +90,14 @@ namespace DatasetGrid {
             };
             Cell.Padding = new Thickness(0);
             // Assumes the cell's child is a Grid whose first child is the text and optional second
-            // child is the pending-marker Path.
+            // child is the comments triangle Path.
             var cellGrid = (Grid)Cell.Child;
-            var pendingShape = (Path)null;
-            // Keep the pending marker on top by re-adding it after the content is swapped.
-            if (cellGrid.Children.Count == 2) { pendingShape = (Path)cellGrid.Children[1]; }
+            var commentsTriangle = (Path)null;
+            // Keep the comments triangle on top by re-adding it after the content is swapped.
+            if (cellGrid.Children.Count == 2) { commentsTriangle = (Path)cellGrid.Children[1]; }
             cellGrid.Children.Clear();
             cellGrid.Children.Add(EditingCellTextBox);
-            if (pendingShape != null) { cellGrid.Children.Add(pendingShape); }
+            if (commentsTriangle != null) { cellGrid.Children.Add(commentsTriangle); }
             Cell.Child = cellGrid;
             EditingCellTextBox.Focus();
             EditingCellTextBox.SelectAll();
@@ -113,11 +113,11 @@ namespace DatasetGrid {
             EditingCellTextBox = null;
             Cell.Padding = new Thickness(0);
             var cellGrid = (Grid)Cell.Child;
-            var pendingShape = (Path)null;
-            if (cellGrid.Children.Count == 2) { pendingShape = (Path)cellGrid.Children[1]; }
+            var commentsTriangle = (Path)null;
+            if (cellGrid.Children.Count == 2) { commentsTriangle = (Path)cellGrid.Children[1]; }
             cellGrid.Children.Clear();
             cellGrid.Children.Add(Cell.TextChild);
-            if (pendingShape != null) { cellGrid.Children.Add(pendingShape); }
+            if (commentsTriangle != null) { cellGrid.Children.Add(commentsTriangle); }
             Cell.Child = cellGrid;
 
             Cell.PreviewKeyDown -= Cell_PreviewKeyDown;

@@ -17,12 +17,12 @@ namespace DatasetGrid {
             double top = adornedElementRect.Top;
             int size = 10;
 
-            var arcSegment = new LineSegment(new Point(x, top), true);
+            var start = new LineSegment(new Point(x, top), true);
             // Uses an absolute y of 10 rather than top+10; equal here because top is always 0 for
             // a size-only Rect.
-            var hypotNotch = new LineSegment(new Point(right, size), true);
-            var deepNotch = new LineSegment(new Point(right, top), true);
-            var segments = new LineSegment[] { arcSegment, hypotNotch, deepNotch };
+            var diagonal = new LineSegment(new Point(right, size), true);
+            var rightEdge = new LineSegment(new Point(right, top), true);
+            var segments = new LineSegment[] { start, diagonal, rightEdge };
             PathFigure figure = new PathFigure(new Point(x, top), segments, true);
             PathGeometry geometry = new PathGeometry(new PathFigure[] { figure });
 

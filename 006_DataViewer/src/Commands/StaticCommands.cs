@@ -457,11 +457,11 @@ namespace Data_Viewer.Commands {
 								// after the first match.
 								if (selectedCellsOfSelectedColumn.Count() == datasetView.Grid.Dataset.Variables[0].Values.Count) {
 									selectedSpecificColumnHaveColor = true;
-									DatasetGrid.Column previousColumn = cell.FindParent<DatasetGrid.Column>();
-									Variable previousVariable = previousColumn.Variable;
-									for (var i = 0; i < previousVariable.Values.Count; i++) {
+									DatasetGrid.Column cellColumn = cell.FindParent<DatasetGrid.Column>();
+									Variable cellVariable = cellColumn.Variable;
+									for (var i = 0; i < cellVariable.Values.Count; i++) {
 
-										VariableContent varPoint = previousVariable.Values[i];
+										VariableContent varPoint = cellVariable.Values[i];
 										varPoint.Color = ((SolidColorBrush)MainWindowVM.Instance.RibbonBarVM.DefaultColor).Color;
 									}
 
@@ -554,10 +554,10 @@ namespace Data_Viewer.Commands {
 							if (selectedCellsOfSelectedColumn != null) {
 								if (selectedCellsOfSelectedColumn.Count() == datasetTabItemVM.DataGridVM.Dataset.Variables[0].Values.Count) {
 									selectedSpecificColumnHaveColor = true;
-									DatasetGrid.Column previousColumn = cell.FindParent<DatasetGrid.Column>();
-									Variable previousVariable = previousColumn.Variable;
-									for (var i = 0; i < previousVariable.Values.Count; i++) {
-										VariableContent varPoint = previousVariable.Values[i];
+									DatasetGrid.Column cellColumn = cell.FindParent<DatasetGrid.Column>();
+									Variable cellVariable = cellColumn.Variable;
+									for (var i = 0; i < cellVariable.Values.Count; i++) {
+										VariableContent varPoint = cellVariable.Values[i];
 										varPoint.Color = Brushes.Transparent.Color;
 									}
 
@@ -572,11 +572,11 @@ namespace Data_Viewer.Commands {
 				if (!selectedVariablesHaveColor && !selectedSpecificColumnHaveColor) {
 					foreach (DatasetGrid.Cell cell in datasetTabItemVM.DataGridVM.View.Grid.VisibleColumns.SelectMany(c => c.VisibleCells)) {
 						if (datasetTabItemVM.DataGridVM.View.Grid.SelectedCells.Contains(cell.CellInfo)) {
-							DatasetGrid.Column previousColumn = cell.FindParent<DatasetGrid.Column>();
-							Variable previousVariable = previousColumn.Variable;
+							DatasetGrid.Column cellColumn = cell.FindParent<DatasetGrid.Column>();
+							Variable cellVariable = cellColumn.Variable;
 							cell.ApplyColor(Brushes.Transparent.Color);
-							for (var i = 0; i < previousVariable.Values.Count; i++) {
-								VariableContent varPoint = previousVariable.Values[i];
+							for (var i = 0; i < cellVariable.Values.Count; i++) {
+								VariableContent varPoint = cellVariable.Values[i];
 								if (varPoint.Index == cell.RowIndex) {
 									// The value takes whatever colour the cell reports after
 									// ApplyColor, keeping the model and the grid in step.

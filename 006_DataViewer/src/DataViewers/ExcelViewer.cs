@@ -379,15 +379,15 @@ namespace Data_Viewer.DataViewers
             range1 = dataSheet.Range["A1", Common.Extensions.GetColumnLetterFixed(Dataset.Variables.Count) + lastRow];
             // The pivot goes on a new sheet after the data sheet. The sheet and the table share
             // the name "PIVOT".
-            Worksheet worksheet8 = workBook.Worksheets.Add(After: dataSheet) as Worksheet;
-            worksheet8.Name = pivotTable1Name;
-            destination1 = worksheet8.Range["A2"];
+            Worksheet pivotSheet = workBook.Worksheets.Add(After: dataSheet) as Worksheet;
+            pivotSheet.Name = pivotTable1Name;
+            destination1 = pivotSheet.Range["A2"];
             // The flags turn on row and column grand totals, save the data with the table, and
             // enable autoformat.
             workBook.PivotTableWizard(XlPivotTableSourceType.xlDatabase, range1, destination1, pivotTable1Name, true, true, true, true);
             // The table is looked up by name, so pivotTable1Name must match the name passed to the
             // wizard.
-            pivotTable1 = worksheet8.PivotTables(pivotTable1Name) as PivotTable;
+            pivotTable1 = pivotSheet.PivotTables(pivotTable1Name) as PivotTable;
 
             pivotTable1.Format(XlPivotFormatType.xlReport2);
 
@@ -412,7 +412,7 @@ namespace Data_Viewer.DataViewers
 
                     // Both the data sheet and the pivot sheet get the background image.
                     dataSheet.SetBackgroundPicture(fileLocation);
-                    worksheet8.SetBackgroundPicture(fileLocation);
+                    pivotSheet.SetBackgroundPicture(fileLocation);
                 }
 
             }

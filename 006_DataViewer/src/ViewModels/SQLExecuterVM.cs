@@ -1235,9 +1235,9 @@ namespace Data_Viewer.ViewModels
                     }
 
                     // Non-commercial builds always get the shared SQL library listed at the top
-                    // level. Once it is present, addit is true and this branch is skipped.
-                    bool addit = pathsNodes.Cast<XmlNode>().ToList().Any(p => p.Attributes["Path"].Value == MidaLiaSQLLibraryPath);
-                    if (App.CommercialVersion == false && !addit)
+                    // level. Once it is present, libraryListed is true and this branch is skipped.
+                    bool libraryListed = pathsNodes.Cast<XmlNode>().ToList().Any(p => p.Attributes["Path"].Value == MidaLiaSQLLibraryPath);
+                    if (App.CommercialVersion == false && !libraryListed)
                     {
                         AddQueryPath(MidaLiaSQLLibraryPath);
                         // AddQueryPath rewrote the file, so it is reloaded here before the loop

@@ -90,7 +90,7 @@ namespace Data_Viewer.Web
                 }
                 else if (System.IO.File.Exists(filepath))
                 {
-                    bool announcementIsNew = false;
+                    bool announcementIsKnown = false;
                     doc.Load(filepath);
                     XmlNodeList announcements = doc.SelectNodes("//RootNode/Announcements/Announcement");
                     foreach (XmlNode n in announcements)
@@ -101,13 +101,13 @@ namespace Data_Viewer.Web
                             {
                                 if (Int32.Parse(c.InnerText) == announcement.Id)
                                 {
-                                    announcementIsNew = true;
+                                    announcementIsKnown = true;
                                     break;
                                 }
                             }
                         }
                     }
-                    if (!announcementIsNew)
+                    if (!announcementIsKnown)
                     {
                         announcementNode = doc.CreateElement("Announcement");
                         announcementsNode.AppendChild(announcementNode);
@@ -212,7 +212,7 @@ namespace Data_Viewer.Web
                 }
                 else if (System.IO.File.Exists(filepath))
                 {
-                    bool announcementIsNew = false;
+                    bool announcementIsKnown = false;
                     doc.Load(filepath);
                     XmlNodeList announcements = doc.SelectNodes("//RootNode/Announcements/Announcement");
                     foreach (XmlNode n in announcements)
@@ -223,13 +223,13 @@ namespace Data_Viewer.Web
                             {
                                 if (Int32.Parse(c.InnerText) == announcement.Id)
                                 {
-                                    announcementIsNew = true;
+                                    announcementIsKnown = true;
                                     break;
                                 }
                             }
                         }
                     }
-                    if (!announcementIsNew)
+                    if (!announcementIsKnown)
                     {
                         announcementNode = doc.CreateElement("Announcement");
                         announcementsNode.AppendChild(announcementNode);

@@ -14,7 +14,7 @@ namespace Data_Viewer.Web
         private const string installationeventsurl = "https://www.lanririo.net/api/InstallationEvents";
         public static async Task<IEnumerable<UseEvent>> GetUseEventsAsync(HttpClient client)
         {
-            IEnumerable<UseEvent> lastAnnouncement = null;
+            IEnumerable<UseEvent> useEvents = null;
             client.BaseAddress = new Uri(useeventsurl);
 
             // Add an Accept header for JSON format.
@@ -33,7 +33,7 @@ namespace Data_Viewer.Web
                         {
 
                             IEnumerable<UseEvent> useevents = response.Content.ReadAsAsync<IEnumerable<UseEvent>>().Result;
-                            lastAnnouncement = useevents;
+                            useEvents = useevents;
                         }
                         else
                         {
@@ -48,7 +48,7 @@ namespace Data_Viewer.Web
             {
                 App.WriteToLog("Cannot connect to server to download use events" + ex.Message + ex.StackTrace);
             }
-            return lastAnnouncement;
+            return useEvents;
         }
 
         public static void PostUseEvent(HttpClient client, UseEvent useevent)

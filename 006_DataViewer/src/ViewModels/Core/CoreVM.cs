@@ -512,7 +512,7 @@ namespace Data_Viewer.ViewModels.Core
             {
                 Work work = new Work(string.Format("Loading {0}", Files[i]), WorkStatus.Foreground, () =>
                 {
-                    int rows = 0;
+                    int hiddenDatasets = 0;
 
                     FileInfo fileInfo = new FileInfo(Files[i]);
                     DataFileIO reader = DataManager.FileReaders.FirstOrDefault(r => r.CanReadFile(fileInfo.Extension));
@@ -595,7 +595,7 @@ namespace Data_Viewer.ViewModels.Core
                             }));
                         }
 
-                        rows += file.Datasets.Count - Math.Max(0, VISIBLE_DATASETS_IMPORT_LIMIT - this.DataManager.Project.Datasets.Count);
+                        hiddenDatasets += file.Datasets.Count - Math.Max(0, VISIBLE_DATASETS_IMPORT_LIMIT - this.DataManager.Project.Datasets.Count);
                         // The file is opened synchronously on the UI thread before the remaining
                         // rows are read, so the dataset's tab exists when the chunk loop refreshes
                         // its view.

@@ -131,11 +131,11 @@ namespace Data_Viewer.ViewModels.Grids
             }
 
             /// <summary>
-            /// Runs synchronously despite its name. It writes the cell's colour into every row
+            /// Writes the cell's colour into every row
             /// entry of the given variable that has the cell's row index, and makes that colour the
             /// saved default. Settings are saved once for each matching entry.
             /// </summary>
-            private void ColorsPopup_ClosedAsync(Cell selectedCell, Variable variable, object sender, EventArgs e)
+            private void ColorsPopup_Closed(Cell selectedCell, Variable variable, object sender, EventArgs e)
             {                
                 foreach (var v in DataGrid.Dataset.Variables)
                 {
@@ -254,7 +254,7 @@ namespace Data_Viewer.ViewModels.Grids
                             c.ApplyColor(((SolidColorBrush)MainWindowVM.Instance.RibbonBarVM.DefaultColor).Color);
 
                             // The sender and event arguments are not used, so null is passed.
-                            ColorsPopup_ClosedAsync(c, var, null, null);
+                            ColorsPopup_Closed(c, var, null, null);
 
                         }
                     }

@@ -40,16 +40,16 @@ namespace Data_Viewer.ViewModels.Trees
         /// Holds the list last read by ExecuteNode or built by SaveView. Both overwrite it.
         /// </summary>
         public List<BaseAction> Actions { get; set; }
-        private BulkObservableCollection<FolderNodeVM> _parents;
+        private BulkObservableCollection<FolderNodeVM> _folders;
         public BulkObservableCollection<FolderNodeVM> Folders
         {
             get
             {
-                return _parents;
+                return _folders;
             }
             protected set
             {
-                _parents = value;
+                _folders = value;
                 OnPropertyChanged("Folders");
             }
         }

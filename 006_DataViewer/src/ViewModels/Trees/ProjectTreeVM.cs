@@ -305,7 +305,7 @@ namespace Data_Viewer.ViewModels.Trees
                 }
 
                 _datasets = Project.Datasets;
-                _datasets.CollectionChanged += Files_CollectionChanged;
+                _datasets.CollectionChanged += Datasets_CollectionChanged;
             }
 
             if (Project.HiddenDatasets != null)
@@ -316,7 +316,7 @@ namespace Data_Viewer.ViewModels.Trees
                 }
 
                 _hiddenDatasets = Project.HiddenDatasets;
-                _hiddenDatasets.CollectionChanged += Files_CollectionChanged;
+                _hiddenDatasets.CollectionChanged += Datasets_CollectionChanged;
             }
         }
 
@@ -348,7 +348,7 @@ namespace Data_Viewer.ViewModels.Trees
 
             if (_datasets != null)
             {
-                _datasets.CollectionChanged -= Files_CollectionChanged;
+                _datasets.CollectionChanged -= Datasets_CollectionChanged;
 
                 Dataset[] ds = VisibleRootNode.Children.OfType<DatasetNodeVM>().Select(dn => dn.Dataset).ToArray();
                 foreach (Dataset d in ds)
@@ -359,7 +359,7 @@ namespace Data_Viewer.ViewModels.Trees
 
             if (_hiddenDatasets != null)
             {
-                _hiddenDatasets.CollectionChanged -= Files_CollectionChanged;
+                _hiddenDatasets.CollectionChanged -= Datasets_CollectionChanged;
 
                 Dataset[] ds = HiddenRootNode.Children.OfType<DatasetNodeVM>().Select(dn => dn.Dataset).ToArray();
                 foreach (Dataset d in ds)
@@ -410,7 +410,7 @@ namespace Data_Viewer.ViewModels.Trees
         /// </summary>
         /// <param name="sender">Sender</param>
         /// <param name="e">Event agrs</param>
-        protected virtual void Files_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        protected virtual void Datasets_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Any sender other than the hidden collection is treated as the visible one.
             bool isVisible = sender == Project.HiddenDatasets ? false : true;

@@ -90,8 +90,8 @@ namespace Data_Viewer.Views.Windows
             XmlDocument doc = new XmlDocument();
             // The announcements file sits under the roaming ApplicationData folder. Load throws if
             // it is not there.
-            string exePath = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + @"\MidaLia\announcements.xml";
-            doc.Load(exePath);
+            string announcementsPath = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + @"\MidaLia\announcements.xml";
+            doc.Load(announcementsPath);
 
             XmlNodeList announcements = doc.SelectNodes("//Announcement");
             foreach (XmlNode announcement in announcements)
@@ -104,7 +104,7 @@ namespace Data_Viewer.Views.Windows
                     {
                         XmlNode disabled = node.NextSibling;
                         disabled.InnerText = (DisableMessage) ? "true" : "false";
-                        doc.Save(exePath);
+                        doc.Save(announcementsPath);
                         break;
                     }
                 }

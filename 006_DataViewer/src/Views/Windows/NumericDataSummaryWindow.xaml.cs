@@ -208,31 +208,31 @@ namespace Data_Viewer.Views.Windows
             Points.MarkerSize = 4;
 
             // Initialize the axis controls for the value axis.
-            OxyPlot.Axes.LinearAxis HorizontalAxis = new OxyPlot.Axes.LinearAxis()
+            OxyPlot.Axes.LinearAxis ValueAxis = new OxyPlot.Axes.LinearAxis()
             {
                 Position = OxyPlot.Axes.AxisPosition.Left,
                 Minimum = this.Summary.Min - 1,
                 Maximum = this.Summary.Max + 1
             };
-            // Despite its name this is the left value axis. Its range pads the data by one unit on
+            // The value axis is on the left. Its range pads the data by one unit on
             // each side, e.g. Min 2 and Max 10 give 1 to 11, so the extreme points are not drawn
             // on the border.
-            HorizontalAxis.TextColor = OxyPlot.OxyColors.Gray;
-            HorizontalAxis.FontSize = 13;
+            ValueAxis.TextColor = OxyPlot.OxyColors.Gray;
+            ValueAxis.FontSize = 13;
 
             // Initialize the secondary axis properties.
-            OxyPlot.Axes.LinearAxis VerticalAxis = new OxyPlot.Axes.LinearAxis()
+            OxyPlot.Axes.LinearAxis BottomAxis = new OxyPlot.Axes.LinearAxis()
             {
                 Position = OxyPlot.Axes.AxisPosition.Bottom
             };
             // Every point sits at x = 0, making the plot a one-dimensional strip. The bottom axis
             // has no meaning, and its labels are hidden by drawing them transparent.
-            VerticalAxis.TextColor = OxyPlot.OxyColors.Transparent;
+            BottomAxis.TextColor = OxyPlot.OxyColors.Transparent;
 
             // Add the axis controls to the plot model.
             Plot.Model.Axes.Clear();
-            Plot.Model.Axes.Add(HorizontalAxis);
-            Plot.Model.Axes.Add(VerticalAxis);
+            Plot.Model.Axes.Add(ValueAxis);
+            Plot.Model.Axes.Add(BottomAxis);
 
             // Add the series to the plot model.
             Plot.Model.Series.Clear();

@@ -23,8 +23,8 @@ namespace Data_Viewer.Views.Windows
             dataset2FullPath = path;
             file2.Text = path;
 
-            dataset1FilePath = Path.GetDirectoryName(dataset1FullPath);
-            dataset2FilePath = Path.GetDirectoryName(path);
+            dataset1Folder = Path.GetDirectoryName(dataset1FullPath);
+            dataset2Folder = Path.GetDirectoryName(path);
         }
 
         private string dataset1FullPath = null;
@@ -34,7 +34,7 @@ namespace Data_Viewer.Views.Windows
         /// The FilePath fields hold the containing folders, and the FullPath fields hold the full
         /// paths.
         /// </summary>
-        private string dataset1FilePath = null;
-        private string dataset2FilePath = null;
+        private string dataset1Folder = null;
+        private string dataset2Folder = null;
     }
 }

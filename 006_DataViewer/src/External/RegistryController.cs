@@ -105,10 +105,10 @@ namespace Data_Viewer.External
     {
       // The extension is used as given here, so it must carry its leading dot; returns null when
       // no UserChoice is set.
-      var SetValue = Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\" + Extension + @"\UserChoice", "ProgID", null);
+      var progID = Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\" + Extension + @"\UserChoice", "ProgID", null);
 
-      if (SetValue == null) return null;
-      else return SetValue.ToString();
+      if (progID == null) return null;
+      else return progID.ToString();
     }
 
     /// <summary>

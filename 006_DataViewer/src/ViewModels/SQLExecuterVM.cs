@@ -2003,31 +2003,31 @@ namespace Data_Viewer.ViewModels
             string tab = (string)param;
             if (tab == "All")
             {
-                foreach (var qq in QueryTabs.ToList())
+                foreach (var queryTab in QueryTabs.ToList())
                 {
                     // The last tab in the list is reset rather than removed, so one tab always
                     // stays open.
                     if (QueryTabs.ToList().Count > 1)
-                        QueryTabs.Remove(qq);
+                        QueryTabs.Remove(queryTab);
                     else if (QueryTabs.Count == 1)
                     {
                         string NewFileNameFull = GenerateFileName.NextAvailableFilename(System.IO.Path.Combine(LocalPath, "Query.sql"));
 
-                        qq.Header = Path.GetFileNameWithoutExtension(NewFileNameFull) + " *";
-                        qq.Text = " ";
-                        qq.IsSaved = false;
-                        qq.Path = null;
+                        queryTab.Header = Path.GetFileNameWithoutExtension(NewFileNameFull) + " *";
+                        queryTab.Text = " ";
+                        queryTab.IsSaved = false;
+                        queryTab.Path = null;
                     }
                 }
             }
             else if (tab == "AllBut")
             {
-                foreach (var qq in QueryTabs.ToList())
+                foreach (var queryTab in QueryTabs.ToList())
                 {
-                    if (qq == SelectedQueryTab)
+                    if (queryTab == SelectedQueryTab)
                         continue;
                     else
-                        QueryTabs.Remove(qq);
+                        QueryTabs.Remove(queryTab);
                 }
             }
         }

@@ -422,10 +422,10 @@ namespace Data_Viewer.ViewModels.Core
                     }
                 });
 
-                Worker.DoWork(work, out object ai);
+                Worker.DoWork(work, out object fileLoaded);
                 // For format files the loop stops after the first one that loads, so at most one
-                // formats file is opened per call. ai holds the bool returned by the work.
-                if (FormatFiles && (bool)ai)
+                // formats file is opened per call. fileLoaded holds the bool returned by the work.
+                if (FormatFiles && (bool)fileLoaded)
                 {
                     break;
                 }

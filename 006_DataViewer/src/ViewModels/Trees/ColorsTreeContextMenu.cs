@@ -27,8 +27,7 @@ namespace Data_Viewer.ViewModels.Trees
                   {
                       if (Tree.SelectedItems[0] is Nodes.ColorNodeVM node)
                       {
-                          ColorsTreeVM condTree = (ColorsTreeVM)Tree;
-                          condTree.ExecuteNode(node);
+                          Tree.ExecuteNode(node);
                       }
                       else
                           return;

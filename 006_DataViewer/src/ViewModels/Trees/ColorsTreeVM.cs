@@ -145,28 +145,28 @@ namespace Data_Viewer.ViewModels.Trees
 		       		    
             foreach (Variable var in Dataset.Variables)
             {
-                foreach (DataModel.Data.DataFiles.Variables.VariableContent xx in var.Values.ToList())
+                foreach (DataModel.Data.DataFiles.Variables.VariableContent entry in var.Values.ToList())
                 {
                     if (param == null)
                     {
-                        Color color = xx.Color;
+                        Color color = entry.Color;
 
-                        if (xx.Color != Colors.Transparent)
+                        if (entry.Color != Colors.Transparent)
                         {
 
                             // Label rule: drop "-∞", keep at most 20 characters, and add "..."
                             // when the raw content is longer than 20. A 25-character value gives
                             // 20 characters plus "...". A 21-character value containing "-∞" shows
                             // 19 characters plus "...".
-                            string nameShort = xx.Content.ToString().Replace("-∞", "");
+                            string nameShort = entry.Content.ToString().Replace("-∞", "");
                             nameShort = nameShort.Substring(0, nameShort.Length< 20 ? nameShort.Length: 20);
 
-                            if (xx.Content.ToString().Length > 20)
+                            if (entry.Content.ToString().Length > 20)
                                 nameShort = nameShort + "...";
 
                             // The node stores the cell's unsorted row Index and its Variable.
                             // ExecuteNode uses both to find the cell again.
-                            ColorNodeVM newNode = new ColorNodeVM(nameShort, xx.Index, new SolidColorBrush(xx.Color));
+                            ColorNodeVM newNode = new ColorNodeVM(nameShort, entry.Index, new SolidColorBrush(entry.Color));
 
                     		newNode.Variable = var;
                     		FirstGeneration.Children.Add(newNode);
@@ -174,18 +174,18 @@ namespace Data_Viewer.ViewModels.Trees
                     }
                     else
                     {
-                        Color color = xx.Color;
+                        Color color = entry.Color;
 
-                        if (xx.Color != Colors.Transparent && xx.Color == col)
+                        if (entry.Color != Colors.Transparent && entry.Color == col)
                         {
 
-                            string nameShort = xx.Content.ToString().Replace("-∞", "");
+                            string nameShort = entry.Content.ToString().Replace("-∞", "");
                             nameShort = nameShort.Substring(0, nameShort.Length < 20 ? nameShort.Length : 20);
 
-                            if (xx.Content.ToString().Length > 20)
+                            if (entry.Content.ToString().Length > 20)
                                 nameShort = nameShort + "...";
 
-                            ColorNodeVM newNode = new ColorNodeVM(nameShort, xx.Index, new SolidColorBrush(xx.Color));
+                            ColorNodeVM newNode = new ColorNodeVM(nameShort, entry.Index, new SolidColorBrush(entry.Color));
 
                             newNode.Variable = var;
                             FirstGeneration.Children.Add(newNode);

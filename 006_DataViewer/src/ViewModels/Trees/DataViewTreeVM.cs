@@ -564,9 +564,9 @@ namespace Data_Viewer.ViewModels.Trees
         {
             MemoryStream output = new MemoryStream();
 
-            using (MemoryStream inputten = new MemoryStream(input))
+            using (MemoryStream compressedInput = new MemoryStream(input))
             {
-                using (var reader = new DeflateStream(inputten, CompressionMode.Decompress))
+                using (var reader = new DeflateStream(compressedInput, CompressionMode.Decompress))
                     reader.CopyTo(output);
             }
 

@@ -355,10 +355,10 @@ namespace Data_Viewer.ViewModels.Trees
                 }
                 else
                 {
-                    var varN2 = dsNode.Children.Cast<VariableNodeVM>().FirstOrDefault(v => DerivedEquals((DerivedVariable)v.Variable, dv));
+                    var existingNode = dsNode.Children.Cast<VariableNodeVM>().FirstOrDefault(v => DerivedEquals((DerivedVariable)v.Variable, dv));
                     // A variable identical to one already listed under this dataset adds no node.
                     // It returns before the Updated subscription below.
-                    if (varN2 != null)
+                    if (existingNode != null)
                         return;
                 }
                 dsNode.Children.Add(new VariableNodeVM(dv));

@@ -56,7 +56,7 @@ namespace DatasetGrid
 
 		public object Contents
 		{
-			get { return (object)GetValue(ContentsProperty); }
+			get { return GetValue(ContentsProperty); }
 			set { SetValue(ContentsProperty, value); }
 		}
 
@@ -805,8 +805,7 @@ namespace DatasetGrid
 				return -1;
 			}
 
-			var generatorIndex = Column.ItemsPanel.ItemContainerGenerator.IndexFromGeneratorPosition(new GeneratorPosition(i, 0));
-			return generatorIndex;
+			return Column.ItemsPanel.ItemContainerGenerator.IndexFromGeneratorPosition(new GeneratorPosition(i, 0));
 		}
 	}
 }

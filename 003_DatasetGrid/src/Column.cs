@@ -100,8 +100,7 @@ namespace DatasetGrid
             get
             {
                 if (_itemsPanel == null)
-                    _itemsPanel = this.FindChild<VirtualizingStackPanel>()
-                        as VirtualizingStackPanel;
+                    _itemsPanel = this.FindChild<VirtualizingStackPanel>();
                 return _itemsPanel;
             }
         }
@@ -188,12 +187,12 @@ namespace DatasetGrid
                 var c = cell.Color;
                 // A set colour overrides the background. Transparent cells that are selected or
                 // flagged keep their background. Only the remaining transparent cells turn white.
-                if (cell.Color != ((SolidColorBrush)Brushes.Transparent).Color)
+                if (cell.Color != Brushes.Transparent.Color)
                     cell.Background = new SolidColorBrush(cell.Color);
                 else
                 {
                     if (!cell.IsSelected && !cell.IsFlagged)
-                        cell.Background = new SolidColorBrush(((SolidColorBrush)Brushes.White).Color);
+                        cell.Background = new SolidColorBrush(Brushes.White.Color);
                 }
                 cell.IsCommented = cell.Comments.Count > 0;
                 

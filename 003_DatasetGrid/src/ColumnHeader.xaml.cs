@@ -202,7 +202,7 @@ namespace DatasetGrid
 
         public ColumnHeader()
         {
-            Height = 46;
+            Height = HEIGHT;
             InitializeComponent();
             MouseMove += ColumnHeaderMouseMove;
             PreviewDrop += ColumnHeaderDrop;

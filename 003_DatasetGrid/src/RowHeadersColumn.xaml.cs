@@ -99,7 +99,7 @@ namespace DatasetGrid
 
             FilterRowSpace.Height = 24;
             FilterRowSpace.Padding = new Thickness(0);
-            SelectAllButton.Height = 46.0;
+            SelectAllButton.Height = ColumnHeader.HEIGHT;
             SelectAllButton.Pressed += SelectAllButtonPressed;
 
             // The list must exist before any StatusChanged event can refill it.

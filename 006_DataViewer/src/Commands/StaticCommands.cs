@@ -247,9 +247,9 @@ namespace Data_Viewer.Commands {
 			if (!continueExecution) return;
 			new SQLVariableEditor(DataModel.Extensions.Variables.GetUniqueName(dataset.Variables, "Derived"), new Dataset[] { dataset }).Show(Result => {
 				if(Result != null) {
-					((Variable)Result).Name = DataModel.Extensions.Variables.GetUniqueName(dataset.Variables, ((Variable)Result).Name);
-					CoreVM.Instance.DataManager.Execute(new AddVariableAction(dataset, (Variable)Result, 0));
-					dataset.Actions.Add(new AddVariableAction(dataset, (Variable)Result, 0));
+					Result.Name = DataModel.Extensions.Variables.GetUniqueName(dataset.Variables, Result.Name);
+					CoreVM.Instance.DataManager.Execute(new AddVariableAction(dataset, Result, 0));
+					dataset.Actions.Add(new AddVariableAction(dataset, Result, 0));
 
 					DataGridVM selectedDataGridVM = ((DatasetTabItemVM)MainWindowVM.Instance.TabControlVM.SelectedItem).DataGridVM;
 					selectedDataGridVM.FocusedVariable = Result;

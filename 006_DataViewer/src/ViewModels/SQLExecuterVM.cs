@@ -756,7 +756,6 @@ namespace Data_Viewer.ViewModels
             string SQL = Query;
 
             Hashtable ht = new Hashtable();
-            Hashtable ht1 = new Hashtable();
 
             for (int i = 0; i < dt.Columns.Count; i++)
             {
@@ -800,9 +799,8 @@ namespace Data_Viewer.ViewModels
                 sasvariable.Position = i;
                 // Keys are column names, which DataTable keeps unique. The lookups below by
                 // dt.Columns[j].ColumnName depend on that.
-                ht1.Add(sasvariable.Name, sasvariable);
+                ht.Add(sasvariable.Name, sasvariable);
             }
-            ht = ht1;
 
             for (int i = 0; i < dt.Columns.Count; i++)
             {
@@ -878,10 +876,8 @@ namespace Data_Viewer.ViewModels
             // ht.Count equals the column count, so variables are added in result column order.
             for (int i = 0; i < ht.Count; i++)
             {
-                sasdata.Variables.Add((Variable)(SASVariable)ht[dt.Columns[i].ColumnName]);
+                sasdata.Variables.Add((SASVariable)ht[dt.Columns[i].ColumnName]);
             }
-
-            DatasetTabItemVM dti;
 
             for (int i = 0; i < sasdata.Variables.Count; i++)
             {
@@ -956,9 +952,7 @@ namespace Data_Viewer.ViewModels
                 v.UpdateApplicableFormat(CoreVM.Instance.DataManager.DataFormats);
             }
 
-            dti = new DatasetTabItemVM(Query, new DataGridVM(sasdata, false));
-
-            return dti;
+            return new DatasetTabItemVM(Query, new DataGridVM(sasdata, false));
         }
 
         /// <summary>

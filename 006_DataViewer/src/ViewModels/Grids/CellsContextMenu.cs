@@ -424,7 +424,7 @@ namespace Data_Viewer.ViewModels.Grids
                     Variable v = DataGrid.Dataset.Variables[ci.ColIndex];
                     // The view column for the variable is cast to object[] and indexed by the
                     // cell's RowIndex, so row indexes must be in view coordinates.
-                    object o = ((object[])DataGrid.View[v])[ci.RowIndex];
+                    object o = DataGrid.View[v][ci.RowIndex];
 
                     System.Collections.Generic.HashSet<object> values;
                     // TryGetValue leaves values null for a variable not seen yet, so the first

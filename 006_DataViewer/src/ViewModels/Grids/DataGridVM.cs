@@ -292,7 +292,7 @@ namespace Data_Viewer.ViewModels.Grids
             var tabControl = MainWindowVM.Instance.TabControlVM;
             // Position of the selected tab among dataset tabs, or -1 if it is not one.
             List<DatasetTabItemVM> datasetTabs = tabControl.TabItems.OfType<DatasetTabItemVM>().ToList();
-            int i = datasetTabs.IndexOf((DatasetTabItemVM)(object)tabControl.SelectedItem);
+            int i = datasetTabs.IndexOf((DatasetTabItemVM)tabControl.SelectedItem);
             try
             {
                 nextTab = datasetTabs[i + 1];

@@ -188,7 +188,7 @@ namespace Data_Viewer.ViewModels.Grids
         private void OpenSummaryStatistics_Action(Variable Variable)
         {
             // The statistics are built from the grid view's values for the variable.
-            DataModel.Data.Analysis.NumericDataSummary analysis = new DataModel.Data.Analysis.NumericDataSummary((object[])DataGrid.View[Variable]);
+            DataModel.Data.Analysis.NumericDataSummary analysis = new DataModel.Data.Analysis.NumericDataSummary(DataGrid.View[Variable]);
 
             // An unexpired premium, or a non-commercial build, counts as paid.
             bool hasPaid = MainWindowVM.Instance.DataslyAccount.PremiumExpiration > DateTime.Now || !App.CommercialVersion;
@@ -227,10 +227,10 @@ namespace Data_Viewer.ViewModels.Grids
                 int columnIndex = DataGrid.Dataset.Variables.IndexOf(Variable);
                 // Rows are located by value, so the first matching row wins. If the raw value is
                 // not found, its string form is tried for views holding text.
-                int rowIndex = Array.IndexOf((object[])DataGrid.View[Variable], Point.Value);
+                int rowIndex = Array.IndexOf(DataGrid.View[Variable], Point.Value);
                 if (rowIndex == -1)
                 {
-                    rowIndex = Array.IndexOf((object[])DataGrid.View[Variable], Point.Value.ToString());
+                    rowIndex = Array.IndexOf(DataGrid.View[Variable], Point.Value.ToString());
                 }
                 DataGrid.View.Grid.BringColumnIntoView(columnIndex);
                 DataGrid.View.Grid.BringRowIntoView(rowIndex);

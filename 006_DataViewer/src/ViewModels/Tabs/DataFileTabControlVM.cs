@@ -112,7 +112,7 @@ namespace Data_Viewer.ViewModels.Tabs
         {
             if (e.PropertyName.Equals(nameof(TabItemVM.StateString)))
             {
-                MainWindowVM.Instance.StatusBarVM.DefaultText = SelectedItem?.StateString ?? "Ready";
+                MainWindowVM.Instance.StatusBarVM.DefaultText = SelectedItem?.StateString ?? StatusBarVM.DEFAULT_TEXT;
             }
         }
 

@@ -235,7 +235,7 @@ namespace Data_Viewer.ViewModels.Trees
                 if (grid.View.Grid.Dataset.SortDescriptions.Count > 0)
                 {
                     // Get the cells entire column
-                    List<object> values = ((object[])col.View).ToList();
+                    List<object> values = col.View.ToList();
 
                     // Find the index of the variable content in the colun of sorted cells                    
                     sortedIndex = values.FindIndex((v => ((VariableContent)v).Index == Node.Index));

@@ -495,7 +495,7 @@ namespace Data_Viewer.ViewModels.Trees
                 {
                     // The group is matched by name. The cast throws if a non-group variable has
                     // that name.
-                    var variable = (GroupVariable)dataset.Variables.Where(v => ((Variable)((UngroupAction)dataAction).Group).Name == v.Name).FirstOrDefault();
+                    var variable = (GroupVariable)dataset.Variables.Where(v => ((UngroupAction)dataAction).Group.Name == v.Name).FirstOrDefault();
                     if (variable != null)
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
@@ -537,14 +537,11 @@ namespace Data_Viewer.ViewModels.Trees
         /// </summary>
         public Stream ToByteArray(List<BaseAction> Actions)
         {
-            Stream r = new MemoryStream();
-
             using (var writer = new DataBinaryWriter(new MemoryStream(), Encoding.Unicode, true))
             {
                 writer.Write(Actions);
                 writer.BaseStream.Position = 0;
-                r = Compress(writer.BaseStream);
-                return r;
+                return Compress(writer.BaseStream);
             }
         }
 
@@ -713,11 +710,7 @@ namespace Data_Viewer.ViewModels.Trees
 
         public List<BaseAction> GetDistinctActions(Dataset Dataset)
         {
-            List<BaseAction> Actions = Dataset.Actions;
-
-            var distinct = Actions.DistinctBy(x => x.Description).ToList();
-
-            return distinct;
+            return Dataset.Actions.DistinctBy(x => x.Description).ToList();
         }
 
         /// <summary>

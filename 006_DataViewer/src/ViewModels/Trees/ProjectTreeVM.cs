@@ -184,7 +184,7 @@ namespace Data_Viewer.ViewModels.Trees
             // hidden root.
             if (Destination == FirstGeneration)
             {
-                Destination = (NodeVM)HiddenRootNode;
+                Destination = HiddenRootNode;
             }
 
             if (!Source.CanBeMoved || Source.Parent == null)

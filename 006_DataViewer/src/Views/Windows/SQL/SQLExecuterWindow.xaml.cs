@@ -92,7 +92,7 @@ namespace Data_Viewer.Views.Windows.SQL
         private void TreeViewItem_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
 
-            TreeViewItem item = VisualUpwardSearch<TreeViewItem>(e.OriginalSource as DependencyObject) as TreeViewItem;
+            TreeViewItem item = VisualUpwardSearch<TreeViewItem>(e.OriginalSource as DependencyObject);
             if (item != null)
             {
                 item.IsSelected = true;
@@ -102,7 +102,7 @@ namespace Data_Viewer.Views.Windows.SQL
 
         private void TreeViewItem_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            TreeViewItem item = VisualUpwardSearch<TreeViewItem>(e.OriginalSource as DependencyObject) as TreeViewItem;
+            TreeViewItem item = VisualUpwardSearch<TreeViewItem>(e.OriginalSource as DependencyObject);
             if (item != null)
             {
                 if (queriesTreeView.SelectedItem is QueryFolder)
@@ -357,8 +357,8 @@ namespace Data_Viewer.Views.Windows.SQL
 
         private void button_close_Click(object sender, RoutedEventArgs e)
         {
-            TabControl tabControl = VisualUpwardSearch<TabControl>(e.OriginalSource as DependencyObject) as TabControl;
-            TabItem tabItem = VisualUpwardSearch<TabItem>(e.OriginalSource as DependencyObject) as TabItem;
+            TabControl tabControl = VisualUpwardSearch<TabControl>(e.OriginalSource as DependencyObject);
+            TabItem tabItem = VisualUpwardSearch<TabItem>(e.OriginalSource as DependencyObject);
 
             // The owning TabControl is told apart by its x:Name, because both tab controls share
             // this header template and handler.
@@ -367,7 +367,7 @@ namespace Data_Viewer.Views.Windows.SQL
                 // For generated tabs the TabItem header is the bound item itself, so it can be
                 // cast to the view-model type.
                 string SelectedTabHeader = ((SQLExecuterVM.QueryTab)tabItem.Header).Header;
-                SQLExecuterVM.QueryTab selectedQueryTab = (SQLExecuterVM.QueryTab)sevm.QueryTabs.Where(q => q.Header == SelectedTabHeader).FirstOrDefault();
+                SQLExecuterVM.QueryTab selectedQueryTab = sevm.QueryTabs.Where(q => q.Header == SelectedTabHeader).FirstOrDefault();
                 SQLExecuterVM.QueryTab oldTabSelectionName = (SQLExecuterVM.QueryTab)tabControl.SelectedItem;
 
                 if (tabQueryControl.Items.Count > 0)
@@ -424,7 +424,7 @@ namespace Data_Viewer.Views.Windows.SQL
 
         private void TabQueryControl_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            TabItem item = VisualUpwardSearch<TabItem>(e.OriginalSource as DependencyObject) as TabItem;
+            TabItem item = VisualUpwardSearch<TabItem>(e.OriginalSource as DependencyObject);
             if (item != null)
             {
                 // The "+" tab has a plain string header, so the cast throws for it. The catch lets
@@ -432,7 +432,7 @@ namespace Data_Viewer.Views.Windows.SQL
                 try
                 {
                     string SelectedTabHeader = ((SQLExecuterVM.QueryTab)item.Header).Header;
-                    SQLExecuterVM.QueryTab SelectedTab = (SQLExecuterVM.QueryTab)sevm.QueryTabs.Where(q => q.Header == SelectedTabHeader).FirstOrDefault();
+                    SQLExecuterVM.QueryTab SelectedTab = sevm.QueryTabs.Where(q => q.Header == SelectedTabHeader).FirstOrDefault();
 
                     sevm.SelectedQueryTab = SelectedTab;
                 }
@@ -445,11 +445,11 @@ namespace Data_Viewer.Views.Windows.SQL
 
         private void TabControl_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            TabItem item = VisualUpwardSearch<TabItem>(e.OriginalSource as DependencyObject) as TabItem;
+            TabItem item = VisualUpwardSearch<TabItem>(e.OriginalSource as DependencyObject);
             if (item != null)
             {
                 string SelectedTabHeader = ((TabItemVM)item.Header).Header;
-                TabItemVM SelectedTab = (TabItemVM)sevm.OutputTabItems.Where(o => o.Header == SelectedTabHeader).FirstOrDefault();
+                TabItemVM SelectedTab = sevm.OutputTabItems.Where(o => o.Header == SelectedTabHeader).FirstOrDefault();
 
                 sevm.SelectedOutputTabItem = SelectedTab;
             }
@@ -491,7 +491,7 @@ namespace Data_Viewer.Views.Windows.SQL
                     {
                         if (x.GetType() == typeof(TextEditor))
                         {
-                            TextEditor mytexteditor = (TextEditor)(object)x;
+                            TextEditor mytexteditor = (TextEditor)x;
                             // A fresh resource stream is opened for each editor, because a reader
                             // can be consumed only once.
                             using (Stream s = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(

@@ -1,4 +1,4 @@
-// Example for the SAS library (008_SAS): opens an .xpt file in the dataset grid DgvSASDataset.
+// Example for the SAS library (SAS): opens an .xpt file in the dataset grid DgvSASDataset.
 // Start: SasGridExample.exe [file.xpt] (sample.xpt beside the exe when no file is given).
 // Right-click a column header for the column menu: distinct values, variable properties, ...
 using System;

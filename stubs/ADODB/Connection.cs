@@ -1,4 +1,4 @@
-// Stand-in for ADODB (msado15): the connection, recordset and field members that 008_SAS calls.
+// Stand-in for ADODB (msado15): the connection, recordset and field members that SAS calls.
 // No OLE DB provider is registered on this machine, so Open always fails as ADO does when the
 // provider is missing, and OpenSchema fails on the closed connection; the callers' own error paths then run.
 using System.Runtime.InteropServices;

@@ -1,6 +1,6 @@
 // Stand-in for the Krypton toolkit's controls (ComponentFactory.Krypton.Toolkit). Each control
 // derives from its Windows Forms counterpart, so designer code and the usual Control members work;
-// only the Krypton members that 008_SAS and 013_WordCompare call are added.
+// only the Krypton members that SAS and WordCompare call are added.
 using System;
 using System.ComponentModel;
 using System.Drawing;

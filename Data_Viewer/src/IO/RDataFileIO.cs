@@ -457,10 +457,10 @@ namespace Data_Viewer.IO {
             
                 DataFrame df = DataFrame;
                 var variables = ds.Variables.ToArray();
+                int offset = ds.Variables.Count - df.ColumnCount;
                 for (int row = FromIndex - 1; row < FromIndex - 1 + LoadCount; row++) {
                     if (row >= df.RowCount) break;
                     for (int column = 0; column < ds.Variables.Count; column++) {
-                        int offset = ds.Variables.Count - df.ColumnCount;
                         object value = column < offset ? df.RowNames[row] : df[column - offset][row];
                         VariableContent variableContent = new VariableContent(value, row);
                         if (variables[column].Type == VariableType.Numeric)
@@ -476,10 +476,10 @@ namespace Data_Viewer.IO {
                 string[] rNames = RowNames == null ? null : RowNames.ToArray();
 
                 var variables = ds.Variables.ToArray();
+                int offset = ds.Variables.Count - ma.ColumnCount;
                 for (int row = FromIndex - 1; row < FromIndex - 1 + LoadCount; row++) {
                     if (row >= ma.RowCount) break;
                     for (int column = 0; column < ds.Variables.Count; column++) {
-                        int offset = ds.Variables.Count - ma.ColumnCount;
                         object value = column < offset ? rNames[row] : ma[row, column - offset];
                         VariableContent variableContent = new VariableContent(value, row);
                         if (variables[column].Type == VariableType.Numeric)

@@ -51,14 +51,16 @@ namespace SQLProcessing.Tests
             Assert.Equal(new object[] { 2.0, 4.0 }, ((SQLDataTable)((Select)Statement).Query.Value).DataColumns[0].Values);
         }
 
-        [Fact]
-        public void AggregatesOverDoublesGiveOneRow()
+        [Theory]
+        [InlineData("SELECT Max(b), Min(b), Mean(b) FROM T", new object[] { 50.0, 10.0, 27.5 })]
+        [InlineData("SELECT Max(b), Min(b), Mean(b) FROM T WHERE a < 3", new object[] { 20.0, 10.0, 15.0 })]
+        public void AggregatesOverDoublesGiveOneRow(string Text, object[] Expected)
         {
-            var (Statement, Parser, _) = Run("SELECT Max(b), Min(b), Mean(b) FROM T");
+            var (Statement, Parser, _) = Run(Text);
 
             Assert.Empty(Parser.Errors);
             var Result = (SQLDataTable)((Select)Statement).Query.Value;
-            Assert.Equal(new object[] { 50.0, 10.0, 27.5 }, Result.DataColumns.Select(c => Assert.Single(c.Values)));
+            Assert.Equal(Expected, Result.DataColumns.Select(c => Assert.Single(c.Values)));
         }
 
         [Theory]

@@ -87,6 +87,7 @@ namespace SQLProcessing.Expressions.Queries
             result = new SQLDataTable(dataset.Name);
 
             Column identifier_column = Expressions[0] as Column;
+            bool aggregates_only = Enumerable.Range(0, Expressions.Count).All(i => Expressions[i] is AggregateFunction);
             // Only "*" as the first expression copies every column; any other expressions after it
             // are ignored.
             if(identifier_column != null && identifier_column.Identifier.Equals("*"))
@@ -101,7 +102,27 @@ namespace SQLProcessing.Expressions.Queries
 
                // When every expression is an aggregate the result has one row, e.g. SELECT
                // COUNT(x) over 10 rows gives 1 row.
-               if (Enumerable.Range(0, Expressions.Count).All(i => Expressions[i] is AggregateFunction)) amount_rows = 1;
+               if (aggregates_only)
+               {
+                  // WHERE then picks the source rows first, and the aggregates read the kept rows
+                  // from a table that takes the source's place on the stack.
+                  if (From.Where != null)
+                  {
+                     Interpreter.RunningQueries.Push(this);
+                     bool[] kept = new bool[amount_rows];
+                     for (CurrentRow = 0; CurrentRow < amount_rows; CurrentRow++)
+                     {
+                        From.Where.Interpret(Interpreter);
+                        kept[CurrentRow] = (bool)From.Where.Expression.Value;
+                     }
+                     Interpreter.RunningQueries.Pop();
+                     SQLDataTable kept_rows = new SQLDataTable(dataset.Name);
+                     kept_rows.DataColumns.AddRange(dataset.DataColumns.Select(c => new SQLDataColumn(c.Name, c.Values.Where((v, i) => kept[i]).ToArray(), c.Tag) { Type = c.Type, Label = c.Label }));
+                     Interpreter.DatasetStack.Pop();
+                     Interpreter.DatasetStack.Push(kept_rows);
+                  }
+                  amount_rows = 1;
+               }
 
                for (int expression_index = 0; expression_index < Expressions.Count; expression_index++)
                {
@@ -139,7 +160,7 @@ namespace SQLProcessing.Expressions.Queries
                }
             }
 
-            if(From.Where != null)
+            if(From.Where != null && !aggregates_only)
             {
                Interpreter.RunningQueries.Push(this);
                // WHERE runs on the result table's row count and reads the source row with the same

@@ -85,5 +85,13 @@ namespace SQLProcessing.Tests
             Assert.Equal("1,2,3,4", Evaluate(Expression, First));
             Assert.Equal("5,6,7,8", Evaluate(Expression, Table(5.0, 6.0, 7.0, 8.0)));
         }
+
+        [Fact]
+        public void AnOperatorWithNothingBeforeItIsNoExpressionWhenErrorsAreIgnored()
+        {
+            var Parser = new Parser(new[] { Table(1.0) }, new Scanner().Scan("= 2"));
+
+            Assert.Null(Parser.ParseExpression(true));
+        }
     }
 }

@@ -79,7 +79,7 @@ namespace SQLProcessing.Parsing
                     Tokens[TokenIndex]
                 ));
             }
-            else
+            else if (Expression != null)
             {
                 // A primary expression is followed by any operator chain, then reshaped by
                 // priority.

@@ -288,7 +288,7 @@ namespace Data_Viewer.ViewModels
             SQLOnlyDatasets = new List<string>();
 
             // Mirrors whichever tab changed last into SQLQuery: its selection when there is one,
-            // otherwise its whole text. GetSQLQueries and SaveToFile read SQLQuery, not the tab.
+            // otherwise its whole text. GetSQLQueries reads SQLQuery; SaveToFile reads the tab.
             iEventAggregator.GetEvent<PubSubEvent<QueryTab>>().Subscribe((query) =>
             {
                 // If SelectedText Is not null or empty else use Full text
@@ -681,6 +681,7 @@ namespace Data_Viewer.ViewModels
                     // SQLFilePath is the database path returned by an import conversion. It stays
                     // null until one has set it.
                     bool success = CsSQL.ExecuteSQL(SQLFilePath, statement.Query, ref Message);
+                    erroroccured |= !success;
                     Application.Current.Dispatcher.BeginInvoke((Action)delegate
                     {
 
@@ -689,7 +690,6 @@ namespace Data_Viewer.ViewModels
                         else
                         {
                             Log.Add(new LogMessage() { Time = DateTime.Now.ToString("T", CultureInfo.CreateSpecificCulture("es-ES")), Message = Message, Type = LogMessage.MessageType.ERROR });
-                            erroroccured = true;
                         }
 
                     });
@@ -1074,7 +1074,7 @@ namespace Data_Viewer.ViewModels
 
                     // A tab without a path has never been saved, so the save window picks the
                     // folder and file name.
-                    SaveSQLWindow saveWindow = new SaveSQLWindow(libraries, SQLQuery, LocalPath);
+                    SaveSQLWindow saveWindow = new SaveSQLWindow(libraries, SelectedQueryTab.Text, LocalPath);
                     saveWindow.ShowDialog();
 
                     string SavedPath = saveWindow.ssvm.SavedPath; // Getting the path from SaveSQL.
@@ -1120,8 +1120,8 @@ namespace Data_Viewer.ViewModels
             }
             else
             {
-                // An existing file is overwritten with SQLQuery without asking.
-                File.WriteAllText(SelectedQueryTab.Path, SQLQuery);
+                // An existing file is overwritten with the tab's whole text without asking.
+                File.WriteAllText(SelectedQueryTab.Path, SelectedQueryTab.Text);
                 if (SelectedQueryTab.Header.EndsWith(" *"))
                 {
                         SelectedQueryTab.Header = SelectedQueryTab.Header.Replace(" *", "");
@@ -2121,7 +2121,7 @@ namespace Data_Viewer.ViewModels
                     // This publish feeds the subscriber in SQLExecuterVM's constructor, which
                     // copies the tab's text or selection into SQLQuery. Every tab publishes, not
                     // only the selected one, so the latest change from any tab decides what
-                    // Execute and SaveToFile read.
+                    // Execute reads.
                     iEventAggregator.GetEvent<PubSubEvent<QueryTab>>().Publish(this);
                 }
             }

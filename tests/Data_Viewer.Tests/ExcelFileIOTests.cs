@@ -63,6 +63,18 @@ namespace Data_Viewer.Tests
             Assert.Equal("only", file.Datasets[1].Variables[0].Values.Single().Content);
         }
 
+        // A blank row between data rows is closed up, and the rows after it are still read.
+        [Fact]
+        public void RowsAfterABlankRowAreRead()
+        {
+            IWorkbook workbook = new XSSFWorkbook();
+            ISheet sheet = workbook.CreateSheet("Gap");
+            sheet.CreateRow(0).CreateCell(0).SetCellValue(1);
+            sheet.CreateRow(2).CreateCell(0).SetCellValue(3);
+
+            Assert.Equal(new object[] { 1.0, 3.0 }, Read(Save(workbook, ".xlsx"), false).Datasets[0].Variables[0].Values.Select(c => c.Content));
+        }
+
         // CoreVM reads later chunks only for the SAS, XPT, RData and CSV readers, so a partial
         // read of a workbook must hold every row, each once.
         [Fact]

@@ -66,9 +66,9 @@ namespace Data_Viewer.IO
                 var rows = new List<IRow>();
                 IRow maxRow = null;
                 int columns = 0;
-                // The loop runs PhysicalNumberOfRows times but starts at FirstRowNum, and null
-                // rows are skipped, so gaps in the sheet are closed up.
-                for (var j = 0; j < sheet.PhysicalNumberOfRows; j++)
+                // The loop runs from FirstRowNum to LastRowNum, and null rows are skipped, so gaps
+                // in the sheet are closed up.
+                for (var j = 0; j <= sheet.LastRowNum - sheet.FirstRowNum; j++)
                 {
                     var row = sheet.GetRow(j + sheet.FirstRowNum);
                     if (row == null)

@@ -62,6 +62,9 @@ namespace Data_Viewer.Extensions
                         varsContainer.Insert(indexOfRelatedVar, new Variable(relatedVar.Name, relatedVar.Values.ToArray(), VariableType.Text));
                         varsContainer.RemoveAt(indexOfRelatedVar + 1);
                     }
+                    // Converted variables are no longer derived, so a later variable they
+                    // referenced finds them no more.
+                    varsDVs = varsDVs.Except(relatedVars).ToArray();
                 }
 
                 // Looks in nested containers of Variables, then HiddenVariables. Inner variables of
@@ -91,12 +94,6 @@ namespace Data_Viewer.Extensions
                     {
                         if (!bases.Contains(item))
                             bases.Add(item);
-                    }
-                    // Groups after the one that brings the set to exactly three are not scanned.
-                    // Their dependents are neither listed nor converted.
-                    if (bases.Count == 3)
-                    {
-                        break;
                     }
                 }
             }

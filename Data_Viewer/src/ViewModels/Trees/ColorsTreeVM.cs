@@ -107,13 +107,14 @@ namespace Data_Viewer.ViewModels.Trees
         #region Constructors
         public ColorsTreeVM(Dataset Dataset)
         {
-            this.Dataset = Dataset;
-
             this.ItemsAreDraggable = false;
  
             this.Variables = new BulkObservableCollection<FolderNodeVM>();
 
            this.FirstGeneration = new NodeVM();
+
+            // Set once FirstGeneration exists, because a dataset fills it with its colours.
+            this.Dataset = Dataset;
 
             this.ContextMenu = new ColorsTreeContextMenu()
             {

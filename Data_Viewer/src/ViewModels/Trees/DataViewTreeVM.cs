@@ -187,7 +187,7 @@ namespace Data_Viewer.ViewModels.Trees
         /// <summary>
         /// Does nothing for a view with no parent folder, or when the project has no datasets.
         /// </summary>
-        public void ExecuteNode(ViewNodeVM Node)
+        public async void ExecuteNode(ViewNodeVM Node)
         {
             if (Node.Parent == null)
                 return;
@@ -209,7 +209,7 @@ namespace Data_Viewer.ViewModels.Trees
                 return;
             }
 
-            ExecuteActions(Actions);
+            await ExecuteActions(Actions);
 
             IsProcessing = false;
         }
@@ -219,7 +219,7 @@ namespace Data_Viewer.ViewModels.Trees
         /// dataset by the name it had when they were recorded, which is the new name, so the rename
         /// has to replay first. The caller's list is reordered in place.
         /// </summary>
-        public async void ExecuteActions(List<BaseAction> Actions)
+        public async Task ExecuteActions(List<BaseAction> Actions)
         {
             var datasetrenameitem = Actions.Where(a => a is DatasetRenameAction).FirstOrDefault();
 

@@ -321,9 +321,11 @@ namespace Data_Viewer.ViewModels.Core
                     {
                         if (!FormatFiles)
                         {
+                            // The index is copied for the posted message, as in the catch below.
+                            int ind = i;
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                MessageDialog.Show("File Error", null, string.Format("Unable to read data file '{0}'.\nFormat is not supported.", Files[i]), "OK");
+                                MessageDialog.Show("File Error", null, string.Format("Unable to read data file '{0}'.\nFormat is not supported.", Files[ind]), "OK");
                             }));
                         }
 
@@ -374,9 +376,10 @@ namespace Data_Viewer.ViewModels.Core
                         // while the work reports failure.
                         if (file.Datasets.Count() == 0)
                         {
+                            int ind = i;
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                MessageDialog.Show("File Error", null, string.Format("No datasets were found in '{0}'", Files[i]), "OK");
+                                MessageDialog.Show("File Error", null, string.Format("No datasets were found in '{0}'", Files[ind]), "OK");
                             }));
                             return false;
                         }
@@ -520,9 +523,11 @@ namespace Data_Viewer.ViewModels.Core
                     {
                         if (!FormatFiles)
                         {
+                            // The index is copied for the posted message, as in the catch below.
+                            int ind = i;
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                MessageDialog.Show("File Error", null, string.Format("Unable to read data file '{0}'.\nFormat is not supported.", Files[i]), "OK");
+                                MessageDialog.Show("File Error", null, string.Format("Unable to read data file '{0}'.\nFormat is not supported.", Files[ind]), "OK");
                             }));
                         }
 
@@ -589,9 +594,10 @@ namespace Data_Viewer.ViewModels.Core
                             return;
                         if (file.Datasets.Count() == 0)
                         {
+                            int ind = i;
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                MessageDialog.Show("File Error", null, string.Format("No datasets were found in '{0}'", Files[i]), "OK");
+                                MessageDialog.Show("File Error", null, string.Format("No datasets were found in '{0}'", Files[ind]), "OK");
                             }));
                         }
 

@@ -293,10 +293,9 @@ namespace Data_Viewer.ViewModels.Tabs
                 if (DataGridVM.Dataset != null)
                 {
                     _dataset.PropertyChanged += Dataset_PropertyChanged;
+                    UpdateHeader();
+                    UpdateIsLoadingSpinner();
                 }
-
-                UpdateHeader();
-                UpdateIsLoadingSpinner();
             }
             else if (e.PropertyName.Equals(nameof(DataGridVM.View)))
             {

@@ -221,8 +221,9 @@ namespace DockableWindows.Stashing
                                 Pane.DockPanelFreeze = FrozenPanel.Pane.DockPanelFreeze;
                                 Pane.Visibility = FrozenPanel.Pane.Visibility;
                                 FrozenPanel.Pane = Pane;
-                                // Moves the reused tab to the item's new position.
-                                if (ItemsContainer.Children.IndexOf(FrozenPanel) != e.NewStartingIndex)
+                                // Moves the reused tab to the item's new position. A replayed
+                                // collection (index -1) gives no position, so the tab stays.
+                                if (e.NewStartingIndex != -1 && ItemsContainer.Children.IndexOf(FrozenPanel) != e.NewStartingIndex)
                                 {
                                     ItemsContainer.Children.Remove(FrozenPanel);
                                     ItemsContainer.Children.Insert(e.NewStartingIndex, FrozenPanel);

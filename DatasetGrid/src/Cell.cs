@@ -559,6 +559,7 @@ namespace DatasetGrid
 
 				gridChild.Children.Clear();
 
+				TextChild = _default;
 				gridChild.Children.Add(TextChild);
 				if (shape != null)
 				{
@@ -614,6 +615,7 @@ namespace DatasetGrid
 				}
 
 				gridChild.Children.Clear();
+				TextChild = _highlight;
 				gridChild.Children.Add(_highlight);
 
 				if (shape != null)

@@ -54,8 +54,10 @@ namespace DataModel.Data.Filters
         public override DataFilter Copy()
         {
             // The parameterless constructor draws a random seed, which is then replaced by this
-            // filter's Seed.
-            return new RandomFilter() { Seed = Seed };
+            // filter's Seed; the base settings are copied after it.
+            RandomFilter result = new RandomFilter() { Seed = Seed };
+            CopyTo(result);
+            return result;
         }
     }
 }

@@ -42,8 +42,9 @@ namespace DataModel.Data
             foreach (var si in SortInfo)
             {
                 // When two entries share a variable, the lookup keeps the last one while the list
-                // keeps both.
-                _infoPerVariable[si.Variable] = si;
+                // keeps both. An entry with no variable yet is listed only.
+                if (si.Variable != null)
+                    _infoPerVariable[si.Variable] = si;
             }
         }
 
@@ -135,8 +136,9 @@ namespace DataModel.Data
         protected override void InsertItem(int index, SortInfo item)
         {
             // The lookup is updated before the list, so a handler of the change event already sees
-            // the new entry by variable.
-            _infoPerVariable[item.Variable] = item;
+            // the new entry by variable. An entry with no variable yet waits for Resolve.
+            if (item.Variable != null)
+                _infoPerVariable[item.Variable] = item;
             base.InsertItem(index, item);
         }
 
@@ -146,7 +148,8 @@ namespace DataModel.Data
         /// </summary>
         protected override void RemoveItem(int index)
         {
-            _infoPerVariable.Remove(this[index].Variable);
+            if (this[index].Variable != null)
+                _infoPerVariable.Remove(this[index].Variable);
             base.RemoveItem(index);
         }
 
@@ -158,8 +161,10 @@ namespace DataModel.Data
         {
             // The replaced entry's variable is removed first, so setting an entry for a different
             // variable leaves no stale key.
-            _infoPerVariable.Remove(this[index].Variable);
-            _infoPerVariable[item.Variable] = item;
+            if (this[index].Variable != null)
+                _infoPerVariable.Remove(this[index].Variable);
+            if (item.Variable != null)
+                _infoPerVariable[item.Variable] = item;
             base.SetItem(index, item);
         }
 

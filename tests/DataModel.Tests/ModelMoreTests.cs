@@ -208,6 +208,28 @@ namespace DataModel.Tests
             Assert.Equal(new object[] { "A", "A B" }, DataModel.Extensions.Datasets.ToDistinct(dataset).Variables[0].Values.Select(v => v.Content));
         }
 
+        // A copied dataset's random filter keeps its seed, its name and whether it is on.
+        [Fact]
+        public void CopiedDatasetKeepsItsRandomFilter()
+        {
+            var dataset = new Dataset("DM", Column("A")) { Filter = new DataModel.Data.Filters.RandomFilter(7) { IsEnabled = false, FullName = "Sample" } };
+
+            var filter = (DataModel.Data.Filters.RandomFilter)dataset.Copy().Filter;
+
+            Assert.Equal((7, false, "Sample"), (filter.Seed, filter.IsEnabled, filter.FullName));
+        }
+
+        // A sort entry with no variable yet, as one read before it is resolved, is listed and removed.
+        [Fact]
+        public void SortEntryWithoutAVariableIsAddedAndRemoved()
+        {
+            var sorts = new SortInfoCollection { new SortInfo() };
+
+            sorts.RemoveAt(0);
+
+            Assert.Empty(sorts);
+        }
+
         [Fact]
         public void SummaryCountsOnlyNumbers()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace SAS {
     /// <summary>
@@ -17,15 +18,16 @@ namespace SAS {
         public static string ConvertSASToSQL(string code) {
             // This must run before the "= ." replacements below. Otherwise " != . " would match "=
             // ." and become "! Is Null".
-            code = code.Replace(" != . ", " is not null").Replace(" !=. ", " is not null");
-            code = code.Replace(" =.", " Is Null").Replace(" = .", " Is Null");
+            code = code.Replace(" != . ", " is not null ").Replace(" !=. ", " is not null ");
+            // A dot followed by a digit starts a number such as .5, not the missing value.
+            code = Regex.Replace(code, @" = ?\.(?!\d)", " Is Null");
             // The unspaced forms run after the spaced ones. Otherwise " = ." would also match "=
             // ." and keep its leading space, giving a double space.
-            code = code.Replace("=.", " Is Null").Replace("= .", " Is Null");
+            code = Regex.Replace(code, @"= ?\.(?!\d)", " Is Null");
             // This must run before " ne " and " eq ". Otherwise " ne ." would first become " <> ."
             // and never reach null.
-            code = CsTools.ReplaceStringIgnoreCase(code, " ne .", " Is Not Null");
-            code = CsTools.ReplaceStringIgnoreCase(code, " eq .", " Is Null");
+            code = Regex.Replace(code, @" ne \.(?!\d)", " Is Not Null", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            code = Regex.Replace(code, @" eq \.(?!\d)", " Is Null", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
             // The spaces around eq, gt, lt, ge and le are dropped, so "a eq 1" becomes "a=1".
             code = CsTools.ReplaceStringIgnoreCase(code, " eq ", "=");
             code = CsTools.ReplaceStringIgnoreCase(code, " ne ", " <> ");

@@ -45,6 +45,9 @@ namespace SAS.Tests
         [InlineData("AGE ne 70.5", new[] { "ab" })]
         [InlineData("AGE eq .", new[] { "x" })]
         [InlineData("AGE ne .", new[] { "C+D-1", "ab" })]
+        [InlineData("AGE >= .5", new[] { "C+D-1" })]
+        [InlineData("AGE eq .5 or AGE ne .5", new[] { "C+D-1", "ab" })]
+        [InlineData("AGE != . and CODE ne \"ab\"", new[] { "C+D-1" })]
         [InlineData("CODE in (\"ab\", \"x\")", new[] { "ab", "x" })]
         public void SasWhereBecomesARowFilter(string where, string[] codes)
         {

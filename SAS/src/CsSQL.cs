@@ -879,6 +879,11 @@ namespace SAS
                     using (SQLiteCommand SQLiteCommand = new SQLiteCommand(sqlall, SQLiteConn))
                     {
                         SQLiteCommand.Parameters.AddWithValue("@name", datasetname ?? string.Empty);
+                        // The lookup checks that datasetname is a table of the database; the
+                        // query is then run and its rows returned.
+                        if (SQLiteCommand.ExecuteScalar() == null)
+                            return null;
+                        SQLiteCommand.CommandText = SQL;
                         using (SQLiteDataReader dr = SQLiteCommand.ExecuteReader())
                         {
                             dt.Load(dr);

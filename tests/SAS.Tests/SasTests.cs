@@ -86,6 +86,7 @@ namespace SAS.Tests
             Assert.Equal(new object[] { "C+D-1", "ab", "x" }, Column(dt, "CODE"));
             Assert.True(CsSQL.ExecuteSQL(db, "delete from " + table + " where CODE = 'ab'", ref message), message);
             Assert.Equal(new object[] { "C+D-1", "x" }, Column(CsSQL.GetDataTable("select CODE from " + table, db), "CODE"));
+            Assert.Equal(new object[] { "C+D-1", "x" }, Column(CsSQL.GetDataTable("select CODE from " + table, Path.GetFileNameWithoutExtension(xpt), db), "CODE"));
         }
     }
 }

@@ -36,7 +36,7 @@ namespace WordCompare
                         CsConf.ShowWarning($"The file '{CompReportPath}' cannot be deleted, so it will not be created.");
                         // Even when exiting early, the progress form is closed so the caller is
                         // not left with it open.
-                        progress.CloseAndExist();
+                        progress?.CloseAndExist();
                         return false;
                     }
                 }
@@ -54,7 +54,7 @@ namespace WordCompare
                         // arithmetic at each step. For example, with file 3 of 10: 100*3/10 = 30,
                         // 30*60/100 = 18, and 18+35 = 53. The last file gives 95.
                         int percentage = (100 * indexFile / ListFileComparison.Count) * 60 / 100 + 35;
-                        progress.UpdateProgress(percentage, string.Format("Analysing differences for file {0} ({1} on {2})...", comparison.FileName1, indexFile, ListFileComparison.Count));
+                        progress?.UpdateProgress(percentage, string.Format("Analysing differences for file {0} ({1} on {2})...", comparison.FileName1, indexFile, ListFileComparison.Count));
 
                         // Sizes are read in bytes from the files themselves. A missing file throws
                         // here, and the outer catch handles it.
@@ -281,7 +281,7 @@ namespace WordCompare
                                 // the whole list count, not the count for this tab. For example,
                                 // row 5 with 20 files: 100*5/20 = 25, 25*5/100 = 1, and 1+95 = 96.
                                 int percentage = (100 * iFile / ListFileComparison.Count) * 5 / 100 + 95;
-                                progress.UpdateProgress(percentage, "Creating Excel diff report...");
+                                progress?.UpdateProgress(percentage, "Creating Excel diff report...");
 
                                 rowStart++;
                                 src.Hyperlinks.Add(src.Cells[rowStart, colFile1], comparison.FilePath1, TextToDisplay: comparison.FileName1);
@@ -314,7 +314,7 @@ namespace WordCompare
                                 var tmpExcludedRange = src.Cells[rowStart, colFile1];
                                 tmpExcludedRange.Font.Bold = true;
                                 tmpExcludedRange.Rows.AutoFit();
-                                foreach (var file in ExcludedFiles)
+                                foreach (var file in ExcludedFiles.Where(f => f.FileType1 == FileComparison.FileType.rtf))
                                 {
                                     rowStart++;
                                     // An excluded entry may have only one side. An empty name
@@ -394,7 +394,7 @@ namespace WordCompare
                                 iFile++;
 
                                 int percentage = (100 * iFile / ListFileComparison.Count) * 5 / 100 + 95;
-                                progress.UpdateProgress(percentage, "Creating Excel diff report...");
+                                progress?.UpdateProgress(percentage, "Creating Excel diff report...");
 
                                 rowStart++;
                                 src.Hyperlinks.Add(src.Cells[rowStart, colFile1], comparison.FilePath1, TextToDisplay: comparison.FileName1);
@@ -414,7 +414,7 @@ namespace WordCompare
                                 var tmpExcludedRange = src.Cells[rowStart, colFile1];
                                 tmpExcludedRange.Font.Bold = true;
                                 tmpExcludedRange.Rows.AutoFit();
-                                foreach (var file in ExcludedFiles)
+                                foreach (var file in ExcludedFiles.Where(f => f.FileType1 == FileComparison.FileType.sas))
                                 {
                                     rowStart++;
                                     if (file.FileName1 != "")
@@ -485,7 +485,7 @@ namespace WordCompare
                                 iFile++;
 
                                 int percentage = (100 * iFile / ListFileComparison.Count) * 5 / 100 + 95;
-                                progress.UpdateProgress(percentage, "Creating Excel diff report...");
+                                progress?.UpdateProgress(percentage, "Creating Excel diff report...");
 
                                 rowStart++;
                                 src.Hyperlinks.Add(src.Cells[rowStart, colFile1], comparison.FilePath1, TextToDisplay: comparison.FileName1);
@@ -505,7 +505,7 @@ namespace WordCompare
                                 var tmpExcludedRange = src.Cells[rowStart, colFile1];
                                 tmpExcludedRange.Font.Bold = true;
                                 tmpExcludedRange.Rows.AutoFit();
-                                foreach (var file in ExcludedFiles)
+                                foreach (var file in ExcludedFiles.Where(f => f.FileType1 == FileComparison.FileType.sas7bdat))
                                 {
                                     rowStart++;
                                     if (file.FileName1 != "")
@@ -555,7 +555,7 @@ namespace WordCompare
                     myExcelApp.Quit();
                 }
 
-                progress.CloseAndExist();
+                progress?.CloseAndExist();
 
                 // The method returns true only if both the Word analysis and the Excel report
                 // succeeded.

@@ -56,6 +56,19 @@ namespace WordCompare.Tests
                 Assert.Equal("t1.rtf", rtf.GetRow(2).GetCell(1).StringCellValue);
                 Assert.Equal(2, rtf.GetRow(2).GetCell(4).NumericCellValue);
             }
+
+            // Written again with no progress form, each tab lists the excluded files of its own type only.
+            comparison.ExcludedFiles.Add(new FileComparison { FileName1 = "big.rtf", FilePath1 = Path.Combine(dir1, "big.rtf"), FileName2 = "big.rtf", FilePath2 = Path.Combine(dir2, "big.rtf") });
+            comparison.ExcludedFiles.Add(new FileComparison { FileName1 = "big.sas", FilePath1 = Path.Combine(dir1, "big.sas"), FileName2 = "big.sas", FilePath2 = Path.Combine(dir2, "big.sas") });
+            Assert.Equal(0, DismissingMessageBoxes(() => Assert.True(comparison.GenerateExcelComparisonReport(Path.Combine(dirOut, "again.xlsx")))));
+            using (var stream = File.OpenRead(Path.Combine(dirOut, "again.xlsx")))
+            {
+                var report = new XSSFWorkbook(stream);
+                Func<string, string[]> texts = name => Enumerable.Range(0, report.GetSheet(name).LastRowNum + 1).Select(report.GetSheet(name).GetRow)
+                    .Where(r => r != null).SelectMany(r => r.Cells).Where(c => c.CellType == CellType.String).Select(c => c.StringCellValue).ToArray();
+                Assert.Equal(new[] { "big.sas", "big.sas" }, texts("SAS diff report").Where(t => t.StartsWith("big")));
+                Assert.Equal(new[] { "big.rtf", "big.rtf" }, texts("RTF diff report").Where(t => t.StartsWith("big")));
+            }
         }
 
         [Fact]

@@ -87,6 +87,15 @@ namespace SQLProcessing.Tests
         }
 
         [Fact]
+        public void LongFloatAndByteValuesTakePartInArithmetic()
+        {
+            var Table = ExpressionTests.Table(1L, 2f, (byte)3, 4.0);
+
+            Assert.Equal("0,1,2,3", Evaluate(Parse("a - 1", Table), Table));
+            Assert.Equal("2,3,4,5", Evaluate(Parse("a + 1", Table), Table));
+        }
+
+        [Fact]
         public void AnOperatorWithNothingBeforeItIsNoExpressionWhenErrorsAreIgnored()
         {
             var Parser = new Parser(new[] { Table(1.0) }, new Scanner().Scan("= 2"));

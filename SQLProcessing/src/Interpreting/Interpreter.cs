@@ -61,9 +61,8 @@ namespace SQLProcessing.Interpreting
 				return null;
 
 			// Converts these numeric types to double because literals are parsed as double and
-			// same-type equality needs matching types; long, float and byte are passed through
-			// unchanged.
-			if (Value is int || Value is short || Value is ushort || Value is decimal)
+			// same-type equality and arithmetic need matching types.
+			if (Value is int || Value is short || Value is ushort || Value is decimal || Value is long || Value is float || Value is byte)
 			{
 				Value = System.Convert.ToDouble(Value);
 			}

@@ -132,6 +132,13 @@ namespace DataModel.Tests
             }
             AssertRows(file.Datasets[1], manyNames, manyVisits);
             Assert.Equal(data.Length, position);
+
+            // With the partly loaded dataset first, its rows go on from where its own read stopped.
+            data = File(("VS", manyNames, manyVisits), ("DM", names, visits));
+            file = (SASDataFile)io.ReadDataFile(stream = new MemoryStream(data), out position, true);
+            io.ReadRemainingDataFile(file, stream, position, out position, "vs", 10000);
+            AssertRows(file.Datasets[0], manyNames, manyVisits);
+            AssertRows(file.Datasets[1], names, visits);
         }
     }
 }

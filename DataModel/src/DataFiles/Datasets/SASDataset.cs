@@ -22,6 +22,12 @@ namespace DataModel.Data.DataFiles.Datasets
         /// </summary>
         public int ObservationCount { get; set; }
 
+        /// <summary>
+        /// Stream position after the rows loaded so far, where a partial load of this dataset goes
+        /// on.
+        /// </summary>
+        public long StreamPosition { get; set; }
+
         protected override void CopyTo(Dataset Dataset)
         {
             base.CopyTo(Dataset);

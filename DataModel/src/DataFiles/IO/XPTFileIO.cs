@@ -106,7 +106,7 @@ namespace DataModel.Data.DataFiles.IO
                 SASDataset sasDataset;
                 more = ReadSasDataset(buffer, Stream, LoadPartial, out sasDataset, out tmpPosition);
                 // Overwritten on each pass, so it ends as the stream position after the last
-                // dataset's loaded rows.
+                // dataset's loaded rows; each dataset keeps its own in StreamPosition.
                 Position = tmpPosition;
                 datasets.Add(sasDataset);
             } while (more);
@@ -390,7 +390,7 @@ namespace DataModel.Data.DataFiles.IO
 
             AssertPadding(restBuffer2, rest);
 
-            Position = Reader.Position;
+            Position = Dataset.StreamPosition = Reader.Position;
 
             // No member header followed, so this was the last dataset and ReadDataFile stops.
             if (dataEnd == Reader.Length)
@@ -416,8 +416,9 @@ namespace DataModel.Data.DataFiles.IO
             Variable[] variables = sasDataset.Variables.ToArray();
             int variablesCount = variables.Count();
 
-            // Resumes at the position returned by an earlier read of this file.
-            Reader.Position = Position;
+            // Resumes where the earlier reads of this dataset stopped. The file's one Position is
+            // the last dataset's, so it cannot serve a file with several datasets.
+            Reader.Position = sasDataset.StreamPosition;
 
             long dataStart = Reader.Position;
             long dataEnd = Reader.Length;
@@ -513,7 +514,7 @@ namespace DataModel.Data.DataFiles.IO
 
             AssertPadding(restBuffer2, rest);
 
-            NewPosition = Reader.Position;
+            NewPosition = sasDataset.StreamPosition = Reader.Position;
 
             return sasDataFile;
         }

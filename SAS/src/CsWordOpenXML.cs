@@ -117,7 +117,6 @@ namespace SAS
 					new Columns { Space = "720" },
 					new DocGrid { LinePitch = 360 }
 					);
-				body.Append(sectionProperties);
 
 				var styleDefinitionsPart1 = part.AddNewPart<StyleDefinitionsPart>();
 				RunProperties runProperties2 = new RunProperties();
@@ -213,6 +212,8 @@ namespace SAS
 					table.Append(tr);
 				}
 				body.Append(table);
+				// The section properties close the body, after the table.
+				body.Append(sectionProperties);
 				part.Document.Append(body);
 				part.Document.Save();
 			}

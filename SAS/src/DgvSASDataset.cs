@@ -584,9 +584,10 @@ namespace SAS
             {
               if (string.IsNullOrWhiteSpace(filterexpr) == false)
                 filterexpr += " OR ";
-              // Single quotes are doubled so the term stays inside the LIKE literal. The stars
-              // make it a "contains" match.
-              filterexpr = filterexpr + col.ColumnName + " LIKE '*" + query.Replace("'", "''") + "*'";
+              // Single quotes are doubled so the term stays inside the LIKE literal, and the
+              // wildcards and brackets in the term are bracketed so they match as plain text. The
+              // stars make it a "contains" match.
+              filterexpr = filterexpr + col.ColumnName + " LIKE '*" + System.Text.RegularExpressions.Regex.Replace(query.Replace("'", "''"), @"[\[\]*%]", "[$0]") + "*'";
             }
             // For numerics
             else if (queryisdouble && (col.DataType == Type.GetType("System.Decimal") || col.DataType == Type.GetType("System.Double") ||    col.DataType == Type.GetType("System.Single"))) // Numeric variable
@@ -805,10 +806,11 @@ namespace SAS
           found = words.Any(s => s.Equals(col.Tag.ToString(), StringComparison.InvariantCultureIgnoreCase));
       }
 
-      if (found)
+      // A column is found by selecting its cell in the first row, so with no row shown it
+      // cannot be.
+      if (found && Rows.Count > 0)
       {
         ClearSelection();
-        // A column is found by selecting its cell in the first row.
         this[icol, 0].Selected = true;
         ScrollToDisplaySelectedCell();
         return true;
@@ -867,11 +869,14 @@ namespace SAS
           if(Columns[SelectedCells[0].ColumnIndex].Visible)
           {
             // The target is placed five columns from the left edge and two rows from the top,
-            // clamped at 0. Column 12 gives first column 7. Rows are scrolled only if the cell is
-            // still off screen after the horizontal scroll.
+            // clamped at 0, and a hidden first column gives way to the next visible one. Column
+            // 12 gives first column 7. Rows are scrolled only if the cell is still off screen
+            // after the horizontal scroll.
             int firstcol = SelectedCells[0].ColumnIndex - 5;
             if (firstcol < 0)
               firstcol = 0;
+            while (Columns[firstcol].Visible == false)
+              firstcol++;
             FirstDisplayedScrollingColumnIndex = firstcol;
 
             if (SelectedCells[0].Displayed == false)

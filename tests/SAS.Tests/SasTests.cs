@@ -59,6 +59,33 @@ namespace SAS.Tests
         }
 
         [Fact]
+        public void GridSearchTakesWildcardsAsTextAndFindsNoVariableWithNoRowShown()
+        {
+            var form = new System.Windows.Forms.Form();
+            var grid = new DgvSASDataset { Dock = System.Windows.Forms.DockStyle.Fill };
+            form.Controls.Add(grid);
+            int nobs = -1;
+            Exception error = null;
+            form.Shown += (sender, e) => grid.OpenData(xpt);
+            grid.DataFileOpened += (sender, e) =>
+            {
+                try
+                {
+                    grid.FilterData("C+D*1", DgvSASDataset.FilterDataType.Rows);
+                    nobs = grid.NObsVisible;
+                    grid.FindText("AGE", DgvSASDataset.FindTextType.Variables);
+                }
+                catch (Exception ex) { error = ex; }
+                form.Close();
+            };
+
+            System.Windows.Forms.Application.Run(form);
+
+            Assert.Null(error);
+            Assert.Equal(0, nobs);
+        }
+
+        [Fact]
         public void DatasetIsWrittenAsAWordTable()
         {
             string docpath = Path.ChangeExtension(xpt, ".docx");
@@ -69,6 +96,7 @@ namespace SAS.Tests
             {
                 var cells = document.MainDocumentPart.Document.Body.Descendants<TableCell>().Select(c => c.InnerText);
                 Assert.Equal(new[] { "", "AGE", "CODE", "1", 70.5.ToString(), "C+D-1", "2", (-1.25).ToString(), "ab", "3", "", "x" }, cells);
+                Assert.IsType<SectionProperties>(document.MainDocumentPart.Document.Body.LastChild);
             }
         }
 

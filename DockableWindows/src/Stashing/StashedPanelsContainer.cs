@@ -123,6 +123,7 @@ namespace DockableWindows.Stashing
             {
                 DockPanel.Items.CollectionChanged -= DockPanelItemsChange;
             }
+            DockPanel.ItemsPropertyChanged -= DockPanelsPropertyChanged;
         }
 
         /// <summary>

@@ -273,8 +273,10 @@ namespace Data_Viewer.Commands {
 
 		public static DelegateCommand<object> NewProjectCommand = new DelegateCommand<object>(Parameter => CoreVM.Instance.Worker.Status == Common.Workers.WorkStatus.Standby, Parameter => {
 			if (CoreVM.Instance.DataManager.Project != null) {
-				// Any loaded project is unloaded before it is replaced.
+				// Any loaded project is unloaded before it is replaced; a cancel keeps it.
 				CoreVM.Instance.UnloadProject(true, true);
+				if (CoreVM.Instance.DataManager.Project != null)
+					return;
 			}
 			CoreVM.Instance.DataManager.Project = new Project();
 		});

@@ -839,10 +839,9 @@ namespace Data_Viewer.ViewModels.Core
                                 {
                                     if (v.ApplicableFormat is DataModel.Data.Formats.SASFormats.Defaults.SASDateTimeFormat)
                                     {
-                                        // A date variable gets its applicable format when it has
-                                        // none, and loses its format when it already has one. The
-                                        // synchronous loader always assigns instead.
-                                        v.DataFormat = v.DataFormat == null ? v.ApplicableFormat : null;
+                                        // A date variable gets its applicable format, as in the
+                                        // synchronous loader, so files opened earlier keep theirs.
+                                        v.DataFormat = v.ApplicableFormat;
                                     }
                                 }
                             }
@@ -1386,14 +1385,16 @@ namespace Data_Viewer.ViewModels.Core
         }
 
         /// <summary>
-        /// UnloadProject gives no result back. The assignment below happens whichever option was
-        /// chosen in its save prompt.
+        /// UnloadProject gives no result back. A cancel in its save prompt leaves the current
+        /// project loaded, and then it stays.
         /// </summary>
         public void OpenProject(Project Project)
         {
             if (DataManager.Project != null)
             {
                 UnloadProject(true, true);
+                if (DataManager.Project != null)
+                    return;
             }
             DataManager.Project = Project;
 
@@ -1680,7 +1681,7 @@ namespace Data_Viewer.ViewModels.Core
 
             Work work = new Work(string.Format("Saving..."), WorkStatus.Foreground, () =>
             {
-                using (FileStream f = File.OpenWrite(FileName))
+                using (FileStream f = File.Create(FileName))
                 {
                     writer.WriteDataFile(df, f);
                 }
@@ -1731,7 +1732,7 @@ namespace Data_Viewer.ViewModels.Core
 
             Work work = new Work(string.Format("Saving..."), WorkStatus.Foreground, () =>
             {
-                using (FileStream f = File.OpenWrite(OutputFileName))
+                using (FileStream f = File.Create(OutputFileName))
                 {
                     writer.WriteDataFile(InputFile, f);
                 }

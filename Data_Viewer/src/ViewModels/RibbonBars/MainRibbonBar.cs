@@ -387,7 +387,7 @@ namespace Data_Viewer.ViewModels.RibbonBars
                 Dataset.Variables = SelectedItem.DataGridVM.View.ToDataset().Variables;
                 viewer.OpenView(Dataset);
             });
-            OpenInLINQPadCommand = new DelegateCommand<object>((Param) => { return CoreVM.Instance.Worker.Status == Common.Workers.WorkStatus.Busy || MainWindowVM.Instance.TabControlVM.SelectedItem is DatasetTabItemVM; },
+            OpenInLINQPadCommand = new DelegateCommand<object>((Param) => { return CoreVM.Instance.Worker.Status == Common.Workers.WorkStatus.Idle && MainWindowVM.Instance.TabControlVM.SelectedItem is DatasetTabItemVM; },
             (Param) =>
             {
                 DatasetTabItemVM SelectedItem = (DatasetTabItemVM)MainWindowVM.Instance.TabControlVM.SelectedItem;
@@ -404,7 +404,7 @@ namespace Data_Viewer.ViewModels.RibbonBars
             OpenLibraryInLINQPadCommand = new DelegateCommand<object>((Param) => { return CoreVM.Instance.Worker.Status == Common.Workers.WorkStatus.Idle; },
             (Param) =>
             {
-                DatasetTabItemVM SelectedItem = (DatasetTabItemVM)MainWindowVM.Instance.TabControlVM.SelectedItem;
+                DatasetTabItemVM SelectedItem = MainWindowVM.Instance.TabControlVM.SelectedItem as DatasetTabItemVM;
                 string currentVisibleFile = MainWindowVM.Instance.StatusBarVM.SideText;
                 // The library is the directory of the file in the status bar. With no such file an
                 // empty string is passed.

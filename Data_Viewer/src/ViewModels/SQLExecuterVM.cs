@@ -563,13 +563,13 @@ namespace Data_Viewer.ViewModels
             // above. CSV, text and RData files are converted only from datasets imported into the
             // project in this call.
             string result =  await Task.Run(() => CsSQL.ConvertSASDatasetToSQLiteTable((from d in Files where Path.GetExtension(d) == ".sas7bdat" || Path.GetExtension(d) == ".xpt" select d).ToArray(), false, false, ref LogLines));
-            foreach (Dataset dataset in datasets.Where(d => Path.GetExtension(d.ID.Location) == ".csv" || Path.GetExtension(d.ID.Location) == ".txt"))
+            foreach (Dataset dataset in datasets.Where(d => Path.GetExtension(d.ID?.Location) == ".csv" || Path.GetExtension(d.ID?.Location) == ".txt"))
             {
                 System.Data.DataTable mydt = Data_Viewer.IO.IOMethods.ConvertCSVToDataTable(dataset.ID.Location, dataset.HasHeader, dataset.Delimiter);
                 result = await Task.Run(() =>CsSQL.ConvertDatatableToSQLiteTable(mydt, false, false, ref LogLines));
             }
 
-            foreach (Dataset dataset in datasets.Where(d => !string.IsNullOrEmpty(d.ID.Location) && Path.GetExtension(d.ID.Location).ToLower() == ".rdata"))
+            foreach (Dataset dataset in datasets.Where(d => !string.IsNullOrEmpty(d.ID?.Location) && Path.GetExtension(d.ID.Location).ToLower() == ".rdata"))
             {
                 System.Data.DataTable dt =  RDataFileIO.RDataToDataTable(dataset.ID.Location, dataset.Name.ToLower());
                 if (dt != null)
@@ -1726,7 +1726,7 @@ namespace Data_Viewer.ViewModels
             XmlAttribute newAttribute = xmlDoc.CreateAttribute("Path");
             if (xmlNode.Attributes["Path"].Value == Path)
             {
-                DirectoryInfo myDir = null;
+                DirectoryInfo myDir = new DirectoryInfo(NewFolderNameFull);
                 if (!Directory.Exists(NewFolderNameFull))
                     myDir = Directory.CreateDirectory(NewFolderNameFull);
 
@@ -2053,7 +2053,7 @@ namespace Data_Viewer.ViewModels
         {
             get
             {
-                return _TabPanelButtonClickCommand ?? (_TabPanelButtonClickCommand = new ExecuteCommands(param => AddQuery(param), true));
+                return _TabPanelButtonClickCommand ?? (_TabPanelButtonClickCommand = new ExecuteCommands(param => AddTab(param), true));
             }
         }
 

@@ -252,7 +252,7 @@ namespace Data_Viewer.ViewModels.Trees
 
         /// <summary>
         /// Resets every node to visible first, then sorts the second-level nodes into passing and
-        /// failing lists.
+        /// failing lists and hides the failing ones.
         /// </summary>
         protected override void ApplyFilter(string Filter)
         {
@@ -270,6 +270,8 @@ namespace Data_Viewer.ViewModels.Trees
                     SelectedNodes.Add(node);
                 else
                     NotSelectedNodes.Add(node);
+            foreach (NodeVM node in NotSelectedNodes)
+                node.Visibility = Visibility.Collapsed;
         }
 
         protected override void PreviewFilter(string Filter)

@@ -344,10 +344,14 @@ namespace Data_Viewer.ViewModels.Trees
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // On a failure the error is shown and the node stays, as its comment may remain.
+                MessageBox.Show("Unable to delete comment." + ex.Message);
+                return;
+            }
 
-            // The node leaves the tree even when nothing matched or an exception was swallowed
-            // above.
+            // The node leaves the tree even when nothing matched above.
             Node.Parent.Children.Remove(Node);
         }
 
@@ -436,7 +440,7 @@ namespace Data_Viewer.ViewModels.Trees
         protected override void ApplyFilter(string Filter)
         {
             // An empty filter makes every comment visible again before the nodes are split against
-            // the filter.
+            // the filter, and those that fail are hidden.
             PreviewFilter(string.Empty);
 
             IEnumerable<NodeVM> Comments = FirstGeneration.Children.SelectMany(c => c.Children);
@@ -455,6 +459,8 @@ namespace Data_Viewer.ViewModels.Trees
                     exclude.Add(Comment);
                 }
             }
+            foreach (NodeVM Comment in exclude)
+                Comment.Visibility = System.Windows.Visibility.Collapsed;
         }
 
         /// <summary>

@@ -326,10 +326,11 @@ namespace Data_Viewer.ViewModels.Trees
             {
                 DatasetMoveAction Action;
                 var dataset = CoreVM.Instance.DataManager.Project.AllDatasets().Where(d => d.Name == ((DatasetMoveAction)dataAction).Dataset.Name).FirstOrDefault();
-                // Source and destination are rebuilt as new collections of the live datasets whose
-                // names appear in the recorded ones.
-                var sourceContainer = new System.Collections.ObjectModel.ObservableCollection<Dataset>(CoreVM.Instance.DataManager.Project.AllDatasets().Where(d => (((DatasetMoveAction)dataAction).Source).Any(da => da.Name == d.Name)));
-                var sourceDestination = new System.Collections.ObjectModel.ObservableCollection<Dataset>(CoreVM.Instance.DataManager.Project.AllDatasets().Where(d => (((DatasetMoveAction)dataAction).Destination).Any(da => da.Name == d.Name)));
+                // Source and destination are the project's own lists: the source is the list that
+                // holds the dataset now, and a recorded move between lists goes to the other one.
+                var project = CoreVM.Instance.DataManager.Project;
+                var sourceContainer = project.HiddenDatasets.Contains(dataset) ? project.HiddenDatasets : project.Datasets;
+                var sourceDestination = ((DatasetMoveAction)dataAction).Source == ((DatasetMoveAction)dataAction).Destination ? sourceContainer : (sourceContainer == project.Datasets ? project.HiddenDatasets : project.Datasets);
                 
                 if (sourceContainer == sourceDestination)
                 {
@@ -696,7 +697,7 @@ namespace Data_Viewer.ViewModels.Trees
                 try
                 {
                     // New views are always written to DataViewsPath, whatever folder is selected.
-                    // Any failure here is swallowed, and the tree is then not reloaded.
+                    // A failure here is shown, and the tree is then not reloaded.
                     using (var fileStream = System.IO.File.Create(System.IO.Path.Combine(DataViewsPath, Name + ".dataview")))
                     {
                         result.CopyTo(fileStream);
@@ -704,7 +705,10 @@ namespace Data_Viewer.ViewModels.Trees
                     LoadDataViews();
                     MainWindowVM.Instance.ShowDataViewPane();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Unable to save data view file." + ex.Message);
+                }
             }
         }
 
@@ -714,7 +718,8 @@ namespace Data_Viewer.ViewModels.Trees
         }
 
         /// <summary>
-        /// Visibility is reset to all-visible first, then each view is tested against the filter.
+        /// Visibility is reset to all-visible first, then each view is tested against the filter
+        /// and those that fail are hidden.
         /// </summary>
         protected override void ApplyFilter(String Filter)
         {
@@ -734,7 +739,8 @@ namespace Data_Viewer.ViewModels.Trees
                     failed.Add(node);
                 }
             }
-
+            foreach (NodeVM node in failed)
+                node.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>

@@ -25,6 +25,7 @@ namespace Data_Viewer.ViewModels.Trees {
 						Directory.Move(Path, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), FolderName));
 						// Path changes as soon as the move has returned.
 						Path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), FolderName);
+						UpdateChildPaths();
 						// Given the pre-move Path, because the stored entry is matched on the path
 						// it held before the rename.
 						RenameDirectoryNode(oldPath, FolderName);
@@ -82,9 +83,22 @@ namespace Data_Viewer.ViewModels.Trees {
 		}
 
 		/// <summary>
+		/// Points the subfolders and queries at this folder's Path after a rename, and theirs in turn.
+		/// </summary>
+		private void UpdateChildPaths() {
+			foreach (object child in Children) {
+				if (child is QueryFolder folder) {
+					folder.Path = System.IO.Path.Combine(Path, System.IO.Path.GetFileName(folder.Path));
+					folder.UpdateChildPaths();
+				} else if (child is Query query)
+					query.Path = System.IO.Path.Combine(Path, System.IO.Path.GetFileName(query.Path));
+			}
+		}
+
+		/// <summary>
 		/// Rewrites the stored Path attribute in querypaths.xml under the user's application data
 		/// folder, keeping the parent directory and swapping in the new name. Example: "C:\q\old"
-		/// with "new" becomes "C:\q\new".
+		/// with "new" becomes "C:\q\new", and a nested "C:\q\old\sub" becomes "C:\q\new\sub".
 		/// </summary>
 		private void RenameDirectoryNode(string Path, string FolderName) {
 			string xmlPath = System.Environment.GetFolderPath(
@@ -97,6 +111,8 @@ namespace Data_Viewer.ViewModels.Trees {
 			// as this folder's Path spells it.
 			var elem = xDoc.Descendants("Path").Where(n => n.FirstAttribute.Value == Path).FirstOrDefault();
 			if (elem != null) {
+				foreach (var sub in elem.Descendants("Path"))
+					sub.FirstAttribute.Value = System.IO.Path.Combine(Directory.GetParent(Path).FullName, FolderName) + sub.FirstAttribute.Value.Substring(Path.Length);
 				elem.ReplaceAttributes(new XAttribute("Path", System.IO.Path.Combine(Directory.GetParent(Path).FullName, FolderName)));
 				xDoc.Save(xmlPath);
 			}

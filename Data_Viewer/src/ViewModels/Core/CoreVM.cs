@@ -1349,6 +1349,12 @@ namespace Data_Viewer.ViewModels.Core
 
             await (Worker.DoWorkAsyncAwait(work));
 
+            // ds stays null when no reader fits, reading failed or the file had no datasets.
+            if (ds == null)
+            {
+                return;
+            }
+
             lock (MainWindowVM.Instance.TabControlVM._tabsLock)
             {
                 DatasetTabItemVM datasetTab = MainWindowVM.Instance.TabControlVM.TabItems.OfType<DatasetTabItemVM>().Where(t => t.DataGridVM.Dataset.Name == ds.Name).FirstOrDefault();

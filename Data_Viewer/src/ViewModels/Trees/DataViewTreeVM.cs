@@ -903,15 +903,22 @@ namespace Data_Viewer.ViewModels.Trees
                     // Dropping on a folder moves into it, and dropping on a view moves into that
                     // view's folder. Only the first node's parent is compared, so a drop onto that
                     // parent does nothing.
-                    if (args.Target is FolderNodeVM && args.Target != args.Nodes[0].Parent)
+                    try
                     {
-                        // File.Move throws if a file with the same name is already in the target
-                        // folder.
-                        File.Move(n.Path, Path.Combine(((FolderNodeVM)args.Target).Path, Path.GetFileName(n.Path)));
+                        if (args.Target is FolderNodeVM && args.Target != args.Nodes[0].Parent)
+                        {
+                            // A file with the same name already in the target folder is reported,
+                            // and that view stays where it is.
+                            File.Move(n.Path, Path.Combine(((FolderNodeVM)args.Target).Path, Path.GetFileName(n.Path)));
+                        }
+                        else if (args.Target is ViewNodeVM && args.Target.Parent != args.Nodes[0].Parent)
+                        {
+                            File.Move(n.Path, Path.Combine(((FolderNodeVM)args.Target.Parent).Path, Path.GetFileName(n.Path)));
+                        }
                     }
-                    else if (args.Target is ViewNodeVM && args.Target.Parent != args.Nodes[0].Parent)
+                    catch (IOException ex)
                     {
-                        File.Move(n.Path, Path.Combine(((FolderNodeVM)args.Target.Parent).Path, Path.GetFileName(n.Path)));
+                        MessageBox.Show("Unable to move data view file." + ex.Message);
                     }
                 }
                 LoadDataViews();
